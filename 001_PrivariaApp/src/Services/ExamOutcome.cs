@@ -1,0 +1,92 @@
+using Privaria.App.Api;
+using Privaria.Exam.Package;
+using Privaria.Grader.Core.Engine;
+
+namespace Privaria.App.Services;
+
+/// <summary>
+/// What the exam has to show at the end: the score card with its per-skill breakdown,
+/// and the per-task outcomes it comes from.
+/// </summary>
+public sealed record ExamOutcome(
+	ExamPackage Package,
+	AttemptMode Mode,
+	string Language,
+	DateTimeOffset StartedAt,
+	DateTimeOffset FinishedAt,
+	TimeSpan Duration,
+	IReadOnlyList<TaskOutcome> Tasks)
+{
+	/// <summary>Points earned over the whole exam.</summary>
+	public int Score => Tasks.Sum(t => t.Result.Points);
+
+	/// <summary>Points the exam can give at most.</summary>
+	public int MaxScore => 1000;
+
+	/// <summary>The threshold from the package.</summary>
+	public int PassScore => Package.PassScore;
+
+	/// <summary>Whether the score reaches the package's threshold.</summary>
+	public bool Passed => Score >= PassScore;
+
+	/// <summary>
+	/// These counts follow each task's current result, so a re-grade through WithResult can move a
+	/// task from one count to another.
+	/// </summary>
+	public int PassedCount => Count(GradeStatus.Passed);
+	public int FailedCount => Count(GradeStatus.Failed);
+	public int ErrorCount => Count(GradeStatus.Error);
+
+	/// <summary>One entry per skill, in package order.</summary>
+	public IReadOnlyList<SkillOutcome> Skills => Tasks
+		.GroupBy(t => string.IsNullOrWhiteSpace(t.Task.Skill) ? "" : t.Task.Skill)
+		.Select(g => new SkillOutcome(
+			g.Key,
+			g.Sum(t => t.Result.Points),
+			g.Sum(t => t.Result.MaxPoints),
+			g.Count(t => t.Result.Status is GradeStatus.Passed),
+			g.Count()))
+		.ToList();
+
+	/// <summary>Replaces the grade of one task after a re-grade.</summary>
+	public ExamOutcome WithResult(TaskRef task, TaskResult result) =>
+		this with { Tasks = Tasks.Select(t => t.Ref == task ? t with { Result = result } : t).ToList() };
+
+	/// <summary>
+	/// The attempt as it is submitted. The timing goes out as UTC.
+	/// </summary>
+	public AttemptSubmission ToSubmission(Guid attemptId, int version) => new(
+		attemptId,
+		Package.ExamId,
+		version,
+		Mode,
+		Language,
+		StartedAt.ToUniversalTime(),
+		FinishedAt.ToUniversalTime(),
+		(int)Math.Round(Duration.TotalSeconds),
+		Score,
+		Tasks.Select(t => new AttemptTaskSubmission(
+			t.Project.ProjectId,
+			t.Task.TaskId,
+			t.Result.Status,
+			t.Marks.Review,
+			t.Marks.Complete,
+			t.Marks.FeedbackFlagged,
+			Truncate(t.Marks.FeedbackFlagged ? t.Marks.FeedbackNote : null))).ToList());
+
+	/// <summary>
+	/// Matches one status exactly, so each task is counted under its own status only.
+	/// </summary>
+	private int Count(GradeStatus status) => Tasks.Count(t => t.Result.Status == status);
+
+	/// <summary>Trims the note and caps it at 1000 characters; null when blank.</summary>
+	private static string? Truncate(string? note)
+	{
+		// Trimming comes before the cap so surrounding whitespace never uses up the 1000
+		// characters; a null note stays null.
+		var trimmed = note?.Trim();
+		// A 1200-character note keeps its first 1000 characters; a note of only whitespace becomes
+		// null.
+		return string.IsNullOrEmpty(trimmed) ? null : trimmed.Length > 1000 ? trimmed[..1000] : trimmed;
+	}
+}

@@ -1,0 +1,1 @@
+namespace Privaria.Grader.Core.Checks.Excel;

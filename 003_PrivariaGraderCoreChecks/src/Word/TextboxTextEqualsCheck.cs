@@ -1,0 +1,27 @@
+using Privaria.Exam.Package;
+using Privaria.Grader.Core.Engine;
+using Privaria.Grader.Core.Matching;
+
+namespace Privaria.Grader.Core.Checks.Word;
+
+/// <summary>Nội dung hộp văn bản khớp - <see cref="DrawingTarget.Textbox"/>.</summary>
+[Check(ExamApp.Word, "textbox_text_equals")]
+public sealed class TextboxTextEqualsCheck : WordCheck<TextboxTextEqualsParameters>
+{
+    internal override CheckResult Grade(WordCheckContext context, TextboxTextEqualsParameters parameters)
+    {
+        // A textbox target is located as a shape, because the text box is found through its
+        // containing shape drawing.
+        var locator = parameters.Target.Kind == DrawingTarget.Textbox
+            ? parameters.Target with { Kind = DrawingTarget.Shape }
+            : parameters.Target;
+
+        // Text is normalised once so the same value is used for matching, the message and the
+        // reported actual.
+        var actual = TextMatcher.Normalize(WordLocate.Drawing(context.Document, locator).TextboxText);
+        return CheckResult.From(
+            TextMatcher.Matches(parameters.Text, actual, parameters),
+            "Hộp văn bản có nội dung đúng.",
+            actual.Length == 0 ? "Hộp văn bản vẫn trống." : $"Hộp văn bản chứa \"{actual}\".", parameters.Text, actual);
+    }
+}

@@ -1,0 +1,3 @@
+namespace Privaria.Office.Windows;
+
+public sealed record FileCopy(string Source, string Destination);

@@ -1,0 +1,33 @@
+using Privaria.Exam.Package;
+
+namespace Privaria.Office.Windows;
+
+/// <summary>
+/// Carries which exam app lacked an installation.
+/// </summary>
+public sealed class OfficeNotInstalledException : OfficeException
+{
+    public OfficeNotInstalledException(ExamApp app, string message)
+        : base(message) =>
+        App = app;
+
+    public ExamApp App { get; }
+}
+
+/// <summary>
+/// Raised when the running instance cannot be used.
+/// </summary>
+public sealed class OfficeBusyException : OfficeException
+{
+    public ExamApp App { get; }
+
+    /// <summary>
+    /// Open documents in the running instance.
+    /// </summary>
+    public int OpenDocuments { get; }
+}
+
+public sealed class OfficeTimeoutException : OfficeException
+{
+    public string Operation { get; } = "";
+}
