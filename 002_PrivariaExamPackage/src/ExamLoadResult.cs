@@ -1,3 +1,5 @@
+using Privaria.Exam.Package.Diagnostics;
+
 namespace Privaria.Exam.Package;
 
 /// <summary>加载 / 校验一个试卷包的结果。</summary>

@@ -1,3 +1,5 @@
+using Privaria.Exam.Package.Diagnostics;
+
 namespace Privaria.Exam.Package;
 
 /// <summary>加载一个试卷包时产生的一条诊断信息。</summary>
