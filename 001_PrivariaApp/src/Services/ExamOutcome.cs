@@ -33,8 +33,8 @@ public sealed record ExamOutcome(
 	/// These counts follow each task's current result, so a re-grade through WithResult can move a
 	/// task from one count to another.
 	/// </summary>
-	public int PassedCount => Count(GradeStatus.Passed);
-	public int FailedCount => Count(GradeStatus.Failed);
+	public int PassedCount => Count(GradeStatus.Pass);
+	public int FailedCount => Count(GradeStatus.Fail);
 	public int ErrorCount => Count(GradeStatus.Error);
 
 	/// <summary>One entry per skill, in package order.</summary>
@@ -44,7 +44,7 @@ public sealed record ExamOutcome(
 			g.Key,
 			g.Sum(t => t.Result.Points),
 			g.Sum(t => t.Result.MaxPoints),
-			g.Count(t => t.Result.Status is GradeStatus.Passed),
+			g.Count(t => t.Result.Status is GradeStatus.Pass),
 			g.Count()))
 		.ToList();
 
@@ -90,3 +90,28 @@ public sealed record ExamOutcome(
 		return string.IsNullOrEmpty(trimmed) ? null : trimmed.Length > 1000 ? trimmed[..1000] : trimmed;
 	}
 }
+
+/// <summary>
+/// The candidate's own marks on a task: done, to look at again, and a flag with an optional note
+/// for the exam's authors.
+/// </summary>
+public sealed record TaskMarks(bool Complete, bool Review, bool FeedbackFlagged, string? FeedbackNote)
+{
+	/// <summary>A task nobody has marked.</summary>
+	public static TaskMarks None { get; } = new(false, false, false, null);
+}
+
+/// <summary>One task at the end of the exam: where it sits, its grade and the candidate's marks.</summary>
+public sealed record TaskOutcome(
+	int ProjectNumber,
+	ExamProject Project,
+	int TaskNumber,
+	ExamTask Task,
+	TaskResult Result,
+	TaskMarks Marks)
+{
+	public TaskRef Ref => new(Project.ProjectId, Task.TaskId);
+}
+
+/// <summary>One line of the per-skill breakdown; an empty skill gathers the tasks that name none.</summary>
+public sealed record SkillOutcome(string Skill, int Points, int MaxPoints, int Passed, int Total);

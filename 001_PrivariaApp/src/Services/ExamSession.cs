@@ -332,7 +332,7 @@ public sealed class ExamSession : IDisposable
             _office.Restart(prepared.StartFiles[0], prepared.Resources);
             // Restores the staged files after Office has taken the first one, so the application
             // does not hold a file that is being overwritten.
-            WorkspacePreparer.RestoreFiles(prepared, startingFileCount: 1);
+            WorkspacePreparer.RestoreFiles(prepared, fromIndex: 1);
             // Old results are dropped so the restarted project shows no standing until it is
             // graded again.
             foreach (var task in CurrentProject.Tasks)

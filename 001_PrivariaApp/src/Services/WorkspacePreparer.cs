@@ -52,7 +52,7 @@ public sealed class WorkspacePreparer
     /// them with the folder instead of restoring a backup.
     /// </summary>
     /// <remarks>
-    /// A resource is tracked in <see cref="PreparedProject.DownloadedCopies"/> (not
+    /// A resource is tracked in <see cref="PreparedProject.Resources"/> (not
     /// <c>WorkFiles</c>), so rolling the start files back doesn't also copy over a resource
     /// the user was editing.
     /// </remarks>
@@ -181,3 +181,12 @@ public sealed class WorkspacePreparer
         _ => throw new ArgumentOutOfRangeException(nameof(folder), folder, null),
     };
 }
+
+/// <summary>A project as <see cref="WorkspacePreparer.Prepare"/> laid it out: the package's start files, the
+/// working copies beside them (same order), and the resources copied into place.</summary>
+public sealed record PreparedProject(
+    string ProjectId,
+    string WorkDir,
+    IReadOnlyList<string> StartFiles,
+    IReadOnlyList<string> WorkFiles,
+    IReadOnlyList<FileCopy> Resources);

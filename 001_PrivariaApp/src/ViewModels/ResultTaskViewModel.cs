@@ -26,11 +26,13 @@ public sealed partial class ResultTaskViewModel : ObservableObject
     /// must be added too or its binding goes stale.
     /// </summary>
     [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(Label), nameof(Prompt), nameof(Hint), nameof(HasHint), nameof(StatusText), nameof(IsPass), nameof(IsFail), nameof(IsError), nameof(Points), nameof(Details), nameof(Marks))]
+    [NotifyPropertyChangedFor(nameof(Label), nameof(SkillName), nameof(Prompt), nameof(Hint), nameof(HasHint), nameof(StatusText), nameof(IsPass), nameof(IsFail), nameof(IsError), nameof(CanRegrade), nameof(Points), nameof(Details), nameof(Marks))]
     [NotifyCanExecuteChangedFor(nameof(RegradeCommand))]
     public partial TaskOutcome Outcome { get; set; }
 
     public string Label => Loc.F("ResultTaskLabel", Outcome.ProjectNumber, Outcome.TaskNumber);
+    /// <summary>The task's skill, or the "other" label when it names none (as in the skill table).</summary>
+    public string SkillName => string.IsNullOrWhiteSpace(Outcome.Task.Skill) ? Loc.T("SkillOther") : Outcome.Task.Skill;
     public string Prompt => Text(Outcome.Task.Prompt) ?? "";
     public string? Hint => Outcome.Task.Hint is { } hint ? Text(hint) : null;
     public bool HasHint => Hint is not null;
@@ -86,7 +88,7 @@ public sealed partial class ResultTaskViewModel : ObservableObject
     /// Only tasks whose grading ended in Error can be graded again; passed or failed tasks keep
     /// their result.
     /// </summary>
-    private bool CanRegrade() => IsError;
+    public bool CanRegrade => IsError;
     /// <summary>
     /// Falls back to the first available translation when the chosen language has none, and yields
     /// null only if there are no values at all.

@@ -45,9 +45,14 @@ public sealed partial class ResultViewModel : ViewModelBase
     }
 
     public string Title => _exam.Title;
+    /// <summary>The line under the heading: the exam and the mode it was taken in.</summary>
+    public string Summary => $"{Title} · {ModeLabel}";
     public string ModeLabel => Services.Loc.T(
         Outcome.Mode == Api.AttemptMode.Practice ? "ModePractice" : "ModeExam");
     public int Score => Outcome.Score;
+    public string ExamDurationText => Services.Loc.F("ResultDuration",
+        ((int)Outcome.Duration.TotalHours).ToString("00", System.Globalization.CultureInfo.InvariantCulture)
+        + Outcome.Duration.ToString(@"\:mm\:ss", System.Globalization.CultureInfo.InvariantCulture));
     public string ScoreText => $"{Outcome.Score} / {Outcome.MaxScore}";
     public bool Passed => Outcome.Passed;
     public string Verdict => Services.Loc.F(
@@ -155,7 +160,7 @@ public sealed partial class ResultViewModel : ViewModelBase
 
     protected override void OnLanguageChanged()
     {
-        foreach (var name in new[] { nameof(ModeLabel), nameof(Verdict), nameof(Counts),
+        foreach (var name in new[] { nameof(ModeLabel), nameof(Summary), nameof(ExamDurationText), nameof(Verdict), nameof(Counts),
                                      nameof(Skills), nameof(SendStatus) })
             OnPropertyChanged(name);
         // Re-applying each row's own outcome refreshes its localized text.

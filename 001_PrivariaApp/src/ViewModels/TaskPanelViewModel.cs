@@ -135,7 +135,7 @@ public sealed partial class TaskPanelViewModel : ViewModelBase
     // checks at all, so the panel falls back to the status line alone.
     public string? ResultDetails => CurrentResult is { } result
         ? string.Join(Environment.NewLine,
-            result.Checks.Where(c => c.Status != CheckStatus.Pass).Select(c => "• " + c.Message))
+            result.Checks.Where(c => c.Status != GradeStatus.Pass).Select(c => "• " + c.Message))
         : null;
 
     [ObservableProperty]

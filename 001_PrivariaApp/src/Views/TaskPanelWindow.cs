@@ -41,7 +41,8 @@ public partial class TaskPanelWindow : Window
             return;
         }
 
-        var screen = Screens.Primary;
+        // Under X11 no screen may be marked primary; the window's own screen, or the first, serves.
+        var screen = Screens.Primary ?? Screens.ScreenFromWindow(this) ?? Screens.All.FirstOrDefault();
         if (screen != null)
         {
             var a = screen.WorkingArea;
