@@ -6,7 +6,6 @@ using Privaria.Exam.Package;
 using Privaria.Grader.Core.Checks;
 using Privaria.Grader.Core.Engine;
 using Privaria.Grader.Core.Matching;
-using Privaria.Grader.Core.Parameters;
 
 namespace Privaria.Grader.Core.Checks.Word;
 
@@ -73,9 +72,9 @@ public sealed class TableSortedCheck : WordCheck<TableSortedParameters>
             // A missing cell compares as an empty string, so in text mode a short row sorts before
             // any row that has text in that column.
             string x = a.ElementAtOrDefault(c) ?? "", y = b.ElementAtOrDefault(c) ?? "";
-            int cmp = numeric
-                ? double.Parse(x.Replace(",", ""), CultureInfo.InvariantCulture)
-                    .CompareTo(double.Parse(y.Replace(",", ""), CultureInfo.InvariantCulture))
+            int cmp = numeric && NumberMatcher.TryParse(x.Replace(",", ""), out double nx)
+                    && NumberMatcher.TryParse(y.Replace(",", ""), out double ny)
+                ? nx.CompareTo(ny)
                 : TextOrder.Compare(x, y);
             if (cmp != 0)
             {

@@ -1,5 +1,4 @@
 using Privaria.Grader.Core.Matching;
-using Privaria.Grader.Core.Util;
 
 namespace Privaria.Grader.Core.Checks.Word;
 

@@ -1,6 +1,5 @@
 using Privaria.Exam.Package;
 using Privaria.Grader.Core.Engine;
-using Privaria.Grader.Core.Grading;
 
 namespace Privaria.Grader.Core.Checks.Word;
 

@@ -16,8 +16,8 @@ public sealed class CompatModeIsCheck : WordCheck<CompatModeIsParameters>
         var mode = context.Document.CompatibilityMode;
         return Engine.CheckResult.From(
             mode >= parameters.Mode,
-            passReason: "Tài liệu đã thoát chế độ tương thích.",
-            failReason: $"Tài liệu vẫn ở chế độ tương thích (compatibility mode {mode}).",
+            passMessage: "Tài liệu đã thoát chế độ tương thích.",
+            failMessage: $"Tài liệu vẫn ở chế độ tương thích (compatibility mode {mode}).",
             expected: parameters.Mode.ToString(System.Globalization.CultureInfo.InvariantCulture),
             actual: mode.ToString(System.Globalization.CultureInfo.InvariantCulture));
     }

@@ -1,5 +1,6 @@
 using System.Linq;
 using Privaria.Grader.Core.Calibration;
+using Privaria.Exam.Package;
 using Privaria.Grader.Core.Engine;
 
 namespace Privaria.Grader.Core.Checks.Word;
@@ -16,7 +17,7 @@ public sealed class HeaderFooterBuiltinCheck : WordCheck<HeaderFooterBuiltinPara
     internal override CheckResult Grade(WordCheckContext context, HeaderFooterBuiltinParameters parameters)
     {
         var document = context.Document;
-        var kind = parameters.Kind == HeaderFooterBuiltinKind.Header ? "header" : "footer";
+        var kind = parameters.Kind == HeaderFooterKind.Header ? "header" : "footer";
         var table = CalibrationTable.Load(ExamApp.Word, Table);
         // Names are compared by slug, so spelling variants that slug alike match the same entry;
         // an unmatched name is a parameter error, not a fail.

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
+using Privaria.Exam.Package;
+using Privaria.Grader.Core.Engine;
 
 namespace Privaria.Grader.Core.Checks.Word;
 
@@ -14,7 +16,7 @@ public sealed class HeadersFootersRemovedCheck : WordCheck<NoParameters>
         var problems = new List<string>();
         // Distinct collapses repeated (kind, path) pairs, so a part referenced by several sections
         // is graded and reported only once.
-        IEnumerable<(string kind, string path)> parts = word.HeaderFooterParts().Select(h => (h.kind, h.path)).Distinct();
+        IEnumerable<(string kind, string path)> parts = word.HeaderFooterParts().Select(h => (h.Kind, h.Part)).Distinct();
         foreach ((string kind, string path) part in parts)
         {
             XElement? root = word.Package.TryReadXml(part.path)?.Root;

@@ -117,7 +117,7 @@ public sealed class PageOrientationCheck : WordCheck<PageOrientationParameters>
                 expected: $"trang {target} {want}",
                 actual: $"trang {target} {(landscape ? "dọc" : "ngang")}");
 
-        if (parameters.Others == WordOtherPages.Keep)
+        if (parameters.Others == OtherPages.Opposite)
         {
             // With other pages kept, any further page that shares the required orientation fails
             // the check, so only the target page may differ.

@@ -1,4 +1,3 @@
-using Privaria.Grader.Core.Util;
 
 namespace Privaria.Grader.Core.Checks.Word;
 

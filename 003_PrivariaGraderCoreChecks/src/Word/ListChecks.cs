@@ -1,6 +1,5 @@
 namespace Privaria.Grader.Core.Checks.Word;
 
-using Privaria.Grader.Core.Core;
 using Privaria.Exam.Package;
 
 /// <summary>
@@ -86,6 +85,9 @@ public sealed partial record PageOrientationParameters : ILiveDependentParameter
     /// What is required of the other sections.
     /// </summary>
     public OtherPages Others { get; init; }
+
+    /// <inheritdoc/>
+    public bool RequiresLive => Page is not null;
 }
 
 /// <summary>

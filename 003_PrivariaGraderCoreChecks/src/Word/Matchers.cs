@@ -1,4 +1,3 @@
-using Privaria.Grader.Core.Results;
 using Privaria.Exam.Package;
 
 namespace Privaria.Grader.Core.Checks.Word;

@@ -9,7 +9,7 @@ namespace Privaria.Grader.Core.Checks.Word;
 /// Passes when at least one table-of-contents field came from the Automatic Table gallery and meets
 /// every optional constraint: placement after a paragraph, page, and heading text.
 /// </summary>
-[Check(ExamApp.WORD, "toc_inserted")]
+[Check(ExamApp.Word, "toc_inserted")]
 public sealed class TocInsertedCheck : WordCheck<TocInsertedParameters>
 {
     internal override CheckResult Grade(WordCheckContext context, TocInsertedParameters parameters)
@@ -54,7 +54,7 @@ public sealed class TocInsertedCheck : WordCheck<TocInsertedParameters>
     }
 }
 
-[Check(ExamApp.WORD, "toc_levels")]
+[Check(ExamApp.Word, "toc_levels")]
 public sealed class TocLevelsCheck : WordCheck<TocLevelsParameters>
 {
     internal override CheckResult Grade(WordCheckContext context, TocLevelsParameters parameters)

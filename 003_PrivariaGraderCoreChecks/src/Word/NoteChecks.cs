@@ -39,7 +39,7 @@ internal static class WordNotes
     public static string Name(NoteKind kind) => kind == NoteKind.Footnote ? "footnote" : "endnote";
 }
 
-[Check(ExamApp.WORD, "note_inserted")]
+[Check(ExamApp.Word, "note_inserted")]
 public sealed class NoteInsertedCheck : WordCheck<NoteInsertedParameters>
 {
     internal override CheckResult Grade(WordCheckContext context, NoteInsertedParameters parameters)
@@ -76,7 +76,7 @@ public sealed class NoteInsertedCheck : WordCheck<NoteInsertedParameters>
             .Where(e => e.Name == WordNames.W + "r").Select(WordText.Of));
 }
 
-[Check(ExamApp.WORD, "notes_converted")]
+[Check(ExamApp.Word, "notes_converted")]
 public sealed class NotesConvertedCheck : WordCheck<NotesConvertedParameters>
 {
     internal override CheckResult Grade(WordCheckContext context, NotesConvertedParameters parameters)

@@ -1,4 +1,6 @@
 using System.Linq;
+using Privaria.Exam.Package;
+using Privaria.Grader.Core.Engine;
 
 namespace Privaria.Grader.Core.Checks.Word;
 

@@ -1,3 +1,6 @@
+using Privaria.Exam.Package;
+using Privaria.Grader.Core.Engine;
+
 namespace Privaria.Grader.Core.Checks.Word;
 
 [Check(ExamApp.Word, "paragraph_style_is")]

@@ -2,7 +2,6 @@ using System.Xml.Linq;
 using Privaria.Exam.Package;
 using Privaria.Grader.Core.Calibration;
 using Privaria.Grader.Core.Engine;
-using Privaria.Grader.Core.Manifest;
 
 namespace Privaria.Grader.Core.Checks.Word;
 

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
+using Privaria.Exam.Package;
+using Privaria.Grader.Core.Engine;
 
 namespace Privaria.Grader.Core.Checks.Word;
 
@@ -40,7 +42,7 @@ public sealed class RunStyleAppliedCheck : WordCheck<RunStyleAppliedParameters>
             }
             else
             {
-                IReadOnlyList<TextMatch> hits = new WordTextSearch(paragraphs, insensitive: true).FindAll(parameters.Text);
+                IReadOnlyList<TextMatch> hits = new WordTextSearch(paragraphs, ignoreCase: true).FindAll(parameters.Text);
                 if (hits.Count == 0) throw new WordTargetNotFoundException($"Không tìm thấy đoạn chữ \"{SectionBreakAtCheck.Short(parameters.Text)}\".");
                 scopes.AddRange(hits.Select(m => ((IReadOnlyList<XElement>)m.Runs, m.Paragraphs[0])));
             }

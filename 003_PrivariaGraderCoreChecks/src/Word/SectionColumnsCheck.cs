@@ -1,8 +1,6 @@
 using Privaria.Exam.Package;
 using Privaria.Grader.Core.Engine;
-using Privaria.Grader.Core.Locators;
 using Privaria.Grader.Core.Matching;
-using Privaria.Grader.Core.Parameters.Word;
 
 namespace Privaria.Grader.Core.Checks.Word;
 

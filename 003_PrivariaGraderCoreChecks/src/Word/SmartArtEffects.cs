@@ -1,6 +1,7 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
+using System.Xml.Linq;
 using Privaria.Exam.Package;
 using Privaria.Grader.Core.Calibration;
 
@@ -105,5 +106,45 @@ public sealed class SmartArtColorsExtractor : ICalibrationExtractor
 
         // Unknown suffixes fall back to the raw suffix in Extract.
         return null;
+    }
+}
+
+/// <summary>A SmartArt effect preset: its name and the flattened effect markup every node shares.</summary>
+internal sealed record SmartArtEffectFingerprint(string Name, IReadOnlyDictionary<string, string> Effects);
+
+/// <summary>A SmartArt colour scheme: its English name, its definition uri and the name the sample's Office showed.</summary>
+internal sealed record SmartArtColorsFingerprint(string Name, string Uri, string? LocalizedName);
+
+/// <summary>Flattens the effect markup of a SmartArt node's shape properties.</summary>
+internal static class SmartArtEffects
+{
+    /// <summary>The spPr children that hold effects.</summary>
+    private static readonly string[] Containers = ["effectLst", "scene3d", "sp3d"];
+
+    /// <summary>
+    /// Every attribute below a:effectLst, a:scene3d and a:sp3d becomes one entry keyed by the
+    /// element path under the container and the attribute name, e.g. "bevelT.prst" or
+    /// "outerShdw.srgbClr.val". The first spPr that sets a key wins, so the node's own spPr goes
+    /// before those of its presentations.
+    /// </summary>
+    public static SortedDictionary<string, string> Read(IReadOnlyList<XElement> spPrs)
+    {
+        SortedDictionary<string, string> effects = new(StringComparer.Ordinal);
+        foreach (XElement spPr in spPrs)
+        {
+            foreach (XElement container in spPr.Elements().Where(e => e.Name.Namespace == WordNames.A && Containers.Contains(e.Name.LocalName)))
+            {
+                foreach (XElement element in container.Descendants())
+                {
+                    string path = string.Join(".", element.AncestorsAndSelf().TakeWhile(e => e != container).Reverse().Select(e => e.Name.LocalName));
+                    foreach (XAttribute attribute in element.Attributes().Where(a => !a.IsNamespaceDeclaration))
+                    {
+                        effects.TryAdd(path + "." + attribute.Name.LocalName, attribute.Value);
+                    }
+                }
+            }
+        }
+
+        return effects;
     }
 }

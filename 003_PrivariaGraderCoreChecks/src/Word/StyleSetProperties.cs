@@ -1,9 +1,7 @@
 using System.Xml.Linq;
 using Privaria.Exam.Package;
 using Privaria.Grader.Core.Engine;
-using Privaria.Grader.Core.Locators;
 using Privaria.Grader.Core.Matching;
-using Privaria.Grader.Core.Parameters.Word;
 
 namespace Privaria.Grader.Core.Checks.Word;
 

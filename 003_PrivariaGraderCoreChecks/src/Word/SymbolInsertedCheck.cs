@@ -161,7 +161,7 @@ public sealed class HyperlinkInsertedCheck : WordCheck<HyperlinkInsertedParamete
                 var after = string.Concat(hyperlink.ElementsAfterSelf().Select(WordText.Of)).Trim();
                 if (!TextMatcher.UrlMatches(parameters.Url, target))
                     continue;
-                if (parameters.Position == HyperlinkPosition.Inserted || after.Length == 0)
+                if (parameters.Position == LinkPosition.Anywhere || after.Length == 0)
                     return CheckResult.Pass("Đã chèn liên kết đúng.", parameters.Url, target);
             }
         }
@@ -171,7 +171,7 @@ public sealed class HyperlinkInsertedCheck : WordCheck<HyperlinkInsertedParamete
             found.Add(field.Argument);
             if (!TextMatcher.UrlMatches(parameters.Url, field.Argument))
                 continue;
-            if (parameters.Position == HyperlinkPosition.Inserted || field.TextAfter.Length == 0)
+            if (parameters.Position == LinkPosition.Anywhere || field.TextAfter.Length == 0)
                 return CheckResult.Pass("Đã chèn liên kết đúng.", parameters.Url, field.Argument);
         }
         return CheckResult.Fail(found.Count == 0 ? "Chưa có liên kết ở vị trí yêu cầu." : "Liên kết chưa đúng địa chỉ hoặc vị trí.",

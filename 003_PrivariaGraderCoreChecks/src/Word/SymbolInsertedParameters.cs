@@ -3,19 +3,6 @@ using System.Collections.Generic;
 namespace Privaria.Grader.Core.Checks.Word;
 
 /// <summary>
-/// Where the symbol character should appear.
-/// </summary>
-public enum SymbolPosition
-{
-    /// <summary>Anywhere inside the paragraph.</summary>
-    InParagraph = 0,
-    /// <summary>Immediately before the anchor text.</summary>
-    Before = 3,
-    /// <summary>Immediately after the anchor text.</summary>
-    After = 4
-}
-
-/// <summary>
 /// Parameters of the SymbolInserted subblock: a character (by code) with a set font
 /// must figure in the paragraph.
 /// </summary>
@@ -30,7 +17,7 @@ public sealed record SymbolInsertedParameters : IValidatableParameters
     public required ParagraphLocator Paragraph { get; init; }
 
     /// <summary>
-    /// Where the symbol should be relative to the anchor text. InParagraph just means
+    /// Where the symbol should be relative to the anchor text. Anywhere just means
     /// it's somewhere in the paragraph; Before/After also require the Anchor text.
     /// </summary>
     public SymbolPosition Position { get; init; }
@@ -45,9 +32,9 @@ public sealed record SymbolInsertedParameters : IValidatableParameters
         if (SymbolCodes.Parse(Code) == null)
             yield return $"code '{Code}' is not a decimal number or U+XXXX/0xXXXX";
 
-        // Unset Position is InParagraph (0), so Anchor must then stay null.
+        // Unset Position is Anywhere (0), so Anchor must then stay null.
         bool relational = Position is SymbolPosition.Before or SymbolPosition.After;
-        // Fails either way: Before/After without an anchor, or an anchor with InParagraph. An
+        // Fails either way: Before/After without an anchor, or an anchor with Anywhere. An
         // empty string counts as an anchor.
         if (relational != (Anchor != null))
             yield return "anchor is needed with position before/after and only then";

@@ -14,6 +14,14 @@ public sealed record TableColumnWidthParameters : IValidatableParameters
         WordLengths.Validate(Width, "width").Concat(WordLengths.Validate(Tolerance, "tolerance"));
 }
 
+public sealed record TableCellSpacingParameters : IValidatableParameters
+{
+    public TableLocator?         Table { get; init; }
+    public required string       Spacing { get; init; }
+
+    public IEnumerable<string> Validate() => WordLengths.Validate(Spacing, "spacing");
+}
+
 public sealed record TableCellsMergedParameters
 {
     public TableLocator          Table { get; init; }

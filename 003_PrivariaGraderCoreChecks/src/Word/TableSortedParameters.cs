@@ -16,11 +16,12 @@ public sealed record TableSortedParameters : IValidatableParameters
 
     /// <summary>
     /// An empty key list gives a single error; otherwise each key setting both or neither of column
-    /// and columnIndex adds one message.
+    /// and columnIndex, or a columnIndex below 1, adds one message.
     /// </summary>
     public IEnumerable<string> Validate() =>
         Keys.Count == 0
             ? ["keys must not be empty"]
             : Keys.Where(k => (k.Column is null) == (k.ColumnIndex is null))
-                  .Select(_ => "each key needs column or columnIndex");
+                  .Select(_ => "each key needs column or columnIndex")
+                  .Concat(Keys.Where(k => k.ColumnIndex is < 1).Select(_ => "columnIndex is 1-based"));
 }

@@ -10,15 +10,9 @@ public sealed class TextboxTextEqualsCheck : WordCheck<TextboxTextEqualsParamete
 {
     internal override CheckResult Grade(WordCheckContext context, TextboxTextEqualsParameters parameters)
     {
-        // A textbox target is located as a shape, because the text box is found through its
-        // containing shape drawing.
-        var locator = parameters.Target.Kind == DrawingTarget.Textbox
-            ? parameters.Target with { Kind = DrawingTarget.Shape }
-            : parameters.Target;
-
         // Text is normalised once so the same value is used for matching, the message and the
         // reported actual.
-        var actual = TextMatcher.Normalize(WordLocate.Drawing(context.Document, locator).TextboxText);
+        var actual = TextMatcher.Normalize(WordLocate.Drawing(context.Document, parameters.Target).TextboxText);
         return CheckResult.From(
             TextMatcher.Matches(parameters.Text, actual, parameters),
             "Hộp văn bản có nội dung đúng.",

@@ -83,7 +83,7 @@ internal sealed class WordDocumentView
 
 
     /// <summary>Cac phan tieu de/chan trang duoc tham chieu tu sectPr cua moi section.</summary>
-    public IReadOnlyList<(string Type, string HeaderType, string Part, int SectionIndex)> HeaderFooterParts()
+    public IReadOnlyList<(string Kind, string Type, string Part, int SectionIndex)> HeaderFooterParts()
     {
         var parts = new List<(string, string, string, int)>();
         for (var i = 0; i < Sections.Count; i++)

@@ -67,7 +67,7 @@ internal static class WordLocate
     public static IReadOnlyList<WordParagraph> SectionParagraphs(
         WordDocumentView view,
         string heading,
-        string? until)
+        string? until = null)
     {
         var start = FindHeading(view, heading)
             ?? throw new WordTargetNotFoundException(
@@ -111,7 +111,7 @@ internal static class WordLocate
     public static IReadOnlyList<WordParagraph> Paragraphs(
         WordDocumentView view,
         ParagraphLocator locator,
-        Func<WordParagraph, int>? pageOf)
+        Func<WordParagraph, int>? pageOf = null)
     {
         var scope = locator.Section is not null
             ? (IEnumerable<WordParagraph>)SectionParagraphs(
@@ -143,8 +143,9 @@ internal static class WordLocate
         {
             if (pageOf is null)
             {
-                throw new InvalidOperationException(
-                    "a page locator needs the live snapshot");
+                // Only toc_inserted asks for the live snapshot that page numbers come from.
+                throw new CheckParameterException(
+                    "page is read only by toc_inserted (it needs the live snapshot)");
             }
 
             // Page -1 means the last page, taken as the highest page of any paragraph in the
@@ -220,7 +221,7 @@ internal static class WordLocate
     public static WordParagraph Paragraph(
         WordDocumentView view,
         ParagraphLocator locator,
-        Func<WordParagraph, int>? pageOf) => Paragraphs(view, locator, pageOf)[0];
+        Func<WordParagraph, int>? pageOf = null) => Paragraphs(view, locator, pageOf)[0];
 
     public static WordTable Table(WordDocumentView view, TableLocator? locator)
     {
