@@ -1,5 +1,6 @@
 using System.Xml.Linq;
 
+using Privaria.Exam.Package;
 using Privaria.Grader.Core.Engine;
 using Privaria.Grader.Core.Opc;
 

@@ -132,7 +132,7 @@ public sealed class ExamGrader
             throw new CheckParameterException($"'{FileKey}' must be a file name");
         // Names come from the start files when present, otherwise the work files; since both lists
         // line up by position, the index serves either list.
-        List<string> names = input.StartFiles.Count > 0 ? input.StartFiles : input.WorkFiles;
+        IReadOnlyList<string> names = input.StartFiles.Count > 0 ? input.StartFiles : input.WorkFiles;
         List<string> candidates = names.Select(FileName).ToList();
         // Only base names are compared, case-insensitively, so two project files with the same
         // base name in different folders always resolve to the first.

@@ -164,7 +164,7 @@ public sealed class OpcPackageReader : IDisposable
 
     /// <summary>OPC target part names of all internal relationships of the given type.</summary>
     public IEnumerable<string> RelatedParts(string sourcePartName, string relationshipType) =>
-        Relationships(sourcePartName).Where(r => r.Type == relationshipType && !r.IsExternal).Select(r => r.TargetPart);
+        Relationships(sourcePartName).Where(r => r.Type == relationshipType && !r.IsExternal).Select(r => r.TargetPart!);
 
     public void Dispose() => archive.Dispose();
 
