@@ -440,6 +440,7 @@ public sealed class ExamSession : IDisposable
             // Cleanup runs after all grading because grading of opened projects writes into the
             // prepared work directories.
             _workspace.CleanUp();
+            KeepInputsForReview();
         }).ConfigureAwait(false);
 
         Timer.Stop();
@@ -458,6 +459,30 @@ public sealed class ExamSession : IDisposable
                 return new TaskOutcome(pi + 1, p, ti + 1, t, _results[task], MarksOf(task));
             })).ToList());
         return Outcome;
+    }
+
+    /// <summary>
+    /// The kept grading copies of the opened projects still point their output and resources at
+    /// the work folders the cleanup has just removed; a review refresh uses the session's own
+    /// output folder and the package's resource files instead.
+    /// </summary>
+    private void KeepInputsForReview()
+    {
+        foreach (var project in Package.Projects)
+        {
+            if (_unopened.Contains(project.ProjectId) ||
+                !_lastInputs.TryGetValue(project.ProjectId, out var input))
+            {
+                continue;
+            }
+            var output = Path.Combine(Options.SessionDir, "review-output", project.ProjectId);
+            Directory.CreateDirectory(output);
+            _lastInputs[project.ProjectId] = input with
+            {
+                OutputDir = output,
+                Resources = project.Resources.Select(r => PackageLayout.FullPath(PackageDir, r.Path)).ToList(),
+            };
+        }
     }
 
     private void OpenProject(int index)
@@ -549,11 +574,13 @@ public sealed class ExamSession : IDisposable
         // write into them; output goes to a separate session directory instead.
         var files = project.StartFilesFor(Options.Language)
             .Select(f => PackageLayout.FullPath(PackageDir, f)).ToList();
+        var output = Path.Combine(Options.SessionDir, "unopened-output");
+        Directory.CreateDirectory(output);
         var input = new GradingInput
         {
             WorkFiles = files,
             StartFiles = files,
-            OutputDir = Path.Combine(Options.SessionDir, "unopened-output"),
+            OutputDir = output,
             Resources = project.Resources.Select(r => PackageLayout.FullPath(PackageDir, r.Path)).ToList(),
         };
         _lastInputs[project.ProjectId] = input;

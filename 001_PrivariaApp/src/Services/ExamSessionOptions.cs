@@ -17,7 +17,13 @@ public sealed record ExamSessionOptions
 	public required string SessionDir { get; init; }
 
 	/// <summary>
-	/// This is the only optional setting; a new LayoutOptions is used when none is given.
+	/// The signed-in user the attempt belongs to, taken at the start, so the result is queued for
+	/// them even when the sign-in has ended by the time the attempt is finished.
+	/// </summary>
+	public string? UserId { get; init; }
+
+	/// <summary>
+	/// Optional; a new LayoutOptions is used when none is given.
 	/// </summary>
 	public LayoutOptions Layout { get; init; } = new();
 }

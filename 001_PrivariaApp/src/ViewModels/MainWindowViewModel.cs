@@ -95,6 +95,53 @@ public sealed partial class MainWindowViewModel : ViewModelBase
 
     public void ShowSetup(ExamSummary exam) => CurrentPage = new ExamSetupViewModel(this, exam);
 
+    /// <summary>The loading page for the chosen exam; it hands the started attempt back through
+    /// <see cref="OnExamStarted"/>.</summary>
+    public void StartLoading(ExamSummary exam, AttemptMode mode, string language)
+    {
+        _loadingCancel = new CancellationTokenSource();
+        CurrentPage = new LoadingViewModel(this, _windows, exam, mode, language, _loadingCancel.Token);
+    }
+
+    /// <summary>The loading page's Back: stops the loading and returns to the list.</summary>
+    public void LeaveLoading()
+    {
+        _loadingCancel?.Cancel();
+        _loadingCancel = null;
+        ShowExamList();
+    }
+
+    /// <summary>The attempt is open in the task panel; from here on it is this window's to end.</summary>
+    public void OnExamStarted(ExamSession session)
+    {
+        _loadingCancel = null;
+        _session = session;
+    }
+
+    /// <summary>
+    /// The attempt ended (finished or timed out): the panel closes, the result is shown and sent.
+    /// The session stays for the result's regrade and the review until the candidate leaves.
+    /// </summary>
+    public void OnExamFinished(ExamSession session, ExamSummary exam, ExamOutcome outcome)
+    {
+        _windows.CloseTaskPanel();
+        var result = new ResultViewModel(this, session, exam, outcome);
+        CurrentPage = result;
+        _ = result.SendAsync();
+    }
+
+    public void ShowResult(ResultViewModel result) => CurrentPage = result;
+
+    public void ShowReview(ResultViewModel result) => CurrentPage = new ReviewViewModel(this, result);
+
+    /// <summary>Back to a refreshed list: the session closes and removes its folder.</summary>
+    public void LeaveAttempt()
+    {
+        _session?.Dispose();
+        _session = null;
+        ShowExamList();
+    }
+
     /// <summary>
     /// A refused refresh token ends the sign-in. During an attempt nothing is interrupted: the
     /// next call after it (the list refresh on the way back) raises this again.

@@ -86,21 +86,25 @@ public sealed partial class ResultViewModel : ViewModelBase
     /// <summary>Enqueue the attempt and flush the queue; the outcome is shown as the send status.</summary>
     public async Task SendAsync()
     {
-        var user = _shell.Services.Api.User;
+        // The user the attempt was started by: the sign-in may have expired during a long exam.
+        var userId = _session.Options.UserId ?? _shell.Services.Api.User?.Id;
         // Built before the try so the catch can log the attempt id.
         var submission = Outcome.ToSubmission(_session.Options.AttemptId, _session.Options.Version);
         try
         {
-            // Throwing here sends a signed-out user to the catch below, so nothing is enqueued yet
-            // the status reads Queued.
-            if (user is null)
+            if (userId is null)
                 throw new Api.ApiException(System.Net.HttpStatusCode.Unauthorized,
                     "unauthorized", "not signed in");
-            _shell.Services.Queue.Enqueue(user.Id, submission);
+            _shell.Services.Queue.Enqueue(userId, submission);
+            // Signed out meanwhile: the result stays queued until this user's next exam-list
+            // refresh sends it.
+            if (_shell.Services.Api.User?.Id != userId)
+                throw new Api.ApiException(System.Net.HttpStatusCode.Unauthorized,
+                    "unauthorized", "not signed in");
             var api = _shell.Services.Api;
             var drained = await _shell.Services.Queue.FlushAsync(
-                user.Id, (s, ct) => api.SubmitAttemptAsync(s, ct));
-            var stillQueued = _shell.Services.Queue.Pending(user.Id)
+                userId, (s, ct) => api.SubmitAttemptAsync(s, ct));
+            var stillQueued = _shell.Services.Queue.Pending(userId)
                 .Any(p => p.Submission.AttemptId == submission.AttemptId);
             // The drained counts cover every pending attempt of this user, not just this one. If
             // this attempt is still queued, that decides. Otherwise Rejected appears only when
