@@ -70,10 +70,10 @@ public sealed class ExcelSession : OfficeSession
 
     /// <summary>
     /// Grading reads the saved .xlsx, so asking for live state is an error rather than an empty
-    /// snapshot.
+    /// snapshot; an OfficeException, so callers that capture live state log it and grade without.
     /// </summary>
     protected override LiveSnapshot CollectLive(object document) =>
 
-        throw new NotSupportedException(
+        throw new OfficeException(
             "Excel checks read the saved workbook; there is no live state to capture");
 }

@@ -19,6 +19,13 @@ public sealed class OfficeNotInstalledException : OfficeException
 /// </summary>
 public sealed class OfficeBusyException : OfficeException
 {
+    public OfficeBusyException(ExamApp app, int openDocuments, string? message = null)
+        : base(message ?? $"{app} is already running with {openDocuments} open document(s)")
+    {
+        App = app;
+        OpenDocuments = openDocuments;
+    }
+
     public ExamApp App { get; }
 
     /// <summary>
@@ -29,5 +36,9 @@ public sealed class OfficeBusyException : OfficeException
 
 public sealed class OfficeTimeoutException : OfficeException
 {
+    public OfficeTimeoutException(string operation, TimeSpan timeout)
+        : base($"'{operation}' did not finish within {timeout.TotalSeconds:0} s") =>
+        Operation = operation;
+
     public string Operation { get; } = "";
 }

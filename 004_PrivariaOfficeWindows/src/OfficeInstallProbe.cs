@@ -37,7 +37,7 @@ public static class OfficeInstallProbe
         // Without CurVer the app counts as viable only if the ProgID itself registers a CLSID;
         // version and executable stay null.
         if (curVer is null)
-            return new OfficeInstallation(app, progId, Viable: ReadDefault($@"{progId}\CLSID") is not null,
+            return new OfficeInstallation(app, progId, Installed: ReadDefault($@"{progId}\CLSID") is not null,
                 null, null, null, null);
 
         var major = ParseMajorVersion(curVer);
@@ -50,7 +50,7 @@ public static class OfficeInstallProbe
         // exists.
         if (exe is not null && File.Exists(exe))
             fileVersion = FileVersionInfo.GetVersionInfo(exe).FileVersion;
-        return new OfficeInstallation(app, progId, Viable: true, curVer, major, exe, fileVersion);
+        return new OfficeInstallation(app, progId, Installed: true, curVer, major, exe, fileVersion);
     }
 
     // "Excel.Application.16" -> 16

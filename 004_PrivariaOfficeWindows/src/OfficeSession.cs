@@ -7,8 +7,8 @@ using Privaria.Office.Windows.Win32;
 
 namespace Privaria.Office.Windows;
 
-// One Office application the harness drives: WORD.EXE or EXCEL.EXE. Everything in
-// here is shared; a subclass supplies only what differs between the two: how a
+// One Office application the harness drives: WINWORD.EXE, EXCEL.EXE or POWERPNT.EXE.
+// Everything in here is shared; a subclass supplies only what differs between them: how a
 // document is opened, saved and closed, how the application quits, how its live
 // state is captured, and how a stray startup window is found.
 //
@@ -61,7 +61,7 @@ public abstract partial class OfficeSession : IOfficeSession, IDisposable
 
     // Worker-affine. The application starts with no document at all, and Document
     // is released as soon as it is gone.
-    protected object? Application { get; private set; }
+    protected dynamic? Application { get; private set; }
 
     protected object? Document { get; private set; }
 
@@ -690,6 +690,11 @@ public abstract partial class OfficeSession : IOfficeSession, IDisposable
 
     private bool ProcessIsAlive()
     {
+        // Pid 0 means the owner was never pinned down (GetProcessById(0) is the idle process);
+        // the COM calls that follow find out whether the application still answers.
+        if (ProcessId == 0)
+            return true;
+
         try
         {
             using var process = Process.GetProcessById(ProcessId);

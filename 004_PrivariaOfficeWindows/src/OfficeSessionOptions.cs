@@ -11,7 +11,7 @@ public sealed record OfficeSessionOptions
     /// <summary>
     /// Optional per-session log delegate. Default: no log.
     /// </summary>
-    public Action<string> Log { get; init; }
+    public Action<string>? Log { get; init; }
 
     /// <summary>
     /// Dialog handling rules for the session. Default:

@@ -27,12 +27,12 @@ public static class WindowLayout
             MidpointRounding.AwayFromZero);
         // The panel takes the leftover strip on the side it is anchored to; both rectangles share
         // the split edge, so they never overlap or leave a gap.
-        int split = options.Panel == AuxiliaryPanel.Top
+        int split = options.Panel == PanelPosition.Top
             ? workArea.Bottom - officeHeight
             : workArea.Top + officeHeight;
         PixelRect upper = workArea with { Bottom = split };
         PixelRect lower = workArea with { Top = split };
-        return options.Panel == AuxiliaryPanel.Top
+        return options.Panel == PanelPosition.Top
             ? new LayoutPlan(workArea, Office: lower, Panel: upper)
             : new LayoutPlan(workArea, Office: upper, Panel: lower);
     }
