@@ -42,8 +42,8 @@ public sealed class CellAlignmentCheck : ExcelCheck<CellAlignmentParameters>
         var expected = Describe(parameters.Horizontal, parameters.Vertical, parameters.Indent, parameters.Wrap);
         return CheckResult.From(
             failing.Count == 0,
-            message: $"Căn lề các ô {parameters.Range} đúng yêu cầu.",
-            failureMessage: $"Căn lề chưa đúng ở {ExcelLocate.Cells(failing.Select(w => w.Cell).ToList())}.",
+            $"Căn lề các ô {parameters.Range} đúng yêu cầu.",
+            $"Căn lề chưa đúng ở {ExcelLocate.Cells(failing.Select(w => w.Cell).ToList())}.",
             expected: expected,
             actual: failing.Count == 0 ? expected : failing[0].Description);
     }

@@ -35,8 +35,8 @@ public sealed class CellStyleIsCheck : ExcelCheck<CellStyleIsParameters>
 
         return CheckResult.From(
             failing.Count == 0,
-            message: $"Các ô {parameters.Range} dùng kiểu {parameters.Style}.",
-            failureMessage: $"Ô {ExcelLocate.Cells(failing.Select(w => w.Cell).ToList())} chưa dùng kiểu {parameters.Style}.",
+            $"Các ô {parameters.Range} dùng kiểu {parameters.Style}.",
+            $"Ô {ExcelLocate.Cells(failing.Select(w => w.Cell).ToList())} chưa dùng kiểu {parameters.Style}.",
             expected: parameters.Style,
             actual: failing.Count == 0 ? parameters.Style : failing[0].ActualName);
     }

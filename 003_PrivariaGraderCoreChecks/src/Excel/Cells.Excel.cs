@@ -63,7 +63,7 @@ public sealed record SparklineGroupParameters : SheetRangeParameters
   // one column. Unparsed targets skip this check.
   if (!QualifiedRef.TryParse(Source, out var source))
    yield return $"source '{Source}' is not a range";
-  else if (RangeRef.TryParse(Range, out var target, absolute: false)
+  else if (RangeRef.TryParse(Range, out var target)
    && (target.Columns != 1 || source.Range.Rows != target.Rows)
    && (target.Rows != 1 || source.Range.Columns != target.Columns))
    yield return "source must have one row per cell of a vertical range, or one column "

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using Privaria.Grader.Core.Matching;
-using Privaria.Grader.Core.Oracles.OpenXml;
 
 namespace Privaria.Grader.Core.Checks.Excel;
 

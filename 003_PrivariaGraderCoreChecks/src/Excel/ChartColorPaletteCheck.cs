@@ -12,9 +12,9 @@ public sealed class ChartColorPaletteCheck : ExcelCheck<ChartColorPaletteParamet
     protected override CheckResult Grade(ExcelWorkbook workbook, CheckContext context, ChartColorPaletteParameters parameters)
     {
         var chart = ExcelLocate.Chart(workbook, parameters);
-        // Palette names are looked up in lower case, so the casing given in the parameters does
-        // not matter.
-        var preset = ChartPresets.Colors.Get<ColorPaletteFingerprint>(parameters.Palette.ToLowerInvariant());
+        // Palette names are looked up in lower case without hyphens, as the extractor stores them,
+        // so "Colorful-1" and "colorful1" name the same palette.
+        var preset = ChartPresets.Colors.Get<ColorPaletteFingerprint>(ChartColorPaletteParameters.Key(parameters.Palette));
         var actual = chart.ColorStyleId;
         // A chart with no colour style id reads as null and fails whenever the preset gives an id,
         // and it is reported as the default.

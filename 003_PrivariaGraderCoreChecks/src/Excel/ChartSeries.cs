@@ -1,6 +1,5 @@
 using System.Xml.Linq;
 using Privaria.Grader.Core.Matching;
-using Privaria.Grader.Core.Oracles.OpenXml;
 
 namespace Privaria.Grader.Core.Checks.Excel;
 

@@ -70,8 +70,9 @@ public sealed class ChartExistsCheck : ExcelCheck<ChartExistsParameters>
             // A chart counts as placed when its top-left anchor cell starts at or past the anchor
             // region's last column (Right) or last row (otherwise); touching the region's edge is
             // accepted, so with an anchor of A1:D10 a chart starting in column D passes for Right.
+            // From is 0-based and the anchor 1-based, hence the + 1.
             var placed = withData.Where(c => c.From is { } f
-                && (placement == ChartPlacement.Right ? f.Column >= anchor.End.Column : f.Row >= anchor.End.Row)).ToList();
+                && (placement == ChartPlacement.Right ? f.Column + 1 >= anchor.End.Column : f.Row + 1 >= anchor.End.Row)).ToList();
             if (placed.Count == 0)
             {
                 string where = placement == ChartPlacement.Right ? "bên phải" : "bên dưới";

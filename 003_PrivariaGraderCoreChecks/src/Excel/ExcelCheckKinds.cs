@@ -1,4 +1,5 @@
 using System.Text.Json.Nodes;
+using Privaria.Exam.Package;
 using Privaria.Grader.Core.Engine;
 using Privaria.Grader.Core.Matching;
 

@@ -1,5 +1,4 @@
 using System.Xml.Linq;
-using Privaria.Grader.Core.Files;
 using Privaria.Grader.Core.Opc;
 
 namespace Privaria.Grader.Core.Checks.Excel;

@@ -2,7 +2,6 @@ using System.Xml.Linq;
 using Privaria.Exam.Package;
 using Privaria.Grader.Core.Engine;
 using Privaria.Grader.Core.Matching;
-using Privaria.Grader.Core.Xml;
 
 namespace Privaria.Grader.Core.Checks.Excel;
 
@@ -43,8 +42,8 @@ public sealed class FormatMatchesCellCheck : ExcelCheck<FormatMatchesCellParamet
 
         return CheckResult.From(
             mismatched.Count == 0,
-            message: $"Định dạng {parameters.Range} giống {parameters.SourceRange} trên '{source.Name}'.",
-            failureMessage: $"Định dạng ô {ExcelLocate.Cells(mismatched.Select(w => w.Cell).ToList())} chưa giống ô nguồn ({AspectName(mismatched.FirstOrDefault().Aspect)}).",
+            $"Định dạng {parameters.Range} giống {parameters.SourceRange} trên '{source.Name}'.",
+            $"Định dạng ô {ExcelLocate.Cells(mismatched.Select(w => w.Cell).ToList())} chưa giống ô nguồn ({AspectName(mismatched.FirstOrDefault().Aspect)}).",
             expected: "giống ô nguồn",
             actual: mismatched.Count == 0 ? "giống ô nguồn" : "khác " + AspectName(mismatched[0].Aspect));
     }

@@ -28,11 +28,11 @@ public sealed record FormatMatchesCellParameters : SheetRangeParameters
             yield return error;
         }
 
-        if (!RangeRef.TryParse(SourceRange, out var source, requireMaxCell: false))
+        if (!RangeRef.TryParse(SourceRange, out var source))
         {
             yield return $"sourceRange '{SourceRange}' is not an A1 range";
         }
-        else if (RangeRef.TryParse(Range, out var target, requireMaxCell: false)
+        else if (RangeRef.TryParse(Range, out var target)
             && (source.Rows != target.Rows || source.Columns != target.Columns))
         {
             yield return "range and sourceRange must have the same shape";

@@ -2,7 +2,7 @@ namespace Privaria.Grader.Core.Checks.Excel;
 
 public sealed record FormulaToken(FormulaTokenKind Kind, string Text)
 {
-    public string Sheet { get; init; }
+    public string? Sheet { get; init; }
 
     public string Prefix { get; init; } = "";
 

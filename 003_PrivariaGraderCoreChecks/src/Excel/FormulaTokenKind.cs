@@ -12,7 +12,7 @@ public enum FormulaTokenKind
 	Number,
 	Text,
 	Bool,
-	Error,
+	ErrorLiteral,
 	Reference,
 	StructuredReference,
 	Function,
@@ -22,4 +22,5 @@ public enum FormulaTokenKind
 	CloseParen,
 	Comma,
 	Whitespace,
+	Unknown,
 }

@@ -11,5 +11,5 @@ public interface IFormulaSource
 	/// <summary>
 	/// Resolve a defined name to the range it denotes.
 	/// </summary>
-	bool TryResolveName(string name, string sheet, out QualifiedRef reference);
+	bool TryResolveName(string name, string? sheet, out QualifiedRef? reference);
 }

@@ -32,8 +32,8 @@ public sealed class NumberFormatDecimalsCheck : ExcelCheck<NumberFormatDecimalsP
         // An empty range passes, since nothing is added to the failing list.
         return CheckResult.From(
             failing.Count == 0,
-            message: $"Các ô {parameters.Range} hiển thị {parameters.Decimals} chữ số thập phân.",
-            failureMessage: $"Ô {ExcelLocate.Cells(failing.Select(w => w.Cell).ToList())} chưa hiển thị {parameters.Decimals} chữ số thập phân (định dạng \"{failing.FirstOrDefault().Format}\").",
+            $"Các ô {parameters.Range} hiển thị {parameters.Decimals} chữ số thập phân.",
+            $"Ô {ExcelLocate.Cells(failing.Select(w => w.Cell).ToList())} chưa hiển thị {parameters.Decimals} chữ số thập phân (định dạng \"{failing.FirstOrDefault().Format}\").",
             expected: $"{parameters.Decimals} chữ số thập phân",
             actual: failing.Count == 0 ? $"{parameters.Decimals} chữ số thập phân" : failing[0].Format);
     }

@@ -1,5 +1,5 @@
 using Privaria.Grader.Core.Engine;
-using Privaria.Grader.Core.Errors;
+using Privaria.Exam.Package;
 using Privaria.Grader.Core.Matching;
 
 namespace Privaria.Grader.Core.Checks.Excel;

@@ -18,7 +18,7 @@ public record SheetRangeParameters : IValidatableParameters
 
     public virtual IEnumerable<string> Validate()
     {
-        if (!RangeRef.TryParse(Range, out var range, requireRange: false))
+        if (!RangeRef.TryParse(Range, out var range))
         {
             yield return $"range '{Range}' is not an A1 range such as D4:D7";
             yield break;

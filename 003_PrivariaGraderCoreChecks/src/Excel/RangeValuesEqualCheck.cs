@@ -2,7 +2,6 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using Privaria.Exam.Package;
 using Privaria.Grader.Core.Engine;
-using Privaria.Grader.Core.Json;
 
 namespace Privaria.Grader.Core.Checks.Excel;
 

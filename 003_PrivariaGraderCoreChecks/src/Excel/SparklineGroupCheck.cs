@@ -46,8 +46,9 @@ public sealed class SparklineGroupCheck : ExcelCheck<SparklineGroupParameters>
         {
             // The expected data shifts by one step per target cell. For a single-column range such
             // as E2:E4 and source B2:D4, cell i reads row 2+i, columns B..D. For any other shape
-            // it reads column B+i, rows 2..4.
-            var expected = range.Columns == 1
+            // it reads column B+i, rows 2..4. A single target cell reads the whole source.
+            var expected = range.IsSingleCell ? source.Range
+                : range.Columns == 1
                 ? new RangeRef(new CellRef(source.Range.Start.Row + i, source.Range.Start.Column),
                                new CellRef(source.Range.Start.Row + i, source.Range.End.Column))
                 : new RangeRef(new CellRef(source.Range.Start.Row, source.Range.Start.Column + i),

@@ -2,7 +2,6 @@ using System.Xml.Linq;
 using Privaria.Exam.Package;
 using Privaria.Grader.Core.Engine;
 using Privaria.Grader.Core.Matching;
-using Privaria.Grader.Core.Validation;
 
 namespace Privaria.Grader.Core.Checks.Excel;
 
@@ -157,7 +156,7 @@ public sealed class TableSortedCheck : ExcelCheck<TableSortedParameters>
             // the table is missing, the unchanged-rows check is skipped.
             ExcelTable? startTable = start?.Tables.FirstOrDefault(t => t.Ref.Start == table.Ref.Start);
             if (start != null && startTable != null &&
-                !TableRows.SameRows(TableRows.Read(start, startTable), rows, anyOrder: false))
+                !TableRows.SameRows(TableRows.Read(start, startTable), rows, ordered: false))
             {
                 return CheckResult.Fail("Thứ tự đúng nhưng dữ liệu các dòng đã bị thay đổi " +
                     "(cần sắp xếp cả dòng, không sửa dữ liệu).",
@@ -242,7 +241,7 @@ public sealed class TableRowRemovedCheck : ExcelCheck<TableRowRemovedParameters>
         // duplicate matching rows must all go. Order is not checked.
         var otherRows = TableRows.Read(start, startTable)
             .Where(r => !r.Any(v => TextMatcher.Matches(parameters.Value, v.Display))).ToList();
-        if (!TableRows.SameRows(otherRows, rows, anyOrder: true))
+        if (!TableRows.SameRows(otherRows, rows, ordered: false))
         {
             return CheckResult.Fail("Các dòng khác của bảng đã bị thay đổi; chỉ xóa đúng dòng yêu cầu.",
                 "chỉ xóa một dòng", "dữ liệu khác bị đổi");

@@ -1,3 +1,4 @@
+using Privaria.Exam.Package;
 using Privaria.Grader.Core.Engine;
 
 namespace Privaria.Grader.Core.Checks.Excel;

@@ -1,3 +1,4 @@
+using Privaria.Exam.Package;
 using Privaria.Grader.Core.Engine;
 using Privaria.Grader.Core.Matching;
 
@@ -15,7 +16,7 @@ public sealed class TableTotalRowCheck : ExcelCheck<TableTotalRowParameters>
         // assumed to exclude it.
         int totalRow = table.Ref.End.Row;
         RangeRef data = table.DataRange;
-        FormulaEvaluator.Source source = ExcelLocate.FormulaSource(workbook);
+        IFormulaSource source = ExcelLocate.FormulaSource(workbook);
         foreach (var expectation in parameters.Columns)
         {
             int tableColumn = ExcelLocate.TableColumn(table, expectation.Column);
