@@ -137,8 +137,8 @@ public sealed class CheckDescriptor
     public override string ToString() => $"{App.ToString().ToLowerInvariant()}:{Type}";
 
     /// <summary>
-    /// Reflection closes Bind over the parameters type known only at run time; a failure inside
-    /// Bind arrives wrapped in TargetInvocationException, not as CheckParameterException.
+    /// Reflection closes Bind over the parameters type known only at run time; DoNotWrapExceptions
+    /// lets a failure inside Bind arrive as the CheckParameterException it threw.
     /// </summary>
     private object BindParameters(JsonObject parameters)
     {
@@ -146,7 +146,7 @@ public sealed class CheckDescriptor
         return typeof(CheckParameterBinder)
             .GetMethod(nameof(CheckParameterBinder.Bind))!
             .MakeGenericMethod(ParametersType)
-            .Invoke(null, [parameters])
+            .Invoke(null, BindingFlags.DoNotWrapExceptions, null, [parameters], null)
             ?? throw new CheckParameterException("parameters are missing", null);
     }
 }
