@@ -46,3 +46,16 @@ public sealed record DownloadLink(
     long Size);
 
 public sealed record KeyRequest(int Version);
+
+/// <summary>The signed-in user; Id keys the user's queued results.</summary>
+public sealed record ApiUser(string Id, string Username, string? DisplayName);
+
+public sealed record LoginRequest(string Username, string Password);
+
+/// <summary>Body of auth/refresh and auth/logout.</summary>
+public sealed record RefreshRequest(string RefreshToken);
+
+/// <summary>The error envelope of every non-2xx answer: <c>{"error":{"code","message"}}</c>.</summary>
+public sealed record ApiErrorBody(ApiErrorDetail? Error);
+
+public sealed record ApiErrorDetail(string Code, string Message);

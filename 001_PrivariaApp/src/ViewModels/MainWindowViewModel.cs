@@ -85,11 +85,11 @@ public sealed partial class MainWindowViewModel : ViewModelBase
         {
             // The server could not be reached; the stored token stays for the next try.
             AppLog.Write($"resume failed: {caught.Code}");
-            ShowLogin(Describe(caught));
+            ShowLogin(() => Describe(caught));
         }
     }
 
-    public void ShowLogin(string? message = null) => CurrentPage = new LoginViewModel(this, message);
+    public void ShowLogin(Func<string>? message = null) => CurrentPage = new LoginViewModel(this, message);
 
     public void ShowExamList() => CurrentPage = new ExamListViewModel(this);
 
@@ -159,7 +159,7 @@ public sealed partial class MainWindowViewModel : ViewModelBase
         if (_session is not null || _loadingCancel is not null || CurrentPage is LoginViewModel)
             return;
         AppLog.Write("session expired");
-        ShowLogin(Loc.T("ErrorSessionExpired"));
+        ShowLogin(() => Loc.T("ErrorSessionExpired"));
     }
 
     /// <summary>

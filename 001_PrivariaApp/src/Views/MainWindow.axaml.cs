@@ -18,11 +18,13 @@ public partial class MainWindow : Window, IShellWindows
         InitializeComponent();
     }
 
-    /// <summary>Primary monitor's working area (excludes taskbar) in physical px,
-    /// falling back to 1920×1040 when no screen is reported.</summary>
+    /// <summary>Primary monitor's working area (excludes taskbar) in physical px (the window's or
+    /// the first screen where none is primary), falling back to 1920×1040 when no screen is reported.</summary>
     public PixelRect PrimaryWorkArea()
     {
-        var wa = Screens?.Primary?.WorkingArea ?? new Avalonia.PixelRect(0, 0, 1920, 1040);
+        // Under X11 no screen may be marked primary; the window's own screen, or the first, serves.
+        var screen = Screens?.Primary ?? Screens?.ScreenFromWindow(this) ?? Screens?.All.FirstOrDefault();
+        var wa = screen?.WorkingArea ?? new Avalonia.PixelRect(0, 0, 1920, 1040);
         // The returned PixelRect is built from the right and bottom edges, not width and height; a
         // work area at X=100 with width 1820 gives Right=1920.
         return new PixelRect(wa.X, wa.Y, wa.Right, wa.Bottom);
