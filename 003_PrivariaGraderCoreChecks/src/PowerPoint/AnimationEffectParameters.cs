@@ -1,5 +1,3 @@
-using Privaria.Grader.Core.Checks.PowerPoint.ShapeSelectors;
-using Privaria.Grader.Core.Checks.PowerPoint.SlideSelectors;
 
 namespace Privaria.Grader.Core.Checks.PowerPoint;
 

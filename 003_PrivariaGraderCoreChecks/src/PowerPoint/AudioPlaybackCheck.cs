@@ -59,10 +59,10 @@ internal sealed class AudioPlaybackCheck : PptCheck<AudioPlaybackParameters>
         if (parameters.Start is MediaStart wantedStart)
         {
             MediaStart? actual = StartOf(slide.Timing, spid);
-            // A wanted OnClick also accepts OnPreviousAction. Any other wanted start needs an
-            // exact match.
-            bool matches = wantedStart == MediaStart.OnClick
-                ? actual is MediaStart.OnClick or MediaStart.OnPreviousAction
+            // Click and InClickSequence both mean a click effect, so a wanted one accepts either.
+            // Any other wanted start needs an exact match.
+            bool matches = wantedStart is MediaStart.Click or MediaStart.InClickSequence
+                ? actual is MediaStart.Click or MediaStart.InClickSequence
                 : actual == wantedStart;
             if (!matches) differences.Add($"cách bắt đầu là {actual?.ToString() ?? "không có"}, cần {wantedStart}");
         }
@@ -82,11 +82,11 @@ internal sealed class AudioPlaybackCheck : PptCheck<AudioPlaybackParameters>
                 && cmd.Descendants(PptNs.P + "spTgt").Any(t => t.Attribute("spid")?.Value == spid)));
         if (call is null) return null;
         // Inside an interactiveSeq the trigger is a click on a shape, giving WhenClickedOn.
-        // Otherwise a clickEffect node gives OnClick, and any other nodeType gives AfterPrevious.
+        // Otherwise a clickEffect node gives InClickSequence, and any other nodeType gives Automatically.
         return call.Ancestors(PptNs.P + "seq")
             .FirstOrDefault(s => s.Element(PptNs.P + "cTn")?.Attribute("nodeType")?.Value == "interactiveSeq")
             is null
-            ? call.Attribute("nodeType")?.Value == "clickEffect" ? MediaStart.OnClick : MediaStart.AfterPrevious
+            ? call.Attribute("nodeType")?.Value == "clickEffect" ? MediaStart.InClickSequence : MediaStart.Automatically
             : MediaStart.WhenClickedOn;
     }
 }

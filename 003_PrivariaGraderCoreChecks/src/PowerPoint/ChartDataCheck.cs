@@ -15,7 +15,7 @@ internal sealed class ChartDataCheck : PptCheck<ChartDataParameters>
         var chart = Charts.Find(context, slide, parameters.Shape);
         // Series from every chart group are flattened into one list in document order, so expected
         // series are matched by position, not by name.
-        var series = Charts.Groups(chart.ChartXml).SelectMany(g => g.Elements(PptNs.C + "ser")).ToList();
+        var series = Charts.Groups(chart.Chart).SelectMany(g => g.Elements(PptNs.C + "ser")).ToList();
         var issues = new List<string>();
         if (series.Count != parameters.Series.Count)
             issues.Add($"biểu đồ có {series.Count} chuỗi dữ liệu, cần {parameters.Series.Count}");
@@ -56,7 +56,7 @@ internal sealed class ChartDataTableCheck : PptCheck<ChartDataTableParameters>
     {
         var slide = context.Slide(parameters.Slide);
         var chart = Charts.Find(context, slide, parameters.Shape);
-        var table = chart.ChartXml.Element(PptNs.C + "plotArea")?.Element(PptNs.C + "dTable");
+        var table = chart.Chart.Element(PptNs.C + "plotArea")?.Element(PptNs.C + "dTable");
         if (table is null)
             return CheckResult.Fail($"Biểu đồ trên {slide} chưa hiện bảng dữ liệu.");
         // A missing showKeys element or attribute counts as keys hidden; only "1" or "true" count

@@ -1,3 +1,4 @@
+using Privaria.Exam.Package;
 using Privaria.Grader.Core.Engine;
 using Privaria.Grader.Core.Matching;
 using Privaria.Grader.Core.Opc;

@@ -28,10 +28,10 @@ internal sealed class LayoutBulletPictureCheck : PptCheck<LayoutBulletPicturePar
             .SelectMany(s =>
             {
                 var textBody = s.Element.Element(PptNs.P + "txBody");
-                return (IEnumerable<XElement?>)new[]
+                return ((IEnumerable<XElement?>)new[]
                     {
                         textBody?.Element(PptNs.A + "lstStyle")?.Element(PptNs.A + $"lvl{level}pPr")?.Element(PptNs.A + "buBlip"),
-                    }
+                    })
                     .Concat(textBody?.Elements(PptNs.A + "p")
                         .Select(p => p.Element(PptNs.A + "pPr"))
                         .Where(pPr => (int.TryParse(pPr?.Attribute("lvl")?.Value, out var l) ? l : 0) == level - 1)

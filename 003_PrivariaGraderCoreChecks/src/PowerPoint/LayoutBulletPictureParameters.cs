@@ -1,4 +1,3 @@
-using Privaria.Exam.Package.PowerPoint;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Privaria.Grader.Core.Checks.PowerPoint;

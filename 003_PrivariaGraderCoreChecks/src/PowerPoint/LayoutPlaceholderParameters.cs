@@ -1,5 +1,4 @@
 using Privaria.Exam.Package;
-using Privaria.Exam.Package.PowerPoint;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Privaria.Grader.Core.Checks.PowerPoint;

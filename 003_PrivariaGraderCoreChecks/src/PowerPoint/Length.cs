@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Text.Json;
 using System.Text.Json.Serialization;
 using Privaria.Grader.Core.Matching;
 
@@ -26,4 +27,29 @@ public readonly record struct Length(double Emu)
     /// <inheritdoc />
     public override string ToString() =>
         $"{Units.EmuToInches(Emu).ToString("0.###", CultureInfo.InvariantCulture)}\"";
+}
+
+/// <summary>
+/// Reads a length string through <see cref="Length.Parse"/>; a bad one is a <see cref="JsonException"/>,
+/// so the binder reports it as a parameter error.
+/// </summary>
+internal sealed class LengthConverter : JsonConverter<Length>
+{
+    public override Length Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
+    {
+        if (reader.TokenType != JsonTokenType.String)
+            throw new JsonException("a length is a string such as 1.5in, 2cm or 12pt");
+        try
+        {
+            return Length.Parse(reader.GetString()!);
+        }
+        catch (FormatException exception)
+        {
+            throw new JsonException(exception.Message, exception);
+        }
+    }
+
+    /// <summary>Written in inches, in a form <see cref="Length.Parse"/> reads back.</summary>
+    public override void Write(Utf8JsonWriter writer, Length value, JsonSerializerOptions options) =>
+        writer.WriteStringValue(Units.EmuToInches(value.Emu).ToString("0.######", CultureInfo.InvariantCulture) + "in");
 }

@@ -3,7 +3,6 @@ using System.Text.Json.Nodes;
 using System.Xml.Linq;
 using Privaria.Exam.Package;
 using Privaria.Grader.Core.Checks.Common;
-using Privaria.Grader.Core.Config;
 using Privaria.Grader.Core.Engine;
 using Privaria.Grader.Core.Matching;
 

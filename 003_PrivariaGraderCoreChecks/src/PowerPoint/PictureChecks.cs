@@ -1,9 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using Privaria.Grader.Core.Matching;
-using Privaria.Grader.Core.Packages;
-using Privaria.Grader.Core.Packages.OfficeExt.Picture;
-using Privaria.Grader.Core.Results;
-using Privaria.Grader.Core.Runtime;
 
 namespace Privaria.Grader.Core.Checks.PowerPoint;
 

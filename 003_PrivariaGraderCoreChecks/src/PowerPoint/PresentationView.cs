@@ -215,7 +215,7 @@ internal sealed class PresentationView
     /// <summary>
     /// A null id gives null here, and callers pass attribute values that may be absent.
     /// </summary>
-    public OpcRelationship? Relationship(string sourcePart, string id) =>
+    public OpcRelationship? Relationship(string sourcePart, string? id) =>
 
         id is null ? null : Package.Relationships(sourcePart).FirstOrDefault(r => r.Id == id);
 
@@ -223,7 +223,7 @@ internal sealed class PresentationView
 
     /// <summary>Target part of a relationship, or <c>null</c> when absent or external.</summary>
 
-    public string? Target(string sourcePart, string id)
+    public string? Target(string sourcePart, string? id)
 
     {
 

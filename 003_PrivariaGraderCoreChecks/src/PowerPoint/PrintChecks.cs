@@ -1,5 +1,4 @@
 using Privaria.Exam.Package;
-using Privaria.Grader.Core.Context;
 using Privaria.Grader.Core.Engine;
 
 namespace Privaria.Grader.Core.Checks.PowerPoint;

@@ -59,9 +59,9 @@ internal sealed class ShapePositionCheck : PptCheck<ShapePositionParameters>
         var tolerance = ShapePosition.Tolerance(parameters.Tolerance);
         var name = parameters.Shape.Describe();
 
-        if (parameters.Mode == PositionMode.InRegion)
+        if (parameters.Mode == PositionMode.Region)
         {
-            // InRegion mode requires Region. Without it, Value throws.
+            // Region mode requires Region. Without it, Value throws.
             var region = parameters.Region!.Value;
             var inside = ShapePosition.InRegion(box, slide.Presentation.SlideBounds, region);
             return CheckResult.From(inside,
@@ -70,7 +70,7 @@ internal sealed class ShapePositionCheck : PptCheck<ShapePositionParameters>
                 region.ToString(), box.ToString());
         }
 
-        // Every mode other than InRegion requires a Reference shape.
+        // Every mode other than Region requires a Reference shape.
         var reference = ShapePosition.BoundsOf(context.Shape(slide, parameters.Reference!));
         var other = parameters.Reference!.Describe();
 

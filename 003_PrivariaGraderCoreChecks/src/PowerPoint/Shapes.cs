@@ -142,9 +142,13 @@ public sealed record ShapeSelector : IValidatableParameters
         if (!shape.IsPlaceholder)
         { return false; }
         // Digits-only values are compared with the placeholder index, so "1" never matches by type
-        // name; other values match the type case-insensitively.
+        // name; other values match the type case-insensitively after canonicalising both sides, so
+        // "title" finds "ctrTitle" and "body" finds an untyped content placeholder.
         if (!uint.TryParse(Placeholder, out uint index))
-        { return string.Equals(Placeholder, shape.PlaceholderType, StringComparison.OrdinalIgnoreCase); }
+        {
+            return string.Equals(PresentationView.CanonicalPlaceholder(Placeholder),
+                PresentationView.CanonicalPlaceholder(shape.PlaceholderType), StringComparison.OrdinalIgnoreCase);
+        }
         return shape.PlaceholderIdx == index;
     }
 
