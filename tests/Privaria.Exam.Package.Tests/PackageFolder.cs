@@ -16,7 +16,7 @@ internal sealed class PackageFolder : IDisposable
               "resources": [ { "path": "media/logo.png", "installTo": "pictures" } ],
               "tasks": [
                 { "taskId": "t1", "prompt": { "vi": "Đặt tiêu đề", "en": "Set the title" }, "skill": "props",
-                  "checks": [ { "type": "doc_property_equals", "name": "title", "value": "X" } ] },
+                  "checks": [ { "type": "doc_property_equals", "prop": "title", "value": "X" } ] },
                 { "taskId": "t2", "prompt": { "vi": "Xoá thông tin", "en": "Remove info" }, "score": 400,
                   "checks": [ { "type": "personal_info_removed" } ] }
               ]
