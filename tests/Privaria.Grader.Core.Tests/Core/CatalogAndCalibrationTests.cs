@@ -1,4 +1,3 @@
-using System.Text.Json;
 using System.Text.Json.Nodes;
 using Privaria.Exam.Package;
 using Privaria.Grader.Core.Calibration;
@@ -50,9 +49,9 @@ public sealed class CatalogAndCalibrationTests
     public void An_extracted_table_saves_and_reads_back()
     {
         using var temp = new TempFolder();
-        var (key, type) = Assert.Single(CalibrationExtractors.Find(typeof(CatalogAndCalibrationTests).Assembly));
+        Type type = CalibrationExtractors.Find(typeof(CatalogAndCalibrationTests).Assembly)[(ExamApp.Word, "test-table")];
         IReadOnlyList<CalibrationEntry> entries = CalibrationExtractors.Create(type).Extract(new DirectoryInfo(temp.Root));
-        var table = new CalibrationTable { Name = key.Table, App = key.App, Source = "tests", Entries = entries };
+        var table = new CalibrationTable { Name = "test-table", App = ExamApp.Word, Source = "tests", Entries = entries };
         string path = Path.Combine(temp.Root, "out", "word", "test-table.json");
 
         table.Save(path);
