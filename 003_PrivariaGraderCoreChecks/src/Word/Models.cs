@@ -31,7 +31,7 @@ namespace Privaria.Grader.Core.Checks.Word
         /// <summary>Lấy tới vị trí này — vd phần selection/range "từ đây đến vị trí đó"</summary>
         public string? Through { get; init; }
 
-        /// <summary>Xuất hiện trên trang này (1-based; -1 là trang cuối)</summary>
+        /// <summary>Xuất hiện trên trang này (1-based; -1 là trang cuối). Chỉ toc_inserted đọc được (cần live snapshot)</summary>
         public int? Page { get; init; }
 
         /// <summary>Có tính đoạn trắng</summary>
