@@ -124,7 +124,7 @@ public sealed class AppServices
     public IOfficeSession StartOffice(ExamApp app)
     {
         if (OperatingSystem.IsWindows())
-            throw new NotImplementedException("TEMP"); // return OfficeSessionFactory.Start(app, new OfficeSessionOptions { Log = AppLog.Write });
+            return OfficeSessions.Start(app, new OfficeSessionOptions { Log = AppLog.Write });
         return new FakeOfficeSession(app, _workArea);
     }
 

@@ -35,7 +35,9 @@ public sealed class AppUpdater : IAppUpdater
     /// <summary>The installed version, or the build's own version when not installed.</summary>
     public static string CurrentVersion =>
         (VelopackLocator.IsCurrentSet ? VelopackLocator.Current.CurrentlyInstalledVersion?.ToString() : null)
+        // The build's version without the "+commit" the SDK appends.
         ?? typeof(AppUpdater).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion
+            .Split('+')[0]
         ?? "0.0.0";
 
     public static bool HttpAllowedByEnvironment() =>
