@@ -123,15 +123,15 @@ public sealed partial class LoadingViewModel : ViewModelBase
                 // Whose attempt this is, kept for the upload even if the sign-in ends meanwhile.
                 UserId = services.Api.User?.Id,
             }, services.StartOffice, services.Workspace);
-            var panel = new TaskPanelViewModel(_shell, session, Exam);
             _cancel.ThrowIfCancellationRequested();
-            _windows.ShowTaskPanel(panel);
             current = Advance(_prepare, _open);
 
-            // The panel is up first, so the document's window is laid out beside it.
             await session.StartAsync();
             _open.State = StepState.Done;
             IsBusy = false;
+            // The panel is built on the started session, so it shows the open project and its
+            // commands; it takes its place from the layout the open applied.
+            _windows.ShowTaskPanel(new TaskPanelViewModel(_shell, session, Exam));
             _shell.OnExamStarted(session);
         }
         catch (Exception ex) when (ex is OperationCanceledException && _cancel.IsCancellationRequested)
@@ -161,14 +161,8 @@ public sealed partial class LoadingViewModel : ViewModelBase
         }
     }
 
-    /// <summary>A session that did not start is closed with its panel; its folder goes with it.</summary>
-    private void Abandon(ExamSession? session)
-    {
-        if (session is null)
-            return;
-        _windows.CloseTaskPanel();
-        session.Dispose();
-    }
+    /// <summary>A session that did not start is closed; its folder goes with it.</summary>
+    private static void Abandon(ExamSession? session) => session?.Dispose();
 
     private static LoadingStepViewModel Advance(LoadingStepViewModel done, LoadingStepViewModel next)
     {
