@@ -239,14 +239,14 @@ public static class FormulaEvaluator
             if (a.Kind == CellValueKind.Error) return a;
             if (b.Kind == CellValueKind.Error) return b;
             // A blank takes the other side's empty value: 0, "" or FALSE.
-            static CellValue Fill(CellValue blank, CellValue other) => other.Kind switch
+            static CellValue EmptyLike(CellValue other) => other.Kind switch
             {
                 CellValueKind.Text => CellValue.Of(""),
                 CellValueKind.Bool => CellValue.Of(false),
                 _ => CellValue.Of(0),
             };
-            if (a.IsBlank) a = Fill(a, b);
-            if (b.IsBlank) b = Fill(b, a);
+            if (a.IsBlank) a = EmptyLike(b);
+            if (b.IsBlank) b = EmptyLike(a);
             var order = CompareValues(a, b);
             return CellValue.Of(op switch
             {

@@ -198,6 +198,18 @@ public sealed class ExcelCheckTests : IDisposable
         { """{"type":"doc_inspected_personal_info"}""", Names().With(OoxmlBuilder.CoreProperties("<dc:creator>An</dc:creator>")), null, GradeStatus.Fail, "Chưa xóa hết thông tin cá nhân: vẫn còn thuộc tính creator; chưa bật xóa thông tin cá nhân khi lưu." },
     };
 
+    [Theory]
+    [InlineData("""{"type":"range_values_equal","sheet":"S","range":"A1:B2","values":[[1,2]]}""", "values must be 2 rows of 2 values for range A1:B2")]
+    [InlineData("""{"type":"range_values_equal","sheet":"S","range":"A1","values":[[[1]]],"tolerance":-1}""", "values must be numbers, text, true/false or null; tolerance cannot be negative")]
+    [InlineData("""{"type":"cf_cell_is_preset","sheet":"S","range":"A1","operator":"between","values":["1"],"preset":"red-bold"}""", "operator Between takes 2 value(s); preset 'red-bold' is not in calibration table excel/cf-presets")]
+    [InlineData("""{"type":"chart_color_palette","sheet":"S","palette":"Rainbow-1"}""", "palette 'Rainbow-1' is not in calibration table excel/chart-colors")]
+    [InlineData("""{"type":"chart_data_range","sheet":"S","values":["S!B2:B4","Sheet!"],"categories":"A1:B"}""", "'Sheet!' is not a range; 'A1:B' is not a range")]
+    public void Parameters_the_checks_reject(string check, string problems)
+    {
+        CheckResult result = Grade(temp, check, Names());
+        Assert.Equal((GradeStatus.Error, "Tham số của check không hợp lệ, cần sửa đề: " + problems), (result.Status, result.Message));
+    }
+
     [Theory, MemberData(nameof(CellsAndFormulas))]
     public void Cells_and_formulas(string check, Book work, Book? start, GradeStatus status, string message) => Run(check, work, start, status, message);
 
