@@ -129,7 +129,7 @@ public sealed class PowerPointChecksTests(PowerPointDecks decks) : IClassFixture
     public void Animation_media_chart_and_preset_checks(string check, GradeStatus status, string message) => Expect(check, status, message);
 
     [Fact]
-    public void Print_options_are_read_from_the_live_snapshot_and_without_one_the_check_is_an_error()
+    public void Print_options_are_read_from_the_live_snapshot_and_without_its_powerpoint_part_the_check_is_an_error()
     {
         const string check = """{"type":"print_options_equal","copies":2,"collate":true,"output":"notesPages"}""";
         LiveSnapshot Live(int copies) => new()
@@ -142,6 +142,8 @@ public sealed class PowerPointChecksTests(PowerPointDecks decks) : IClassFixture
         Assert.Equal((GradeStatus.Fail, "Tùy chọn in chưa đúng: số bản là 1 thay vì 2."), (decks.Grade(check, live: Live(1)) is var f ? (f.Status, f.Message) : default));
         Assert.Equal((GradeStatus.Error, "Check này cần trạng thái Office lúc chấm (live snapshot) nhưng không có."),
             (decks.Grade(check) is var e ? (e.Status, e.Message) : default));
+        Assert.Equal((GradeStatus.Error, "Live snapshot không có tùy chọn in của PowerPoint."),
+            (decks.Grade(check, live: Live(2) with { PowerPoint = null }) is var w ? (w.Status, w.Message) : default));
     }
 
     [Fact]

@@ -71,6 +71,6 @@ public sealed record PowerPointPrintSettings
 
     public required bool Collate { get; init; }
 
-    /// <summary>"PDF" or "XPS_Document".</summary>
+    /// <summary>The print output as the live collector names it: "slides", "notesPages", "outline", "sixSlideHandouts", ….</summary>
     public required string OutputType { get; init; }
 }
