@@ -134,6 +134,15 @@ public sealed partial class LoadingViewModel : ViewModelBase
             _windows.ShowTaskPanel(new TaskPanelViewModel(_shell, session, Exam));
             _shell.OnExamStarted(session);
         }
+        catch (ApiException ex) when (ex.IsSessionExpired && !_cancel.IsCancellationRequested)
+        {
+            // The sign-in ended before anything started: the candidate signs in again.
+            AppLog.Write($"loading {Exam.ExamId}: the sign-in expired");
+            Abandon(session);
+            WorkspacePreparer.TryDeleteDirectory(SessionDir);
+            IsBusy = false;
+            _shell.LeaveLoading(signedOut: true);
+        }
         catch (Exception ex) when (ex is OperationCanceledException && _cancel.IsCancellationRequested)
         {
             Abandon(session);

@@ -103,12 +103,16 @@ public sealed partial class MainWindowViewModel : ViewModelBase
         CurrentPage = new LoadingViewModel(this, _windows, exam, mode, language, _loadingCancel.Token);
     }
 
-    /// <summary>The loading page's Back: stops the loading and returns to the list.</summary>
-    public void LeaveLoading()
+    /// <summary>The loading page's Back: stops the loading and returns to the list, or to sign-in
+    /// when the sign-in expired during the loading.</summary>
+    public void LeaveLoading(bool signedOut = false)
     {
         _loadingCancel?.Cancel();
         _loadingCancel = null;
-        ShowExamList();
+        if (signedOut)
+            ShowLogin(() => Loc.T("ErrorSessionExpired"));
+        else
+            ShowExamList();
     }
 
     /// <summary>The attempt is open in the task panel; from here on it is this window's to end.</summary>

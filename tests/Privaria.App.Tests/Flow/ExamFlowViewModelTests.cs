@@ -45,6 +45,11 @@ public sealed class ExamFlowViewModelTests : IDisposable
         _exam.Dispose();
     }
 
+    /// <summary>On the UI thread, as the program runs its screens: the panel's clock and the
+    /// progress reports are the dispatcher's.</summary>
+    private static Task OnUi(Func<Task> body) =>
+        UiThread.Session.Dispatch(async () => { await body(); return true; }, CancellationToken.None);
+
     private static async Task Until(Func<bool> done)
     {
         for (var i = 0; i < 500 && !done(); i++)
@@ -88,151 +93,168 @@ public sealed class ExamFlowViewModelTests : IDisposable
     }
 
     [Fact]
-    public async Task Loading_shows_each_step_and_a_package_that_fails_verification_can_be_retried()
+    public Task Loading_shows_each_step_and_a_package_that_fails_verification_can_be_retried() => OnUi(async () =>
     {
-        var good = _server.Package;
-        _server.Package = good.Select((b, i) => i == 10 ? (byte)(b ^ 1) : b).ToArray();
-        _shell.StartLoading(_server.Summary, AttemptMode.Practice, "en");
-        var loading = Assert.IsType<LoadingViewModel>(_shell.CurrentPage);
-        await Until(() => !loading.IsBusy);
-        Assert.Contains("does not match", loading.ErrorMessage);
-        Assert.Contains(loading.Steps, s => s.State == StepState.Failed);
+            var good = _server.Package;
+            _server.Package = good.Select((b, i) => i == 10 ? (byte)(b ^ 1) : b).ToArray();
+            _shell.StartLoading(_server.Summary, AttemptMode.Practice, "en");
+            var loading = Assert.IsType<LoadingViewModel>(_shell.CurrentPage);
+            await Until(() => !loading.IsBusy);
+            Assert.Contains("does not match", loading.ErrorMessage);
+            Assert.Contains(loading.Steps, s => s.State == StepState.Failed);
+            Assert.Null(_windows.Panel);
+
+            _server.Package = good;
+            await loading.RetryCommand.ExecuteAsync(null);
+
+            Assert.Null(loading.ErrorMessage);
+            Assert.All(loading.Steps, s => Assert.Equal(StepState.Done, s.State));
+            Assert.Equal(ExamState.InProgress, _windows.Panel!.Session.State);
+            Assert.Equal("en", _windows.Panel.Session.Options.Language);
+            Assert.Equal("u1", _windows.Panel.Session.Options.UserId);
+            Assert.True(File.Exists(WorkFile("p1")));
+    });
+
+    [Fact]
+    public Task The_task_panel_moves_between_tasks_keeps_marks_and_feedback_and_opens_tasks_from_the_summary() => OnUi(async () =>
+    {
+            var panel = await StartAsync(practice: true);
+            Assert.Equal(Loc.F("TaskXofY", 1, 2), panel.TaskLabel);
+            Assert.False(panel.PreviousTaskCommand.CanExecute(null));
+            Assert.True(panel.HasHint);
+            panel.ToggleHintCommand.Execute(null);
+            Assert.True(panel.IsHintVisible);
+
+            panel.ToggleCompleteCommand.Execute(null);
+            panel.NextTaskCommand.Execute(null);
+            Assert.False(panel.IsHintVisible);
+            Assert.False(panel.HasHint);
+            Assert.False(panel.NextTaskCommand.CanExecute(null));
+            panel.ToggleReviewCommand.Execute(null);
+            panel.ShowFeedbackCommand.Execute(null);
+            panel.FeedbackNote = "  unclear  ";
+            panel.SaveFeedbackCommand.Execute(null);
+            Assert.Equal(new TaskMarks(false, true, true, "unclear"), panel.Session.MarksOf(new("p1", "t2")));
+
+            panel.GoToSummaryCommand.Execute(null);
+            Assert.True(panel.IsSummaryVisible);
+            Assert.Equal(3, panel.SummaryItems.Count);
+            Assert.True(panel.SummaryItems[0].Complete);
+            Assert.False(panel.SummaryItems[2].CanOpen);
+            panel.SummaryItems[0].OpenCommand.Execute(null);
+            Assert.False(panel.IsSummaryVisible);
+            Assert.True(panel.IsMarkedComplete);
+
+            var size = panel.TaskFontSize;
+            panel.IncreaseFontCommand.Execute(null);
+            Assert.Equal(size + 1, _services.Preferences.TaskFontSize);
+            var label = panel.PanelPositionLabel;
+            await panel.TogglePanelPositionCommand.ExecuteAsync(null);
+            Assert.NotEqual(label, panel.PanelPositionLabel);
+            panel.UiLanguage = LanguageOption.For("en");
+            Assert.Equal("en", Localizer.Instance.Language);
+            panel.UiLanguage = LanguageOption.For("vi");
+    });
+
+    [Fact]
+    public Task Practice_grading_restart_and_reopen_from_the_panel() => OnUi(async () =>
+    {
+            var panel = await StartAsync(practice: true);
+            await panel.GradeTaskCommand.ExecuteAsync(null);
+            Assert.True(panel.IsResultFail);
+            Assert.Contains("title", panel.ResultDetails);
+
+            FlowExam.Edit(WorkFile("p1"), title: "A");
+            await panel.GradeProjectCommand.ExecuteAsync(null);
+            Assert.True(panel.IsResultPass);
+            Assert.Equal(Loc.F("ProjectGradeSummary", 1, 2, 0), panel.ProjectGradeSummary);
+
+            await ConfirmAsync(panel, panel.RestartProjectCommand);
+            Assert.False(panel.HasResult);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(panel.Session.PackageDir, "p1.docx")), File.ReadAllBytes(WorkFile("p1")));
+
+            await panel.ReopenProjectCommand.ExecuteAsync(null);
+            Assert.Null(panel.ErrorMessage);
+            Assert.True(panel.Session.IsProjectOpen);
+    });
+
+    [Fact]
+    public Task Submitting_and_finishing_shows_the_result_uploads_it_and_review_leads_back_to_the_list() => OnUi(async () =>
+    {
+            var panel = await StartAsync(practice: false);
+            FlowExam.Edit(WorkFile("p1"), title: "A", subject: "B");
+            await ConfirmAsync(panel, panel.SubmitProjectCommand);
+            Assert.Equal(Loc.F("ProjectXofY", 2, 2), panel.ProjectLabel);
+            await ConfirmAsync(panel, panel.SubmitProjectCommand);
+            Assert.True(panel.IsSummaryVisible && panel.IsAllSubmitted);
+            var attemptId = panel.Session.Options.AttemptId;
+
+            await ConfirmAsync(panel, panel.FinishCommand);
+
+            Assert.Null(_windows.Panel);
+            var result = Assert.IsType<ResultViewModel>(_shell.CurrentPage);
+            Assert.Equal(panel.Session.Outcome!.Score, result.Score);
+            Assert.False(result.Passed == (result.Score < 500));
+            Assert.Equal(2, result.Skills.Count);
+            Assert.Equal(3, result.Tasks.Count);
+            await Until(() => result.SendStatus == Loc.T("SendSent"));
+            Assert.Equal([attemptId], _server.Attempts);
+
+            result.ReviewCommand.Execute(null);
+            var review = Assert.IsType<ReviewViewModel>(_shell.CurrentPage);
+            review.BackCommand.Execute(null);
+            Assert.Same(result, _shell.CurrentPage);
+
+            result.BackToListCommand.Execute(null);
+            Assert.IsType<ExamListViewModel>(_shell.CurrentPage);
+            Assert.Equal(ExamState.Finished, panel.Session.State);
+            Assert.False(Directory.Exists(panel.Session.Options.SessionDir));
+
+            // A second exam after the first.
+            var second = await StartAsync(practice: true);
+            Assert.NotEqual(attemptId, second.Session.Options.AttemptId);
+    });
+
+    [Fact]
+    public Task When_the_time_is_up_the_panel_finishes_the_attempt_and_shows_the_result() => OnUi(async () =>
+    {
+        var time = new ManualTime();
+        var session = _exam.Session(AttemptMode.Exam, time);
+        await session.StartAsync();
+        _shell.OnExamStarted(session);
+        _windows.ShowTaskPanel(new TaskPanelViewModel(_shell, session, _server.Summary));
+
+        time.Now = TimeSpan.FromMinutes(30);
+        await Until(() => _shell.CurrentPage is ResultViewModel);
+
         Assert.Null(_windows.Panel);
-
-        _server.Package = good;
-        await loading.RetryCommand.ExecuteAsync(null);
-
-        Assert.Null(loading.ErrorMessage);
-        Assert.All(loading.Steps, s => Assert.Equal(StepState.Done, s.State));
-        Assert.Equal(ExamState.InProgress, _windows.Panel!.Session.State);
-        Assert.Equal("en", _windows.Panel.Session.Options.Language);
-        Assert.Equal("u1", _windows.Panel.Session.Options.UserId);
-        Assert.True(File.Exists(WorkFile("p1")));
-    }
-
-    [Fact]
-    public async Task The_task_panel_moves_between_tasks_keeps_marks_and_feedback_and_opens_tasks_from_the_summary()
-    {
-        var panel = await StartAsync(practice: true);
-        Assert.Equal(Loc.F("TaskXofY", 1, 2), panel.TaskLabel);
-        Assert.False(panel.PreviousTaskCommand.CanExecute(null));
-        Assert.True(panel.HasHint);
-        panel.ToggleHintCommand.Execute(null);
-        Assert.True(panel.IsHintVisible);
-
-        panel.ToggleCompleteCommand.Execute(null);
-        panel.NextTaskCommand.Execute(null);
-        Assert.False(panel.IsHintVisible);
-        Assert.False(panel.HasHint);
-        Assert.False(panel.NextTaskCommand.CanExecute(null));
-        panel.ToggleReviewCommand.Execute(null);
-        panel.ShowFeedbackCommand.Execute(null);
-        panel.FeedbackNote = "  unclear  ";
-        panel.SaveFeedbackCommand.Execute(null);
-        Assert.Equal(new TaskMarks(false, true, true, "unclear"), panel.Session.MarksOf(new("p1", "t2")));
-
-        panel.GoToSummaryCommand.Execute(null);
-        Assert.True(panel.IsSummaryVisible);
-        Assert.Equal(3, panel.SummaryItems.Count);
-        Assert.True(panel.SummaryItems[0].Complete);
-        Assert.False(panel.SummaryItems[2].CanOpen);
-        panel.SummaryItems[0].OpenCommand.Execute(null);
-        Assert.False(panel.IsSummaryVisible);
-        Assert.True(panel.IsMarkedComplete);
-
-        var size = panel.TaskFontSize;
-        panel.IncreaseFontCommand.Execute(null);
-        Assert.Equal(size + 1, _services.Preferences.TaskFontSize);
-        var label = panel.PanelPositionLabel;
-        await panel.TogglePanelPositionCommand.ExecuteAsync(null);
-        Assert.NotEqual(label, panel.PanelPositionLabel);
-        panel.UiLanguage = LanguageOption.For("en");
-        Assert.Equal("en", Localizer.Instance.Language);
-        panel.UiLanguage = LanguageOption.For("vi");
-    }
-
-    [Fact]
-    public async Task Practice_grading_restart_and_reopen_from_the_panel()
-    {
-        var panel = await StartAsync(practice: true);
-        await panel.GradeTaskCommand.ExecuteAsync(null);
-        Assert.True(panel.IsResultFail);
-        Assert.Contains("title", panel.ResultDetails);
-
-        FlowExam.Edit(WorkFile("p1"), title: "A");
-        await panel.GradeProjectCommand.ExecuteAsync(null);
-        Assert.True(panel.IsResultPass);
-        Assert.Equal(Loc.F("ProjectGradeSummary", 1, 2, 0), panel.ProjectGradeSummary);
-
-        await ConfirmAsync(panel, panel.RestartProjectCommand);
-        Assert.False(panel.HasResult);
-        Assert.Equal(File.ReadAllBytes(Path.Combine(panel.Session.PackageDir, "p1.docx")), File.ReadAllBytes(WorkFile("p1")));
-
-        await panel.ReopenProjectCommand.ExecuteAsync(null);
-        Assert.Null(panel.ErrorMessage);
-        Assert.True(panel.Session.IsProjectOpen);
-    }
-
-    [Fact]
-    public async Task Submitting_and_finishing_shows_the_result_uploads_it_and_review_leads_back_to_the_list()
-    {
-        var panel = await StartAsync(practice: false);
-        FlowExam.Edit(WorkFile("p1"), title: "A", subject: "B");
-        await ConfirmAsync(panel, panel.SubmitProjectCommand);
-        Assert.Equal(Loc.F("ProjectXofY", 2, 2), panel.ProjectLabel);
-        await ConfirmAsync(panel, panel.SubmitProjectCommand);
-        Assert.True(panel.IsSummaryVisible && panel.IsAllSubmitted);
-        var attemptId = panel.Session.Options.AttemptId;
-
-        await ConfirmAsync(panel, panel.FinishCommand);
-
-        Assert.Null(_windows.Panel);
-        var result = Assert.IsType<ResultViewModel>(_shell.CurrentPage);
-        Assert.Equal(panel.Session.Outcome!.Score, result.Score);
-        Assert.False(result.Passed == (result.Score < 500));
-        Assert.Equal(2, result.Skills.Count);
-        Assert.Equal(3, result.Tasks.Count);
-        await Until(() => result.SendStatus == Loc.T("SendSent"));
-        Assert.Equal([attemptId], _server.Attempts);
-
-        result.ReviewCommand.Execute(null);
-        var review = Assert.IsType<ReviewViewModel>(_shell.CurrentPage);
-        review.BackCommand.Execute(null);
-        Assert.Same(result, _shell.CurrentPage);
-
-        result.BackToListCommand.Execute(null);
-        Assert.IsType<ExamListViewModel>(_shell.CurrentPage);
-        Assert.Equal(ExamState.Finished, panel.Session.State);
-        Assert.False(Directory.Exists(panel.Session.Options.SessionDir));
-
-        // A second exam after the first.
-        var second = await StartAsync(practice: true);
-        Assert.NotEqual(attemptId, second.Session.Options.AttemptId);
-    }
+        Assert.Equal(ExamState.Finished, session.State);
+        Assert.Equal(TimeSpan.FromMinutes(30), ((ResultViewModel)_shell.CurrentPage!).Outcome.Duration);
+    });
 
     [Theory]
     [InlineData(true, false)]
     [InlineData(false, true)]
-    public async Task An_attempt_that_cannot_be_sent_is_queued_for_its_user_and_sent_by_the_next_list_refresh(
-        bool offline, bool signedOut)
+    public Task An_attempt_that_cannot_be_sent_is_queued_for_its_user_and_sent_by_the_next_list_refresh(
+        bool offline, bool signedOut) => OnUi(async () =>
     {
-        var panel = await StartAsync(practice: false);
-        _server.Offline = offline;
-        if (signedOut)
-            await _services.Api.LogoutAsync();
-        await ConfirmAsync(panel, panel.FinishCommand);
-        var result = Assert.IsType<ResultViewModel>(_shell.CurrentPage);
-        await Until(() => result.SendStatus == Loc.T("SendQueued"));
-        Assert.Single(_services.Queue.Pending("u1"));
-        Assert.Empty(_server.Attempts);
+            var panel = await StartAsync(practice: false);
+            _server.Offline = offline;
+            if (signedOut)
+                await _services.Api.LogoutAsync();
+            await ConfirmAsync(panel, panel.FinishCommand);
+            var result = Assert.IsType<ResultViewModel>(_shell.CurrentPage);
+            await Until(() => result.SendStatus == Loc.T("SendQueued"));
+            Assert.Single(_services.Queue.Pending("u1"));
+            Assert.Empty(_server.Attempts);
 
-        _server.Offline = false;
-        if (signedOut)
-            await _services.Api.LoginAsync("an", "pw");
-        result.BackToListCommand.Execute(null);
-        var list = Assert.IsType<ExamListViewModel>(_shell.CurrentPage);
-        await Until(() => list.QueueMessage == Loc.F("QueueSent", 1));
-        Assert.Equal([panel.Session.Options.AttemptId], _server.Attempts);
-        Assert.Empty(_services.Queue.Pending("u1"));
-    }
+            _server.Offline = false;
+            if (signedOut)
+                await _services.Api.LoginAsync("an", "pw");
+            result.BackToListCommand.Execute(null);
+            var list = Assert.IsType<ExamListViewModel>(_shell.CurrentPage);
+            await Until(() => list.QueueMessage == Loc.F("QueueSent", 1));
+            Assert.Equal([panel.Session.Options.AttemptId], _server.Attempts);
+            Assert.Empty(_services.Queue.Pending("u1"));
+    });
 }
