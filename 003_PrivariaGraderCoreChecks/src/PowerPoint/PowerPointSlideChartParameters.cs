@@ -33,7 +33,7 @@ public sealed record ChartTypeParameters
 public sealed record ChartSeriesValues
 {
     /// <summary>系列名稱。</summary>
-    public string Name { get; init; }
+    public string? Name { get; init; }
 
     /// <summary>單一系列的資料點數值（依序）。</summary>
     public required IReadOnlyList<double> Values { get; init; }
