@@ -37,7 +37,6 @@ public sealed class DialogRuleSet
 
     public DialogRuleSet(IEnumerable<DialogRule> rules)
     {
-        ArgumentNullException.ThrowIfNull(rules);
         Rules = [.. rules];
     }
 

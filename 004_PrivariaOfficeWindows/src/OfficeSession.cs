@@ -7,8 +7,8 @@ using Privaria.Office.Windows.Win32;
 
 namespace Privaria.Office.Windows;
 
-// One Office application the harness drives: WINWORD.EXE, EXCEL.EXE or POWERPNT.EXE.
-// Everything in here is shared; a subclass supplies only what differs between them: how a
+// One Office application the harness drives: WORD.EXE or EXCEL.EXE. Everything in
+// here is shared; a subclass supplies only what differs between the two: how a
 // document is opened, saved and closed, how the application quits, how its live
 // state is captured, and how a stray startup window is found.
 //

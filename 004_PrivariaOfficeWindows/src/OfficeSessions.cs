@@ -18,8 +18,6 @@ public static class OfficeSessions
     /// <exception cref="OfficeException">The application could not be started.</exception>
     public static IOfficeSession Start(ExamApp app, OfficeSessionOptions options)
     {
-        ArgumentNullException.ThrowIfNull(options);
-
         OfficeInstallation installation = OfficeInstallProbe.Probe(app);
         if (!installation.Installed)
             throw new OfficeNotInstalledException(app, $"{app} is not installed");

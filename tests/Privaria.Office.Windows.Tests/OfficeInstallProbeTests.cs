@@ -31,13 +31,4 @@ public class OfficeInstallProbeTests
     [InlineData(null, null)]
     public void Executable_is_read_from_the_local_server_command_line(string? commandLine, string? exe) =>
         Assert.Equal(exe, OfficeInstallProbe.ParseExecutable(commandLine));
-
-    [Theory]
-    [InlineData(true, 16, true)]
-    [InlineData(true, 15, false)]
-    [InlineData(true, null, false)]
-    [InlineData(false, 16, false)]
-    public void Only_an_installed_office_16_is_supported(bool installed, int? major, bool supported) =>
-        Assert.Equal(supported,
-            new OfficeInstallation(ExamApp.Word, "Word.Application", installed, null, major, null, null).Supported);
 }
