@@ -17,9 +17,8 @@ public sealed class CatalogAndCalibrationTests
         CheckCatalog catalog = CheckCatalog.Load(app);
 
         Assert.Equal(app, catalog.App);
-        Assert.Equal(catalog.Checks.Count, catalog.Checks.Select(c => c.Type).Distinct().Count());
-        var implemented = catalog.Checks.Where(c => c.Status == CatalogStatus.Implemented).Select(c => c.Type).ToHashSet();
-        Assert.All(CheckRegistry.Default.For(app), check => Assert.Contains(check.Type, implemented));
+        Assert.Equal(CheckRegistry.Default.For(app).Select(c => c.Type).Order(),
+            catalog.Checks.Where(c => c.Status == CatalogStatus.Implemented).Select(c => c.Type).Order());
     }
 
     [Theory]

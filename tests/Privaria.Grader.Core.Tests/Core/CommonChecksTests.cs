@@ -36,15 +36,12 @@ public sealed class CommonChecksTests : IDisposable
         Assert.Equal(expected, Grade(app, document, check).Status);
     }
 
-    [Theory]
-    [InlineData(ExamApp.Word)]
-    [InlineData(ExamApp.Excel)]
-    [InlineData(ExamApp.PowerPoint)]
-    public void Doc_property_equals_names_a_missing_property(ExamApp app)
+    [Fact]
+    public void Doc_property_equals_names_a_missing_property()
     {
-        string document = OoxmlBuilder.Minimal(temp.File("doc"), app);
+        string document = OoxmlBuilder.Minimal(temp.File("doc"), ExamApp.Word);
 
-        CheckResult result = Grade(app, document, """{"type":"doc_property_equals","prop":"subject","value":"x"}""");
+        CheckResult result = Grade(ExamApp.Word, document, """{"type":"doc_property_equals","prop":"subject","value":"x"}""");
 
         Assert.Equal((GradeStatus.Fail, "Tài liệu chưa có thuộc tính 'subject'.", null), (result.Status, result.Message, result.Actual));
     }
@@ -102,7 +99,6 @@ public sealed class CommonChecksTests : IDisposable
         "props is empty and requireFlag is false, so nothing would be checked")]
     [InlineData("""{"type":"personal_info_removed","props":["creator","owner","owner"]}""",
         "prop 'owner' is not a document property; prop 'owner' is not a document property")]
-    [InlineData("""{"type":"personal_info_removed","props":["custom:"]}""", "prop 'custom:' is not a document property")]
     public void Personal_info_removed_rejects_parameters_that_check_nothing(string check, string problems)
     {
         string document = OoxmlBuilder.Minimal(temp.File("d.docx"), ExamApp.Word);

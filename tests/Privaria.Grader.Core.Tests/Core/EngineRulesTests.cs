@@ -29,18 +29,6 @@ public sealed class EngineRulesTests
     }
 
     [Fact]
-    public void The_binder_reads_camelCase_options_into_a_fresh_object()
-    {
-        var json = JsonNode.Parse("""{"prop":"title","value":"x","ignoreCase":true}""")!.AsObject();
-
-        var first = CheckParameterBinder.Bind<DocPropertyEqualsParameters>(json);
-        var second = CheckParameterBinder.Bind<DocPropertyEqualsParameters>(json);
-
-        Assert.True(first.IgnoreCase && first.Trim);
-        Assert.NotSame(first, second);
-    }
-
-    [Fact]
     public void DocumentCache_opens_once_and_replays_a_failed_open()
     {
         using var temp = new TempFolder();

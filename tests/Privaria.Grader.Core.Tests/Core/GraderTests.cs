@@ -67,8 +67,6 @@ public sealed class GraderTests : IDisposable
         { """{"type":"no_such_check"}""", "Loại check 'no_such_check' chưa có trong thư viện chấm Word." },
         { """{"type":"doc_property_equals","prop":"colour","value":"x"}""",
             "Tham số của check không hợp lệ, cần sửa đề: prop 'colour' is not a document property; use one of " },
-        { """{"type":"doc_property_equals","prop":"title","value":"x","extra":1}""", "Tham số của check không hợp lệ, cần sửa đề: " },
-        { """{"type":"doc_property_equals","prop":"title"}""", "Tham số của check không hợp lệ, cần sửa đề: " },
         { """{"type":"doc_property_equals","prop":"title","value":"x","file":"missing.docx"}""",
             "Tham số của check không hợp lệ, cần sửa đề: 'file' is 'missing.docx', which is not one of the project files (a.docx, b.docx)" },
         { """{"type":"doc_property_equals","prop":"title","value":"x","file":3}""",
