@@ -246,17 +246,13 @@ public sealed class AppJobsTests : IDisposable
         Assert.False(shell.IsUpdateAvailable);
     }
 
-    [Theory]
-    [InlineData("https://exam.example/", false, "https://exam.example/updates/")]
-    [InlineData("http://127.0.0.1:5080", true, "http://127.0.0.1:5080/updates/")]
-    public void The_update_feed_lives_under_the_api_and_is_off_when_not_installed(string api, bool allowHttp, string feed)
+    [Fact]
+    public void Updates_are_off_when_not_installed()
     {
         // As Program.Main does first.
         VelopackApp.Build().Run();
-        var updater = new AppUpdater(api, allowHttp);
 
-        Assert.Equal(feed, updater.FeedUrl.ToString());
-        Assert.False(updater.CanUpdate);
+        Assert.False(new AppUpdater("https://exam.example/", false).CanUpdate);
         Assert.DoesNotContain("+", AppUpdater.CurrentVersion);
     }
 

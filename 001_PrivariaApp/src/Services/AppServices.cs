@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text.Json;
-using System.Threading;
 using Privaria.Exam.Package;
 using Privaria.Office.Windows;
 using Privaria.Office.Windows.Win32;
@@ -28,7 +27,6 @@ public sealed class AppServices
     };
 
     private readonly Func<PixelRect> _workArea;
-    private readonly Lock _preferencesGate = new();
 
     public AppServices(AppPaths paths, ApiClient api, Func<PixelRect> workArea)
     {
@@ -63,19 +61,16 @@ public sealed class AppServices
 
     public void UpdatePreferences(Func<AppPreferences, AppPreferences> change)
     {
-        using (_preferencesGate.EnterScope())
+        Preferences = change(Preferences);
+        try
         {
-            Preferences = change(Preferences);
-            try
-            {
-                Directory.CreateDirectory(Paths.Root);
-                File.WriteAllText(Paths.PreferencesFile, JsonSerializer.Serialize(Preferences, PreferencesJson));
-            }
-            catch (Exception e) when (e is IOException or UnauthorizedAccessException)
-            {
-                // The choice still holds for this run.
-                AppLog.Write($"preferences not saved: {e.Message}");
-            }
+            Directory.CreateDirectory(Paths.Root);
+            File.WriteAllText(Paths.PreferencesFile, JsonSerializer.Serialize(Preferences, PreferencesJson));
+        }
+        catch (Exception e) when (e is IOException or UnauthorizedAccessException)
+        {
+            // The choice still holds for this run.
+            AppLog.Write($"preferences not saved: {e.Message}");
         }
     }
 

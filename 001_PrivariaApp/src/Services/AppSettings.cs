@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Text.Json;
 
@@ -10,12 +9,7 @@ public sealed class AppSettings
     /// <summary>The Exam Center's address; the update feed lives under it too.</summary>
     public required string ApiBaseUrl { get; init; }
 
-    public static AppSettings Load(string path)
-    {
-        var settings = JsonSerializer.Deserialize<AppSettings>(File.ReadAllText(path),
-            new JsonSerializerOptions(JsonSerializerDefaults.Web));
-        if (string.IsNullOrWhiteSpace(settings?.ApiBaseUrl))
-            throw new InvalidDataException($"{path}: apiBaseUrl is missing");
-        return settings;
-    }
+    public static AppSettings Load(string path) =>
+        JsonSerializer.Deserialize<AppSettings>(File.ReadAllText(path), new JsonSerializerOptions(JsonSerializerDefaults.Web))
+        ?? throw new InvalidDataException($"{path}: no settings");
 }

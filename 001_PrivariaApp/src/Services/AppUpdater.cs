@@ -23,12 +23,10 @@ public sealed class AppUpdater : IAppUpdater
 
     public AppUpdater(string apiBaseUrl, bool allowHttp)
     {
-        FeedUrl = new Uri(new Uri(apiBaseUrl.TrimEnd('/') + "/", UriKind.Absolute), "updates/");
-        _feedAllowed = FeedUrl.Scheme == Uri.UriSchemeHttps || (allowHttp && FeedUrl.Scheme == Uri.UriSchemeHttp);
-        _manager = new UpdateManager(new SimpleWebSource(FeedUrl));
+        var feed = new Uri(new Uri(apiBaseUrl.TrimEnd('/') + "/", UriKind.Absolute), "updates/");
+        _feedAllowed = feed.Scheme == Uri.UriSchemeHttps || (allowHttp && feed.Scheme == Uri.UriSchemeHttp);
+        _manager = new UpdateManager(new SimpleWebSource(feed));
     }
-
-    public Uri FeedUrl { get; }
 
     public bool CanUpdate => _manager.IsInstalled && _feedAllowed;
 

@@ -87,7 +87,7 @@ public sealed partial class ResultViewModel : ViewModelBase
     public async Task SendAsync()
     {
         // The user the attempt was started by: the sign-in may have expired during a long exam.
-        var userId = _session.Options.UserId ?? _shell.Services.Api.User?.Id;
+        var userId = _session.Options.UserId;
         // Built before the try so the catch can log the attempt id.
         var submission = Outcome.ToSubmission(_session.Options.AttemptId, _session.Options.Version);
         try

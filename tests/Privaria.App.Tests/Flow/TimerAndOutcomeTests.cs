@@ -71,12 +71,18 @@ public sealed class TimerAndOutcomeTests
         Assert.Equal(new SkillOutcome("props", 700, 700, 2, 2), regraded.Skills[0]);
     }
 
+    public static TheoryData<bool, string?, string?> Notes => new()
+    {
+        { true, "  note  ", "note" },
+        { true, "   ", null },
+        { false, "note", null },
+        { true, null, null },
+        { true, new string('x', 1200), new string('x', 1000) },
+    };
+
     [Theory]
-    [InlineData(true, "  note  ", "note")]
-    [InlineData(true, "   ", null)]
-    [InlineData(false, "note", null)]
-    [InlineData(true, null, null)]
-    public void The_submission_carries_a_trimmed_feedback_note_only_for_flagged_tasks(
+    [MemberData(nameof(Notes))]
+    public void The_submission_carries_the_feedback_note_trimmed_and_cut_only_for_flagged_tasks(
         bool flagged, string? note, string? sent)
     {
         var outcome = Outcome((GradeStatus.Pass, 300), (GradeStatus.Fail, 300), (GradeStatus.Pass, 400));
@@ -91,17 +97,5 @@ public sealed class TimerAndOutcomeTests
         Assert.Equal(700, submission.Score);
         Assert.Equal(1200, submission.DurationSeconds);
         Assert.Equal(TimeSpan.Zero, submission.StartedAt.Offset);
-    }
-
-    [Fact]
-    public void A_long_feedback_note_is_cut_at_a_thousand_characters()
-    {
-        var outcome = Outcome((GradeStatus.Pass, 300), (GradeStatus.Fail, 300), (GradeStatus.Pass, 400));
-        outcome = outcome with
-        {
-            Tasks = outcome.Tasks.Select((t, i) => i == 0 ? t with { Marks = new TaskMarks(false, false, true, new string('x', 1200)) } : t).ToList(),
-        };
-
-        Assert.Equal(1000, outcome.ToSubmission(Guid.NewGuid(), 1).Tasks[0].FeedbackNote!.Length);
     }
 }
