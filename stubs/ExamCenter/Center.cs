@@ -17,18 +17,13 @@ public sealed record PublishedExam(string Title, PackResult Pack)
 }
 
 /// <summary>Lifetimes and limits, from the "ExamCenter" section of the configuration.</summary>
-public sealed record CenterOptions(
-    TimeSpan AccessToken,
-    TimeSpan RefreshToken,
-    TimeSpan DownloadLink,
-    int LoginFailuresBeforeThrottle,
-    TimeSpan Throttle);
+public sealed record CenterOptions(TimeSpan AccessToken, TimeSpan RefreshToken, TimeSpan DownloadLink);
 
 /// <summary>Everything the stand-in keeps, in memory: users, tokens, packed exams, download links and attempts.</summary>
 public sealed class Center
 {
     private sealed record AccessGrant(User User, DateTimeOffset ExpiresAt);
-    private sealed record RefreshGrant(User User, string Family, DateTimeOffset ExpiresAt);
+    private sealed record RefreshGrant(User User, DateTimeOffset ExpiresAt);
     private sealed record DownloadGrant(string ExamId, DateTimeOffset ExpiresAt);
     private sealed record StoredAttempt(string UserId, Attempt Attempt);
 
@@ -37,9 +32,6 @@ public sealed class Center
     private readonly object _gate = new();
     private readonly Dictionary<string, AccessGrant> _access = new();
     private readonly Dictionary<string, RefreshGrant> _refresh = new();
-    // A rotated refresh token stays known here, so presenting it again is seen as reuse.
-    private readonly Dictionary<string, string> _rotated = new();
-    private readonly Dictionary<string, List<DateTimeOffset>> _failures = new(StringComparer.OrdinalIgnoreCase);
     private readonly Dictionary<string, DownloadGrant> _downloads = new();
     private readonly Dictionary<Guid, StoredAttempt> _attempts = new();
 
@@ -90,44 +82,24 @@ public sealed class Center
 
     // --- sign-in -----------------------------------------------------------------------------
 
-    /// <summary>Null user with throttled false: wrong name or password.</summary>
-    public (TokenResponse? Tokens, bool Throttled) Login(string username, string password)
+    /// <summary>Null: wrong name or password.</summary>
+    public TokenResponse? Login(string username, string password)
     {
         lock (_gate)
         {
-            var failures = _failures.TryGetValue(username, out var list) ? list : _failures[username] = [];
-            failures.RemoveAll(t => Now - t > _options.Throttle);
-            if (failures.Count >= _options.LoginFailuresBeforeThrottle) return (null, true);
-
-            if (!_users.TryGetValue(username, out var user)
-                || !CryptographicOperations.FixedTimeEquals(
-                    System.Text.Encoding.UTF8.GetBytes(user.Password), System.Text.Encoding.UTF8.GetBytes(password)))
-            {
-                failures.Add(Now);
-                return (null, false);
-            }
-            _failures.Remove(username);
-            return (Issue(user, NewToken()), false);
+            return _users.TryGetValue(username, out var user) && user.Password == password ? Issue(user) : null;
         }
     }
 
     /// <summary>
     /// Rotates a refresh token: the old one is spent and a new pair is issued. An unknown, expired or
-    /// already spent token gives null; a spent one also revokes every token issued from the same sign-in.
+    /// already spent token gives null.
     /// </summary>
     public TokenResponse? Refresh(string refreshToken)
     {
         lock (_gate)
         {
-            if (_rotated.Remove(refreshToken, out var family))
-            {
-                RevokeFamily(family);
-                return null;
-            }
-            if (!_refresh.Remove(refreshToken, out var grant)) return null;
-            if (grant.ExpiresAt <= Now) return null;
-            _rotated[refreshToken] = grant.Family;
-            return Issue(grant.User, grant.Family);
+            return _refresh.Remove(refreshToken, out var grant) && grant.ExpiresAt > Now ? Issue(grant.User) : null;
         }
     }
 
@@ -135,7 +107,7 @@ public sealed class Center
     {
         lock (_gate)
         {
-            if (_refresh.Remove(refreshToken, out var grant)) RevokeFamily(grant.Family);
+            _refresh.Remove(refreshToken);
         }
     }
 
@@ -153,21 +125,15 @@ public sealed class Center
         }
     }
 
-    private TokenResponse Issue(User user, string family)
+    private TokenResponse Issue(User user)
     {
         var access = NewToken();
         var refresh = NewToken();
         var refreshExpires = Now + _options.RefreshToken;
         _access[access] = new AccessGrant(user, Now + _options.AccessToken);
-        _refresh[refresh] = new RefreshGrant(user, family, refreshExpires);
+        _refresh[refresh] = new RefreshGrant(user, refreshExpires);
         return new TokenResponse("Bearer", access, (int)_options.AccessToken.TotalSeconds, refresh, refreshExpires,
             new UserInfo(user.Id, user.Username, user.DisplayName));
-    }
-
-    private void RevokeFamily(string family)
-    {
-        foreach (var (token, _) in _refresh.Where(r => r.Value.Family == family).ToList()) _refresh.Remove(token);
-        foreach (var (token, _) in _rotated.Where(r => r.Value == family).ToList()) _rotated.Remove(token);
     }
 
     // --- exams ------------------------------------------------------------------------------
@@ -206,16 +172,6 @@ public sealed class Center
     }
 
     // --- attempts ---------------------------------------------------------------------------
-
-    /// <summary>The attempt stored under this id before, if any; a different user's attempt counts as a conflict.</summary>
-    public (Attempt? Attempt, bool Conflict) Stored(User user, Guid attemptId)
-    {
-        lock (_gate)
-        {
-            if (!_attempts.TryGetValue(attemptId, out var stored)) return (null, false);
-            return stored.UserId == user.Id ? (stored.Attempt, false) : (null, true);
-        }
-    }
 
     /// <summary>Stores the attempt unless one with the same id got in first, and returns the one kept.</summary>
     public (Attempt Attempt, bool Created) Store(User user, Attempt attempt)

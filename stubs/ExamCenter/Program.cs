@@ -7,10 +7,9 @@
 //
 //   dotnet run --project stubs/ExamCenter -- --urls http://127.0.0.1:5080
 //
-// Lifetimes and limits are in appsettings.json ("ExamCenter"), and can be set from the environment,
+// Lifetimes are in appsettings.json ("ExamCenter"), and can be set from the environment,
 // e.g. ExamCenter__AccessTokenSeconds=5.
 
-using System.Text.Encodings.Web;
 using ExamCenter;
 using Microsoft.AspNetCore.Diagnostics;
 using Microsoft.AspNetCore.WebUtilities;
@@ -18,21 +17,16 @@ using Microsoft.AspNetCore.WebUtilities;
 // appsettings.json, users.json and exams/ are copied beside the program, so they are found whatever
 // folder it is started from.
 var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
-builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping);
 
 var section = builder.Configuration.GetSection("ExamCenter");
 var options = new CenterOptions(
     TimeSpan.FromSeconds(section.GetValue("AccessTokenSeconds", 900)),
     TimeSpan.FromSeconds(section.GetValue("RefreshTokenSeconds", 43200)),
-    TimeSpan.FromSeconds(section.GetValue("DownloadLinkSeconds", 600)),
-    section.GetValue("LoginFailuresBeforeThrottle", 5),
-    TimeSpan.FromSeconds(section.GetValue("ThrottleSeconds", 60)));
-// DataDir can point elsewhere for users.json and exams/, e.g. at the source folder.
-var dataDir = section["DataDir"] ?? AppContext.BaseDirectory;
+    TimeSpan.FromSeconds(section.GetValue("DownloadLinkSeconds", 600)));
 var outputDir = Path.Combine(Path.GetTempPath(), $"privaria-examcenter-{Environment.ProcessId}");
 
 var app = builder.Build();
-var center = Center.Load(options, Path.Combine(dataDir, "users.json"), Path.Combine(dataDir, "exams"), outputDir, app.Logger);
+var center = Center.Load(options, Path.Combine(AppContext.BaseDirectory, "users.json"), Path.Combine(AppContext.BaseDirectory, "exams"), outputDir, app.Logger);
 app.Lifetime.ApplicationStopped.Register(() =>
 {
     if (Directory.Exists(outputDir)) Directory.Delete(outputDir, recursive: true);
@@ -59,8 +53,7 @@ api.MapPost("/auth/login", async (HttpRequest request) =>
     var body = await Body<LoginRequest>(request);
     if (string.IsNullOrEmpty(body?.Username) || string.IsNullOrEmpty(body.Password))
         return Error(400, "invalid_request", "Cần có tên đăng nhập và mật khẩu.");
-    var (tokens, throttled) = center.Login(body.Username, body.Password);
-    if (throttled) return Error(429, "rate_limited", "Đăng nhập sai quá nhiều lần, hãy thử lại sau.");
+    var tokens = center.Login(body.Username, body.Password);
     return tokens is null ? Error(401, "invalid_credentials", "Tên đăng nhập hoặc mật khẩu không đúng.") : Results.Ok(tokens);
 });
 
@@ -117,20 +110,16 @@ secured.MapPost("/attempts", async (HttpContext http) =>
     if (body.AttemptId is not { } attemptId || attemptId == Guid.Empty)
         return Error(422, "validation_failed", "Cần có attemptId.");
 
-    // A resent attempt is answered with the one stored the first time.
-    var (stored, conflict) = center.Stored(user, attemptId);
-    if (conflict) return Error(409, "attempt_conflict", "attemptId này đã được dùng.");
-    if (stored is not null) return Results.Ok(stored);
-
     if (body.ExamId is null || center.Find(user, body.ExamId, body.Version ?? -1) is not { } exam) return NoExam(body.ExamId ?? "");
     var (attempt, problem) = Grade(body, attemptId, exam);
     if (attempt is null) return Error(422, "validation_failed", problem!);
+    // A resent attempt is answered with the one stored the first time.
     var (kept, created) = center.Store(user, attempt);
     return created ? Results.Json(kept, statusCode: StatusCodes.Status201Created) : Results.Ok(kept);
 });
 
 secured.MapGet("/attempts", (HttpContext http, int? limit) =>
-    Results.Ok(new AttemptList(center.AttemptsOf(UserOf(http), Math.Clamp(limit ?? 50, 1, 500)))));
+    Results.Ok(new AttemptList(center.AttemptsOf(UserOf(http), limit ?? 50))));
 
 // The package file. It goes out without the Authorization header: the token in the path is its
 // authorization, valid until the link expires and reusable for resuming (Range gives 206 or 416).

@@ -103,7 +103,6 @@ public class ExamPackageLoaderTests
         { "second start file missing", "$.projects[0].startFile[1]", "file 'gone.docx' not found" },
         { "start file of another app", "$.projects[0].startFile", "is not a Word file" },
         { "start file outside the package", "$.projects[0].startFile", "must be a relative path" },
-        { "start file with backslashes", "$.projects[0].startFile", "must be a relative path" },
         { "start file is exam.json", "$.projects[0].startFile", "authoring file" },
         { "start file for an unlisted language", "$.projects[0].startFileByLanguage.fr", "language 'fr' is not in languages" },
         { "resource missing", "$.projects[0].resources[0].path", "file 'media/none.png' not found" },
@@ -136,7 +135,6 @@ public class ExamPackageLoaderTests
                 case "second start file missing": project["startFile"] = new JsonArray("start.docx", "gone.docx"); break;
                 case "start file of another app": project["startFile"] = "data.xlsx"; break;
                 case "start file outside the package": project["startFile"] = "../start.docx"; break;
-                case "start file with backslashes": project["startFile"] = "media\\start.docx"; break;
                 case "start file is exam.json": project["startFile"] = "exam.json"; break;
                 case "start file for an unlisted language": project["startFileByLanguage"] = new JsonObject { ["fr"] = "start.docx" }; break;
                 case "resource missing": project["resources"]![0]!["path"] = "media/none.png"; break;

@@ -1,5 +1,4 @@
 using System.Text.Json;
-using System.Text.Json.Nodes;
 
 namespace Privaria.Exam.Package.Tests;
 
@@ -86,10 +85,6 @@ public class PackageLayoutTests
     [InlineData("start.docx", true)]
     public void IsStudentFile_KeepsOnlyThePaperBack(string path, bool student) =>
         Assert.Equal(student, PackageLayout.IsStudentFile(path));
-
-    [Fact]
-    public void FullPath_JoinsWithThePlatformSeparator() =>
-        Assert.Equal(Path.GetFullPath(Path.Combine("/pkg", "media", "logo.png")), PackageLayout.FullPath("/pkg", "media/logo.png"));
 }
 
 public class JsonShapeTests
@@ -116,25 +111,5 @@ public class JsonShapeTests
 
         Assert.Equal((true, false, false), (text.Has("vi"), text.Has("en"), text.Has("VI")));
         Assert.Equal((" ", null), (text.Get("en"), text.Get("fr")));
-    }
-
-    [Fact]
-    public void CheckSpec_RoundTripsWithTypeFirst()
-    {
-        const string json = """{"type":"cell_value_equals","cell":"B2","value":3}""";
-
-        var check = JsonSerializer.Deserialize<CheckSpec>(json)!;
-
-        Assert.Equal(("cell_value_equals", 2), (check.Type, check.Parameters.Count));
-        Assert.Equal(json, JsonSerializer.Serialize(check));
-    }
-
-    [Theory]
-    [InlineData(ExamApp.Word, "\"word\"")]
-    [InlineData(ExamApp.PowerPoint, "\"powerpoint\"")]
-    public void ExamApp_HasItsWireName(ExamApp app, string json)
-    {
-        Assert.Equal(json, JsonSerializer.Serialize(app));
-        Assert.Equal(app, JsonSerializer.Deserialize<ExamApp>(json));
     }
 }

@@ -46,18 +46,9 @@ public static class ExamPackager
         var baseName = $"{package.ExamId}-v{version}";
         var packagePath = Path.Combine(outputDir, baseName + PackageExtension);
         var key = RandomNumberGenerator.GetBytes(PackageCipher.KeySize);
-        string contentKey;
-        try
-        {
-            zip.Position = 0;
-            using (var output = File.Create(packagePath))
-                PackageCipher.Encrypt(zip, output, key);
-            contentKey = Convert.ToBase64String(key);
-        }
-        finally
-        {
-            CryptographicOperations.ZeroMemory(key);
-        }
+        zip.Position = 0;
+        using (var output = File.Create(packagePath))
+            PackageCipher.Encrypt(zip, output, key);
 
         string sha256;
         using (var written = File.OpenRead(packagePath))
@@ -75,7 +66,7 @@ public static class ExamPackager
             package.PassScore,
             ExamPackage.MaxScore,
             PackageCipher.Name,
-            contentKey,
+            Convert.ToBase64String(key),
             new ManifestPackage(Path.GetFileName(packagePath), new FileInfo(packagePath).Length, sha256),
             package.AllTasks()
                 .Select(pt => new ManifestTask(pt.Project.ProjectId, pt.Task.TaskId,

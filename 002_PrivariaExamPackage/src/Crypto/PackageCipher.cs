@@ -29,38 +29,34 @@ public static class PackageCipher
     public const string Name = "aes-256-gcm-chunked-v1";
 
     public const int KeySize = 32;
-    public const int DefaultChunkSize = 64 * 1024;
-    public const int MaxChunkSize = 16 * 1024 * 1024;
+    private const int ChunkSize = 64 * 1024;
+    private const int MaxChunkSize = 16 * 1024 * 1024;
 
     private const int HeaderSize = 20;
     private const int TagSize = 16;
     private const byte FormatVersion = 1;
     private static ReadOnlySpan<byte> Magic => "PVPK"u8;
 
-    /// <summary>Encrypts all of <paramref name="input"/> into <paramref name="output"/> with a 32-byte key.</summary>
-    public static void Encrypt(Stream input, Stream output, byte[] key, int chunkSize = DefaultChunkSize)
+    /// <summary>Encrypts all of <paramref name="input"/> into <paramref name="output"/> with a 32-byte key, in 64 KiB chunks.</summary>
+    public static void Encrypt(Stream input, Stream output, byte[] key)
     {
-        if (key.Length != KeySize) throw new ArgumentException($"the key must be {KeySize} bytes", nameof(key));
-        ArgumentOutOfRangeException.ThrowIfLessThan(chunkSize, 1);
-        ArgumentOutOfRangeException.ThrowIfGreaterThan(chunkSize, MaxChunkSize);
-
         var header = new byte[HeaderSize];
         Magic.CopyTo(header);
         header[4] = FormatVersion;
         RandomNumberGenerator.Fill(header.AsSpan(8, 8));
-        BinaryPrimitives.WriteUInt32BigEndian(header.AsSpan(16), (uint)chunkSize);
+        BinaryPrimitives.WriteUInt32BigEndian(header.AsSpan(16), (uint)ChunkSize);
         output.Write(header);
 
         using var aes = new AesGcm(key, TagSize);
-        var current = new byte[chunkSize];
-        var next = new byte[chunkSize];
-        var cipher = new byte[chunkSize];
+        var current = new byte[ChunkSize];
+        var next = new byte[ChunkSize];
+        var cipher = new byte[ChunkSize];
         var tag = new byte[TagSize];
-        var count = input.ReadAtLeast(current, chunkSize, throwOnEndOfStream: false);
+        var count = input.ReadAtLeast(current, ChunkSize, throwOnEndOfStream: false);
         for (uint index = 0; ; index = checked(index + 1))
         {
             // A chunk is the last one when nothing follows it, so the next chunk is read first.
-            var nextCount = count < chunkSize ? 0 : input.ReadAtLeast(next, chunkSize, throwOnEndOfStream: false);
+            var nextCount = count < ChunkSize ? 0 : input.ReadAtLeast(next, ChunkSize, throwOnEndOfStream: false);
             var last = nextCount == 0;
             aes.Encrypt(Nonce(header, index), current.AsSpan(0, count), cipher.AsSpan(0, count), tag, Associated(header, last));
             output.Write(cipher, 0, count);
