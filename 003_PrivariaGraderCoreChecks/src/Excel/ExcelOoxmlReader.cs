@@ -45,7 +45,6 @@ public sealed class ExcelTable
 {
     public ExcelTable(string partName, XElement? root)
     {
-        PartName = partName;
         Name = root?.Attribute("name")?.Value ?? "";
         DisplayName = root?.Attribute("displayName")?.Value ?? Name;
         Ref = RangeRef.TryParse(root?.Attribute("ref")?.Value ?? "", out var area) ? area : default;
@@ -62,7 +61,6 @@ public sealed class ExcelTable
             .ToList() ?? [];
     }
 
-    public string PartName { get; }
     public string Name { get; }
     public string DisplayName { get; }
     public RangeRef Ref { get; }

@@ -1,12 +1,11 @@
 using System.Globalization;
-using System.Text.RegularExpressions;
 
 namespace Privaria.Grader.Core.Checks.Excel;
 
 /// <summary>
 /// Computes a formula's value the way Excel would, over the values the workbook saved: literals,
 /// arithmetic, <c>&amp;</c> and comparisons, cell and range references (sheet-qualified or not),
-/// defined names, and a small set of worksheet functions. Anything else throws
+/// defined names, and SUM, AVERAGE, MIN, MAX, COUNT and COUNTA. Anything else throws
 /// <see cref="FormulaNotSupportedException"/>, so an expected value is never guessed.
 /// </summary>
 public static class FormulaEvaluator
@@ -188,10 +187,10 @@ public static class FormulaEvaluator
             position++;
         }
 
-        /// <summary>The arguments up to the closing parenthesis; an omitted argument is null.</summary>
-        private List<Operand?> Arguments()
+        /// <summary>The arguments up to the closing parenthesis.</summary>
+        private List<Operand> Arguments()
         {
-            var arguments = new List<Operand?>();
+            var arguments = new List<Operand>();
             if (Peek?.Kind == FormulaTokenKind.CloseParen)
             {
                 position++;
@@ -199,7 +198,7 @@ public static class FormulaEvaluator
             }
             while (true)
             {
-                arguments.Add(Peek?.Kind is FormulaTokenKind.Comma or FormulaTokenKind.CloseParen ? null : Comparison());
+                arguments.Add(Comparison());
                 if (Peek?.Kind == FormulaTokenKind.Comma) { position++; continue; }
                 Expect(FormulaTokenKind.CloseParen);
                 return arguments;
@@ -207,9 +206,8 @@ public static class FormulaEvaluator
         }
 
         /// <summary>One value of an operand; a range gives its single cell's value.</summary>
-        private CellValue Scalar(Operand? operand)
+        private CellValue Scalar(Operand operand)
         {
-            if (operand is null) return CellValue.Blank;
             if (operand.Range is not { } range) return operand.Value;
             if (!range.IsSingleCell)
                 throw Unsupported($"vùng {range} dùng như một giá trị");
@@ -259,21 +257,11 @@ public static class FormulaEvaluator
             });
         }
 
-        private CellValue Call(string name, List<Operand?> arguments)
+        private CellValue Call(string name, List<Operand> arguments)
         {
-            Operand Arg(int i) => i < arguments.Count && arguments[i] is { } a ? a : new Operand(CellValue.Blank);
-            CellValue Value(int i) => Scalar(Arg(i));
-            double? Num(int i, double fallback = 0) =>
-                i >= arguments.Count || arguments[i] is null ? fallback : Number(Value(i));
-            void Count(int min, int max)
-            {
-                if (arguments.Count < min || arguments.Count > max)
-                    throw Unsupported($"hàm {name} với {arguments.Count} đối số");
-            }
-
             switch (name)
             {
-                case "SUM" or "AVERAGE" or "MIN" or "MAX" or "PRODUCT":
+                case "SUM" or "AVERAGE" or "MIN" or "MAX":
                 {
                     var (numbers, error) = Collect(arguments);
                     if (error is { } e) return e;
@@ -282,129 +270,15 @@ public static class FormulaEvaluator
                         "SUM" => CellValue.Of(numbers.Sum()),
                         "AVERAGE" => numbers.Count == 0 ? Div0 : CellValue.Of(numbers.Average()),
                         "MIN" => CellValue.Of(numbers.Count == 0 ? 0 : numbers.Min()),
-                        "MAX" => CellValue.Of(numbers.Count == 0 ? 0 : numbers.Max()),
-                        _ => CellValue.Of(numbers.Count == 0 ? 0 : numbers.Aggregate(1.0, (p, n) => p * n)),
+                        _ => CellValue.Of(numbers.Count == 0 ? 0 : numbers.Max()),
                     };
                 }
                 case "COUNT":
-                    return CellValue.Of(arguments.OfType<Operand>().Sum(a => a.Range is null
+                    return CellValue.Of(arguments.Sum(a => a.Range is null
                         ? (a.Value.Kind != CellValueKind.Error && a.Value.AsNumber() is not null && !a.Value.IsBlank ? 1 : 0)
                         : Values(a).Count(v => v.IsNumber)));
                 case "COUNTA":
-                    return CellValue.Of(arguments.OfType<Operand>().Sum(a => a.Range is null ? 1 : Values(a).Count(v => !v.IsBlank)));
-                case "COUNTBLANK":
-                    Count(1, 1);
-                    return CellValue.Of(Values(Arg(0)).Count(v => v.IsEmpty));
-                case "ROUND" or "ROUNDUP" or "ROUNDDOWN":
-                {
-                    Count(2, 2);
-                    if (Num(0) is not { } x || Num(1) is not { } digits) return Failed(Value(0), Value(1));
-                    return CellValue.Of(Round(x, (int)Math.Truncate(digits), name));
-                }
-                case "INT" or "ABS" or "SQRT":
-                {
-                    Count(1, 1);
-                    if (Num(0) is not { } x) return ErrorOf(Value(0));
-                    return name switch
-                    {
-                        "INT" => CellValue.Of(Math.Floor(x)),
-                        "ABS" => CellValue.Of(Math.Abs(x)),
-                        _ => x < 0 ? CellValue.Error("#NUM!") : CellValue.Of(Math.Sqrt(x)),
-                    };
-                }
-                case "MOD" or "POWER":
-                {
-                    Count(2, 2);
-                    if (Num(0) is not { } x || Num(1) is not { } y) return Failed(Value(0), Value(1));
-                    if (name == "POWER") return Finite(Math.Pow(x, y));
-                    return y == 0 ? Div0 : CellValue.Of(x - y * Math.Floor(x / y));
-                }
-                case "IF":
-                {
-                    Count(2, 3);
-                    var condition = Value(0);
-                    if (condition.Kind == CellValueKind.Error) return condition;
-                    if (condition.Kind == CellValueKind.Text) return ValueError;
-                    // An omitted else branch gives FALSE; an empty argument gives 0.
-                    if (condition.Number != 0) return arguments[1] is null ? CellValue.Of(0) : Value(1);
-                    return arguments.Count < 3 ? CellValue.Of(false) : arguments[2] is null ? CellValue.Of(0) : Value(2);
-                }
-                case "AND" or "OR":
-                {
-                    var flags = new List<bool>();
-                    foreach (var argument in arguments.OfType<Operand>())
-                    {
-                        foreach (var v in argument.Range is null ? [argument.Value] : Values(argument))
-                        {
-                            if (v.Kind == CellValueKind.Error) return v;
-                            if (v.Kind is CellValueKind.Number or CellValueKind.Bool) flags.Add(v.Number != 0);
-                            else if (argument.Range is null && v.Kind == CellValueKind.Text) return ValueError;
-                        }
-                    }
-                    if (flags.Count == 0) return ValueError;
-                    return CellValue.Of(name == "AND" ? flags.All(f => f) : flags.Any(f => f));
-                }
-                case "NOT":
-                {
-                    Count(1, 1);
-                    var v = Value(0);
-                    return Number(v) is { } n && v.Kind != CellValueKind.Text ? CellValue.Of(n == 0) : ErrorOf(v);
-                }
-                case "IFERROR":
-                {
-                    Count(2, 2);
-                    var v = Value(0);
-                    return v.Kind == CellValueKind.Error ? Value(1) : v;
-                }
-                case "CONCATENATE" or "CONCAT":
-                {
-                    var parts = arguments.OfType<Operand>()
-                        .SelectMany(a => name == "CONCAT" && a.Range is not null ? Values(a) : [Scalar(a)]).ToList();
-                    return parts.FirstOrDefault(p => p.Kind == CellValueKind.Error) is { Kind: CellValueKind.Error } error
-                        ? error
-                        : CellValue.Of(string.Concat(parts.Select(p => p.Display)));
-                }
-                case "LEFT" or "RIGHT" or "MID" or "LEN" or "UPPER" or "LOWER" or "TRIM":
-                {
-                    Count(1, name == "MID" ? 3 : name is "LEFT" or "RIGHT" ? 2 : 1);
-                    var text = Value(0);
-                    if (text.Kind == CellValueKind.Error) return text;
-                    var s = text.Display;
-                    switch (name)
-                    {
-                        case "LEN": return CellValue.Of(s.Length);
-                        case "UPPER": return CellValue.Of(s.ToUpperInvariant());
-                        case "LOWER": return CellValue.Of(s.ToLowerInvariant());
-                        case "TRIM": return CellValue.Of(string.Join(' ', s.Split(' ', StringSplitOptions.RemoveEmptyEntries)));
-                        case "MID":
-                            Count(3, 3);
-                            if (Num(1) is not { } start || Num(2) is not { } length) return Failed(Value(1), Value(2));
-                            if (start < 1 || length < 0) return ValueError;
-                            var from = Math.Min((int)start - 1, s.Length);
-                            return CellValue.Of(s.Substring(from, Math.Min((int)length, s.Length - from)));
-                        default:
-                            if (Num(1, 1) is not { } n) return ErrorOf(Value(1));
-                            if (n < 0) return ValueError;
-                            var take = Math.Min((int)n, s.Length);
-                            return CellValue.Of(name == "LEFT" ? s[..take] : s[^take..]);
-                    }
-                }
-                case "SUMIF" or "COUNTIF" or "AVERAGEIF":
-                {
-                    Count(2, name == "COUNTIF" ? 2 : 3);
-                    var range = Arg(0);
-                    if (range.Range is null) throw Unsupported($"hàm {name} không có vùng");
-                    var matches = Criterion(Value(1));
-                    var tested = Values(range).ToList();
-                    if (name == "COUNTIF") return CellValue.Of(tested.Count(matches));
-                    // The summed range takes the tested range's shape from its own top-left cell.
-                    var target = arguments.Count > 2 && arguments[2] is { Range: { } sum } summed
-                        ? Values(summed with { Range = new RangeRef(sum.Start, sum.Start.Offset(range.Range.Value.Rows - 1, range.Range.Value.Columns - 1)) }).ToList()
-                        : tested;
-                    var picked = tested.Select((v, i) => (v, i)).Where(p => matches(p.v)).Select(p => target[p.i]).Where(v => v.IsNumber).Select(v => v.Number).ToList();
-                    if (name == "SUMIF") return CellValue.Of(picked.Sum());
-                    return picked.Count == 0 ? Div0 : CellValue.Of(picked.Average());
-                }
+                    return CellValue.Of(arguments.Sum(a => a.Range is null ? 1 : Values(a).Count(v => !v.IsBlank)));
                 default:
                     throw Unsupported($"hàm {name}");
             }
@@ -417,10 +291,10 @@ public static class FormulaEvaluator
         /// The numbers SUM and its kin take: numbers in ranges (text, TRUE/FALSE and blanks there are
         /// skipped), and typed values given directly; the first error met is the result.
         /// </summary>
-        private (List<double> Numbers, CellValue? Error) Collect(List<Operand?> arguments)
+        private (List<double> Numbers, CellValue? Error) Collect(List<Operand> arguments)
         {
             var numbers = new List<double>();
-            foreach (var argument in arguments.OfType<Operand>())
+            foreach (var argument in arguments)
             {
                 if (argument.Range is not null)
                 {
@@ -437,59 +311,6 @@ public static class FormulaEvaluator
                 numbers.Add(n);
             }
             return (numbers, null);
-        }
-
-        private static double Round(double x, int digits, string kind)
-        {
-            var factor = (decimal)Math.Pow(10, digits);
-            var scaled = (decimal)x * factor;
-            var rounded = kind switch
-            {
-                "ROUND" => Math.Round(scaled, MidpointRounding.AwayFromZero),
-                "ROUNDUP" => Math.Sign(scaled) * Math.Ceiling(Math.Abs(scaled)),
-                _ => Math.Truncate(scaled),
-            };
-            return (double)(rounded / factor);
-        }
-
-        /// <summary>
-        /// A COUNTIF-style criterion: an optional comparison operator, then a number (compared with
-        /// numbers) or text (compared with text, ignoring case, with * and ? as wildcards).
-        /// </summary>
-        private static Func<CellValue, bool> Criterion(CellValue criterion)
-        {
-            if (criterion.IsNumber)
-                return v => v.IsNumber && v.Number == criterion.Number;
-            var text = criterion.Display;
-            var op = new[] { "<=", ">=", "<>", "<", ">", "=" }.FirstOrDefault(o => text.StartsWith(o, StringComparison.Ordinal)) ?? "";
-            var operand = text[op.Length..];
-            if (double.TryParse(operand, NumberStyles.Float, CultureInfo.InvariantCulture, out var number))
-            {
-                return v => v.IsNumber
-                    ? op switch
-                    {
-                        "<" => v.Number < number,
-                        ">" => v.Number > number,
-                        "<=" => v.Number <= number,
-                        ">=" => v.Number >= number,
-                        "<>" => v.Number != number,
-                        _ => v.Number == number,
-                    }
-                    : op == "<>";
-            }
-            if (op is "" or "=" or "<>")
-            {
-                var pattern = new Regex("^" + Regex.Escape(operand).Replace("\\*", ".*").Replace("\\?", ".") + "$",
-                    RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-                bool Equal(CellValue v) => operand.Length == 0 ? v.IsEmpty : v.Kind == CellValueKind.Text && pattern.IsMatch(v.Text);
-                return op == "<>" ? v => !Equal(v) : Equal;
-            }
-            return v =>
-            {
-                if (v.Kind != CellValueKind.Text) return false;
-                var order = string.Compare(v.Text, operand, CultureInfo.InvariantCulture, CompareOptions.IgnoreCase);
-                return op switch { "<" => order < 0, ">" => order > 0, "<=" => order <= 0, _ => order >= 0 };
-            };
         }
     }
 }
