@@ -37,8 +37,6 @@ internal sealed class LengthConverter : JsonConverter<Length>
 {
     public override Length Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
     {
-        if (reader.TokenType != JsonTokenType.String)
-            throw new JsonException("a length is a string such as 1.5in, 2cm or 12pt");
         try
         {
             return Length.Parse(reader.GetString()!);

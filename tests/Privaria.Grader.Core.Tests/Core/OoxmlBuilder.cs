@@ -5,10 +5,11 @@ namespace Privaria.Grader.Core.Tests.Core;
 
 /// <summary>
 /// A part to put in a test package. With a relationship type, a relationship to it is added from
-/// <see cref="Source"/> (the main part when null, "/" for the package root).
+/// <see cref="Source"/> (the main part when null, "/" for the package root). A part with empty XML
+/// only adds that relationship: to a part written elsewhere, or to the URL in Name when External.
 /// </summary>
 public sealed record OoxmlPart(string Name, string Xml, string? RelationshipType = null, string? Source = null,
-    string? ContentType = null, string? Id = null);
+    string? ContentType = null, string? Id = null, bool External = false);
 
 /// <summary>
 /// Builds small .docx/.xlsx/.pptx files from part XML for tests: [Content_Types].xml, the package
@@ -112,12 +113,14 @@ public static class OoxmlBuilder
             int n = 0;
             foreach (OoxmlPart part in group)
             {
-                string target = part.Name.StartsWith(folder, StringComparison.Ordinal) ? part.Name[folder.Length..] : "/" + part.Name;
-                xml.Append($"<Relationship Id=\"{part.Id ?? "rId" + ++n}\" Type=\"{part.RelationshipType}\" Target=\"{target}\"/>");
+                string target = part.External ? part.Name
+                    : part.Name.StartsWith(folder, StringComparison.Ordinal) ? part.Name[folder.Length..] : "/" + part.Name;
+                xml.Append($"<Relationship Id=\"{part.Id ?? "rId" + ++n}\" Type=\"{part.RelationshipType}\" Target=\"{target}\"" +
+                    (part.External ? " TargetMode=\"External\"/>" : "/>"));
             }
             Write(zip, rels, xml.Append("</Relationships>").ToString());
         }
-        foreach (OoxmlPart part in all)
+        foreach (OoxmlPart part in all.Where(p => p.Xml.Length > 0))
             Write(zip, part.Name, part.Xml);
         return path;
     }

@@ -1,6 +1,4 @@
 using System.Globalization;
-using System.IO.Compression;
-using System.Text;
 using Privaria.Grader.Core.Tests.Core;
 
 namespace Privaria.Grader.Core.Tests.PowerPoint;
@@ -30,7 +28,6 @@ public sealed class Deck
     private string sections = "";
     private string notesSize = "";
     private string handout = "";
-    private readonly List<(string Source, string Id, string Url)> links = [];
 
     /// <summary>A slide on layout 1; <paramref name="after"/> follows cSld (transition, timing).</summary>
     public Deck Slide(string shapes, string after = "", string attributes = "", string background = "", params OoxmlPart[] parts)
@@ -55,7 +52,7 @@ public sealed class Deck
         return this;
     }
 
-    public static string SectionId(int n) => $"{{{n:D8}-0000-0000-0000-000000000000}}";
+    private static string SectionId(int n) => $"{{{n:D8}-0000-0000-0000-000000000000}}";
 
     public Deck NotesSize(long cx, long cy)
     {
@@ -80,11 +77,8 @@ public sealed class Deck
     }
 
     /// <summary>An external hyperlink relationship from slide <paramref name="slide"/> (1-based).</summary>
-    public Deck Link(int slide, string id, string url)
-    {
-        links.Add(($"ppt/slides/slide{slide}.xml", id, url));
-        return this;
-    }
+    public Deck Link(int slide, string id, string url) =>
+        Part(new OoxmlPart(url, "", Rel + "hyperlink", $"ppt/slides/slide{slide}.xml", Id: id, External: true));
 
     public string Save(string path)
     {
@@ -115,47 +109,11 @@ public sealed class Deck
             parts.Add(new("ppt/slideLayouts/slideLayout1.xml", "", Rel + "slideLayout", name, Id: "rIdLayout"));
             parts.AddRange(slide.Parts.Select(p => p with { Source = p.Source ?? name }));
         }
-        parts.AddRange(extra.Select(p => p with { Source = p.Source ?? "ppt/presentation.xml" }));
-        parts.Insert(0, new("ppt/presentation.xml",
+        parts.AddRange(extra);
+        return OoxmlBuilder.Pptx(path,
             $"<p:presentation {Ns}><p:sldMasterIdLst><p:sldMasterId id=\"2147483648\" r:id=\"rIdM\"/></p:sldMasterIdLst>{handout}" +
             "<p:sldIdLst>" + string.Concat(slides.Select((_, i) => $"<p:sldId id=\"{256 + i}\" r:id=\"rIdS{i + 1}\"/>")) + "</p:sldIdLst>" +
-            $"<p:sldSz cx=\"12192000\" cy=\"6858000\"/>{notesSize}{sections}</p:presentation>", OoxmlBuilder.OfficeDocumentRel, "", Id: "rIdMain"));
-        return Write(path, parts, links);
-    }
-
-    /// <summary>
-    /// Writes the package. A part with empty XML only adds a relationship to a part written elsewhere,
-    /// which the shared builder cannot express (it writes every part it is given).
-    /// </summary>
-    private static string Write(string path, List<OoxmlPart> parts, List<(string Source, string Id, string Url)> links)
-    {
-        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path))!);
-        File.Delete(path);
-        using var zip = ZipFile.Open(path, ZipArchiveMode.Create);
-        Entry(zip, "[Content_Types].xml", "<Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\">" +
-            "<Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/>" +
-            "<Default Extension=\"xml\" ContentType=\"application/xml\"/></Types>");
-        var rels = parts.Where(p => p.RelationshipType is not null)
-            .Select((p, i) => (Source: p.Source!, Id: p.Id ?? $"rIdAuto{i}", Type: p.RelationshipType!, Target: "/" + p.Name, Mode: ""))
-            .Concat(links.Select(l => (l.Source, l.Id, Type: Rel + "hyperlink", Target: l.Url, Mode: " TargetMode=\"External\"")));
-        foreach (var group in rels.GroupBy(r => r.Source))
-        {
-            string source = group.Key;
-            string rel = source.Length == 0 ? "_rels/.rels"
-                : source[..(source.LastIndexOf('/') + 1)] + "_rels/" + source[(source.LastIndexOf('/') + 1)..] + ".rels";
-            Entry(zip, rel, "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\">" +
-                string.Concat(group.Select(r => $"<Relationship Id=\"{r.Id}\" Type=\"{r.Type}\" Target=\"{r.Target}\"{r.Mode}/>")) +
-                "</Relationships>");
-        }
-        foreach (OoxmlPart part in parts.Where(p => p.Xml.Length > 0))
-            Entry(zip, part.Name, part.Xml);
-        return path;
-    }
-
-    private static void Entry(ZipArchive zip, string name, string text)
-    {
-        using var writer = new StreamWriter(zip.CreateEntry(name).Open(), new UTF8Encoding(false));
-        writer.Write(text);
+            $"<p:sldSz cx=\"12192000\" cy=\"6858000\"/>{notesSize}{sections}</p:presentation>", [.. parts]);
     }
 
     public static string Emu(double inches) => ((long)Math.Round(inches * 914400)).ToString(CultureInfo.InvariantCulture);

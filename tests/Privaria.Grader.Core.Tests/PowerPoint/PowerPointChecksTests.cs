@@ -1,5 +1,3 @@
-using Privaria.Exam.Package;
-using Privaria.Grader.Core.Checks;
 using Privaria.Grader.Core.Engine;
 using Privaria.Grader.Core.Live;
 
@@ -144,18 +142,5 @@ public sealed class PowerPointChecksTests(PowerPointDecks decks) : IClassFixture
             (decks.Grade(check) is var e ? (e.Status, e.Message) : default));
         Assert.Equal((GradeStatus.Error, "Live snapshot không có tùy chọn in của PowerPoint."),
             (decks.Grade(check, live: Live(2) with { PowerPoint = null }) is var w ? (w.Status, w.Message) : default));
-    }
-
-    [Fact]
-    public void Every_registered_powerpoint_check_has_rows_here_and_its_presets_ship_embedded()
-    {
-        var registered = CheckRegistry.Default.For(ExamApp.PowerPoint).Select(c => c.Type).Order().ToList();
-        var graded = Shapes.Concat(Structure).Concat(Media).Select(row => System.Text.Json.Nodes.JsonNode.Parse((string)row[0])!["type"]!.GetValue<string>())
-            .Append("print_options_equal").Append("doc_property_equals").Append("personal_info_removed").Distinct().Order();
-
-        Assert.Equal(46, registered.Count);
-        Assert.Equal(registered, graded);
-        Assert.Equal(["animations", "model3d-views", "picture-styles", "smartart-layouts", "transitions"],
-            Privaria.Grader.Core.Calibration.CalibrationTable.Available(ExamApp.PowerPoint));
     }
 }

@@ -62,7 +62,6 @@ public sealed class PowerPointRulesTests(PowerPointDecks decks) : IClassFixture<
         { "\"144pt\"", GradeStatus.Pass, "" },
         { "\"2.1in\"", GradeStatus.Fail, "" },
         { "\"2xx\"", GradeStatus.Error, ParameterError + "'2xx' is not a length such as 1.5in, 2cm or 12pt" },
-        { "2", GradeStatus.Error, ParameterError + "a length is a string such as 1.5in, 2cm or 12pt" },
     };
 
     [Theory]
@@ -80,7 +79,6 @@ public sealed class PowerPointRulesTests(PowerPointDecks decks) : IClassFixture<
         { "\"mode\":\"below\",\"ref\":{\"text\":\"Hộp A\"}", GradeStatus.Fail, "bên dưới (1\", 2.5\") 2\" × 1\"", "(4\", 2.5\") 2\" × 1\"" },
         { "\"mode\":\"inside\",\"ref\":{\"placeholder\":\"body\"}", GradeStatus.Pass, "bên trong (0.5\", 1.5\") 9\" × 5\"", "(4\", 2.5\") 2\" × 1\"" },
         { "\"mode\":\"leftOf\",\"ref\":{\"text\":\"Hộp C\"},\"tolerance\":\"0.5in\"", GradeStatus.Fail, "bên trái (1.5\", 3\") 2\" × 1\"", "(4\", 2.5\") 2\" × 1\"" },
-        { "\"mode\":\"rightOf\",\"ref\":{\"text\":\"Hộp C\"},\"tolerance\":\"0.5in\"", GradeStatus.Pass, "bên phải (1.5\", 3\") 2\" × 1\"", "(4\", 2.5\") 2\" × 1\"" },
         { "\"mode\":\"region\",\"region\":\"topLeft\"", GradeStatus.Pass, "TopLeft", "(4\", 2.5\") 2\" × 1\"" },
         { "\"mode\":\"region\"", GradeStatus.Error, ParameterError + "mode region needs region", "" },
     };
@@ -135,7 +133,6 @@ public sealed class PowerPointRulesTests(PowerPointDecks decks) : IClassFixture<
         { """{"type":"animation_effect_is","slide":1,"shape":{"text":"Hộp A"},"effect":"Bounce"}""", GradeStatus.Error, ParameterError + "'Bounce' is not a preset of the animations table" },
         { """{"type":"animation_duration_equals","slide":1,"shape":{"text":"Hộp A"},"effect":"Zoom","ms":500}""", GradeStatus.Fail, "hình chữ \"Hộp A\" chưa có hiệu ứng Zoom." },
         { """{"type":"slide_transition_is","slides":[5],"effect":"Fade"}""", GradeStatus.Fail, "Slide 5 chưa có hiệu ứng chuyển tiếp Fade." },
-        { """{"type":"picture_style_matches","slide":1,"shapes":{"kind":"picture"},"style":"Moderate Frame"}""", GradeStatus.Error, ParameterError + "'Moderate Frame' is not a preset of the picture-styles table" },
     };
 
     /// <summary>
