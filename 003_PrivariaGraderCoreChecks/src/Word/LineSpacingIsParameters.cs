@@ -1,4 +1,3 @@
-
 namespace Privaria.Grader.Core.Checks.Word;
 
 /// <summary>

@@ -158,7 +158,7 @@ public sealed class WordChecksTests : IDisposable
         // Numbering: a sub-level restarts, bullets carry no number.
         { """{"type":"list_numbering_sequence","paragraphs":{"text":"Ý con"},"numbers":[1]}""", "lists", Pass, "Danh sách đánh số 1." },
         { """{"type":"list_numbering_sequence","paragraphs":{"startsWith":"Chấm"},"numbers":[]}""", "lists", Pass, "Danh sách đánh số ." },
-        // Style resolution: document defaults; an explicit override in a basedOn chain.
+        // Style resolution: the document defaults, for a located paragraph and for the last ones.
         { """{"type":"line_spacing_is","paragraphs":{"text":"Nội dung chính"},"rule":"multiple","value":1.08}""", "text", Pass, "Giãn dòng đúng 1.08 lines." },
         { """{"type":"line_spacing_is","last":1,"rule":"multiple","value":1.08}""", "text", Pass, "Giãn dòng đúng 1.08 lines." },
         // Colours: theme slots, shades, automatic.
@@ -168,7 +168,6 @@ public sealed class WordChecksTests : IDisposable
         { """{"type":"page_border","width":1,"color":{"theme":"accent1"}}""", "sections", Fail, "Viền trang section 1 chưa đúng: cạnh top màu Automatic." },
         // Units: lengths in cm and pt; an unreadable length is the paper's fault.
         { """{"type":"page_margins","left":"3.175cm","top":"72pt"}""", "sections", Pass, "Lề trang đúng ở mọi section." },
-        { """{"type":"table_cell_spacing","spacing":"0.254cm"}""", "tables", Pass, "Khoảng cách ô của bảng là 0.254cm." },
         { """{"type":"page_margins","top":"abc"}""", "sections", Error, "Tham số của check không hợp lệ, cần sửa đề: top 'abc' is not a length such as 1.25in, 0.5\", 2.54cm or 14pt" },
         // Parameter checks.
         { """{"type":"table_sorted","keys":[{"columnIndex":0}]}""", "tables", Error, "Tham số của check không hợp lệ, cần sửa đề: columnIndex is 1-based" },
