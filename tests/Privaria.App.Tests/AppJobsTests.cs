@@ -12,13 +12,14 @@ namespace Privaria.App.Tests;
 /// </summary>
 public sealed class AppJobsTests : IDisposable
 {
-    private sealed class Windows : IShellWindows
+    internal sealed class Windows : IShellWindows
     {
-        public void ShowTaskPanel(TaskPanelViewModel panel) { }
-        public void CloseTaskPanel() { }
+        public TaskPanelViewModel? Panel { get; private set; }
+        public void ShowTaskPanel(TaskPanelViewModel panel) => Panel = panel;
+        public void CloseTaskPanel() => Panel = null;
     }
 
-    private sealed class Updater(string? found) : IAppUpdater
+    internal sealed class Updater(string? found) : IAppUpdater
     {
         public List<string> Calls { get; } = [];
         public bool CanUpdate => found is not null;
@@ -55,9 +56,9 @@ public sealed class AppJobsTests : IDisposable
         return new MainWindowViewModel(_services, new Windows(), updater ?? new Updater(null));
     }
 
-    private static async Task Until(Func<bool> done)
+    internal static async Task Until(Func<bool> done)
     {
-        for (var i = 0; i < 250 && !done(); i++)
+        for (var i = 0; i < 500 && !done(); i++)
             await Task.Delay(20);
         Assert.True(done());
     }

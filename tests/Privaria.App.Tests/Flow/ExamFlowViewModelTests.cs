@@ -8,25 +8,10 @@ namespace Privaria.App.Tests.Flow;
 /// <summary>The exam flow as the screens drive it: setup, loading, the task panel, the result, review.</summary>
 public sealed class ExamFlowViewModelTests : IDisposable
 {
-    private sealed class Windows : IShellWindows
-    {
-        public TaskPanelViewModel? Panel { get; private set; }
-        public void ShowTaskPanel(TaskPanelViewModel panel) => Panel = panel;
-        public void CloseTaskPanel() => Panel = null;
-    }
-
-    private sealed class NoUpdates : IAppUpdater
-    {
-        public bool CanUpdate => false;
-        public Task<string> CheckAsync() => Task.FromResult("");
-        public Task DownloadAsync(Action<int> progress) => Task.CompletedTask;
-        public void RestartIntoUpdate() { }
-    }
-
     private readonly FlowExam _exam = new();
     private readonly FakeExamServer _server;
     private readonly AppServices _services;
-    private readonly Windows _windows = new();
+    private readonly AppJobsTests.Windows _windows = new();
     private readonly MainWindowViewModel _shell;
 
     public ExamFlowViewModelTests()
@@ -34,7 +19,7 @@ public sealed class ExamFlowViewModelTests : IDisposable
         _server = FakeExamServer.For(_exam);
         var api = new ApiClient("http://exam.test", new MemoryTokenStore(), _server);
         _services = new AppServices(new AppPaths(Path.Combine(_exam.Root, "app")), api, () => new PixelRect(0, 0, 1280, 1024));
-        _shell = new MainWindowViewModel(_services, _windows, new NoUpdates());
+        _shell = new MainWindowViewModel(_services, _windows, new AppJobsTests.Updater(null));
         api.LoginAsync("an", "pw").GetAwaiter().GetResult();
     }
 
@@ -50,19 +35,12 @@ public sealed class ExamFlowViewModelTests : IDisposable
     private static Task OnUi(Func<Task> body) =>
         UiThread.Session.Dispatch(async () => { await body(); return true; }, CancellationToken.None);
 
-    private static async Task Until(Func<bool> done)
-    {
-        for (var i = 0; i < 500 && !done(); i++)
-            await Task.Delay(20);
-        Assert.True(done());
-    }
-
     private async Task<TaskPanelViewModel> StartAsync(bool practice)
     {
         var setup = new ExamSetupViewModel(_shell, _server.Summary) { IsPracticeMode = practice };
         setup.StartCommand.Execute(null);
         var loading = Assert.IsType<LoadingViewModel>(_shell.CurrentPage);
-        await Until(() => !loading.IsBusy);
+        await AppJobsTests.Until(() => !loading.IsBusy);
         Assert.Null(loading.ErrorMessage);
         return _windows.Panel!;
     }
@@ -99,7 +77,7 @@ public sealed class ExamFlowViewModelTests : IDisposable
             _server.Package = good.Select((b, i) => i == 10 ? (byte)(b ^ 1) : b).ToArray();
             _shell.StartLoading(_server.Summary, AttemptMode.Practice, "en");
             var loading = Assert.IsType<LoadingViewModel>(_shell.CurrentPage);
-            await Until(() => !loading.IsBusy);
+            await AppJobsTests.Until(() => !loading.IsBusy);
             Assert.Contains("does not match", loading.ErrorMessage);
             Assert.Contains(loading.Steps, s => s.State == StepState.Failed);
             Assert.Null(_windows.Panel);
@@ -197,7 +175,7 @@ public sealed class ExamFlowViewModelTests : IDisposable
             Assert.False(result.Passed == (result.Score < 500));
             Assert.Equal(2, result.Skills.Count);
             Assert.Equal(3, result.Tasks.Count);
-            await Until(() => result.SendStatus == Loc.T("SendSent"));
+            await AppJobsTests.Until(() => result.SendStatus == Loc.T("SendSent"));
             Assert.Equal([attemptId], _server.Attempts);
 
             result.ReviewCommand.Execute(null);
@@ -225,7 +203,7 @@ public sealed class ExamFlowViewModelTests : IDisposable
         _windows.ShowTaskPanel(new TaskPanelViewModel(_shell, session, _server.Summary));
 
         time.Now = TimeSpan.FromMinutes(30);
-        await Until(() => _shell.CurrentPage is ResultViewModel);
+        await AppJobsTests.Until(() => _shell.CurrentPage is ResultViewModel);
 
         Assert.Null(_windows.Panel);
         Assert.Equal(ExamState.Finished, session.State);
@@ -244,7 +222,7 @@ public sealed class ExamFlowViewModelTests : IDisposable
                 await _services.Api.LogoutAsync();
             await ConfirmAsync(panel, panel.FinishCommand);
             var result = Assert.IsType<ResultViewModel>(_shell.CurrentPage);
-            await Until(() => result.SendStatus == Loc.T("SendQueued"));
+            await AppJobsTests.Until(() => result.SendStatus == Loc.T("SendQueued"));
             Assert.Single(_services.Queue.Pending("u1"));
             Assert.Empty(_server.Attempts);
 
@@ -253,7 +231,7 @@ public sealed class ExamFlowViewModelTests : IDisposable
                 await _services.Api.LoginAsync("an", "pw");
             result.BackToListCommand.Execute(null);
             var list = Assert.IsType<ExamListViewModel>(_shell.CurrentPage);
-            await Until(() => list.QueueMessage == Loc.F("QueueSent", 1));
+            await AppJobsTests.Until(() => list.QueueMessage == Loc.F("QueueSent", 1));
             Assert.Equal([panel.Session.Options.AttemptId], _server.Attempts);
             Assert.Empty(_services.Queue.Pending("u1"));
     });
