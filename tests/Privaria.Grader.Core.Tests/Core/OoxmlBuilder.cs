@@ -27,14 +27,8 @@ public static class OoxmlBuilder
     public const string CorePropertiesRel = "http://schemas.openxmlformats.org/package/2006/relationships/metadata/core-properties";
     public const string AppPropertiesRel = R + "/extended-properties";
     public const string CustomPropertiesRel = R + "/custom-properties";
-    public const string StylesRel = R + "/styles";
-    public const string ThemeRel = R + "/theme";
     public const string SettingsRel = R + "/settings";
     public const string WorksheetRel = R + "/worksheet";
-    public const string SharedStringsRel = R + "/sharedStrings";
-    public const string SlideRel = R + "/slide";
-    public const string SlideLayoutRel = R + "/slideLayout";
-    public const string SlideMasterRel = R + "/slideMaster";
 
     /// <summary>A .docx whose word/document.xml is <paramref name="documentXml"/>.</summary>
     public static string Docx(string path, string documentXml, params OoxmlPart[] parts) =>
