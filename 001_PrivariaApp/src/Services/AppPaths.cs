@@ -11,7 +11,7 @@ public sealed class AppPaths(string root)
 {
     /// <summary>The per-user root, the same folder the Office process list and the token store name.</summary>
     public static AppPaths Default { get; } = new(Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PrivariaPractice"));
+        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "PrivariaPractice"));
 
     public string Root { get; } = root;
 
