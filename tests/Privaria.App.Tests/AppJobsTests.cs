@@ -42,7 +42,8 @@ public sealed class AppJobsTests : IDisposable
     public void Dispose()
     {
         _services?.Api.Dispose();
-        Localizer.Instance.Language = "vi";
+        // The language is switched on the UI thread, which owns the views that other tests open.
+        UiThread.Session.Dispatch(() => Localizer.Instance.Language = "vi", CancellationToken.None).Wait();
         if (Directory.Exists(_root))
             Directory.Delete(_root, recursive: true);
     }
@@ -167,7 +168,7 @@ public sealed class AppJobsTests : IDisposable
         }, CancellationToken.None);
 
     [Fact]
-    public async Task Switching_to_English_retranslates_the_open_screen_and_is_kept_for_the_next_start()
+    public Task Switching_to_English_retranslates_the_open_screen_and_is_kept_for_the_next_start() => UiThread.Session.Dispatch(async () =>
     {
         var shell = Start();
         var login = Assert.IsType<LoginViewModel>(shell.CurrentPage);
@@ -182,7 +183,8 @@ public sealed class AppJobsTests : IDisposable
         Assert.Equal("Enter your username and password.", login.ErrorMessage);
         Assert.Equal("English", login.UiLanguage.ToString());
         Assert.Equal("en", new AppServices(Paths, _services!.Api, () => default).Preferences.UiLanguage);
-    }
+        return true;
+    }, CancellationToken.None);
 
     [Theory]
     [InlineData("""{"uiLanguage":"en","taskFontSize":18}""", "en", 18)]

@@ -312,7 +312,7 @@ public sealed partial class TaskPanelViewModel : ViewModelBase
         {
             await RunAsync("BusySubmitting", Session.SubmitProjectAsync);
             // The next project starts from its first task.
-            TaskIndex = 0;
+            GoToTask(0);
             ProjectGradeSummary = null;
             // Once the last project is submitted, there is no task left to show, so the panel goes
             // to the summary.

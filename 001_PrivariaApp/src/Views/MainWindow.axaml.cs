@@ -12,6 +12,7 @@ namespace Privaria.App.Views;
 public partial class MainWindow : Window, IShellWindows
 {
     private TaskPanelWindow? _panel;
+    private bool _closed;
 
     public MainWindow()
     {
@@ -47,12 +48,21 @@ public partial class MainWindow : Window, IShellWindows
     public void CloseTaskPanel()
     {
         // Unhide + activate BEFORE closing the panel so the app always has a
-        // visible window on screen.
-        Show();
-        Activate();
+        // visible window on screen; once this window is closed (at exit) nothing is shown again.
+        if (!_closed)
+        {
+            Show();
+            Activate();
+        }
         // _panel is null on the first ShowTaskPanel or a repeated close, and then nothing is
         // closed.
         _panel?.CloseForGood();
         _panel = null;
+    }
+
+    protected override void OnClosed(EventArgs e)
+    {
+        _closed = true;
+        base.OnClosed(e);
     }
 }

@@ -157,6 +157,32 @@ public sealed class ExamFlowViewModelTests : IDisposable
     });
 
     [Fact]
+    public Task The_next_project_opens_on_its_first_task_with_the_hint_hidden() => OnUi(async () =>
+    {
+        var panel = await StartAsync(practice: true);
+        panel.ToggleHintCommand.Execute(null);
+        await ConfirmAsync(panel, panel.SubmitProjectCommand);
+        Assert.Equal(Loc.F("ProjectXofY", 2, 2), panel.ProjectLabel);
+        Assert.False(panel.IsHintVisible);
+    });
+
+    [Fact]
+    public Task Exit_after_the_main_window_closed_ends_the_attempt_without_showing_a_window() => OnUi(async () =>
+    {
+        var window = new Views.MainWindow();
+        var shell = new MainWindowViewModel(_services, window, new AppJobsTests.Updater(null));
+        var session = _exam.Session(AttemptMode.Practice);
+        await session.StartAsync();
+        shell.OnExamStarted(session);
+        window.ShowTaskPanel(new TaskPanelViewModel(shell, session, _server.Summary));
+        window.Close();
+
+        shell.EndSession();
+        Assert.False(window.IsVisible);
+        Assert.False(Directory.Exists(session.Options.SessionDir));
+    });
+
+    [Fact]
     public Task Submitting_and_finishing_shows_the_result_uploads_it_and_review_leads_back_to_the_list() => OnUi(async () =>
     {
             var panel = await StartAsync(practice: false);
