@@ -71,8 +71,8 @@ public class ExamPackageLoaderTests
 
         var paths = ExamPackageLoader.Load(folder.Dir).Diagnostics.Select(d => d.Path).ToList();
 
-        Assert.Contains("$", paths);
-        Assert.Contains("$.projects[0].tasks[1].prompt", paths);
+        // Only the faults: the valid string startFile adds nothing.
+        Assert.Equal(["$", "$.projects[0].tasks[1].prompt"], paths.Order());
     }
 
     [Theory]

@@ -293,7 +293,8 @@ public sealed class ExcelWorksheet
             case "e":
                 return CellValue.Error(raw ?? "#N/A");
             default:
-                if (raw is null) return CellValue.Blank;
+                // A missing or empty v is blank.
+                if (string.IsNullOrEmpty(raw)) return CellValue.Blank;
                 // Text that won't parse as a number is kept as a string.
                 return Xl.Double(raw) is { } n ? CellValue.Of(n) : CellValue.Of(raw);
         }

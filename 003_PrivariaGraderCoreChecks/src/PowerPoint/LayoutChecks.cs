@@ -66,14 +66,14 @@ internal sealed class ShapesGroupedCheck : PptCheck<ShapesGroupedParameters>
         PptSlide slide = context.Slide(parameters.Slide);
         IReadOnlyList<PptShape> members = context.Shapes(slide, parameters.Members);
 
-        // Without a count, members[0] below throws when no member is found.
         if (parameters.Count is { } count && members.Count != count)
         {
             return CheckResult.Fail(
                 $"Có {members.Count} {parameters.Members.Describe()} trên {slide}, cần {count}.");
         }
 
-        PptShape? group = members[0].Parent;
+        // With no member found there is no group either.
+        PptShape? group = members.FirstOrDefault()?.Parent;
         // All members must share one parent, and that parent must hold no other shape on the
         // slide, so a group with an extra shape fails.
         bool value = group is not null && members.All(m => ReferenceEquals(m.Parent, group))

@@ -215,12 +215,13 @@ public sealed class TextAbsentCheck : WordCheck<TextAbsentParameters>
         {
             // Each starting paragraph that held the text, with the text removed, must still appear
             // in the document either exactly or after collapsing; the first one that is not found
-            // is reported as surrounding content that was lost.
+            // is reported as surrounding content that was lost. A paragraph that held only the
+            // text leaves nothing to keep.
             var remaining = paragraphs.Select(s => TextMatcher.Normalize(s)).ToHashSet(StringComparer.OrdinalIgnoreCase);
             var cut = context.Start.AllStoryParagraphs()
                 .Where(p => StoryText.Count(p, parameters.Text, parameters.MatchCase, parameters.WholeWord) > 0)
                 .Select(p => StoryText.Remove(p, parameters.Text, parameters.MatchCase))
-                .FirstOrDefault(p => !remaining.Contains(p) && !remaining.Any(r => Collapse(r) == Collapse(p))); // A2
+                .FirstOrDefault(p => p.Length > 0 && !remaining.Contains(p) && !remaining.Any(r => Collapse(r) == Collapse(p))); // A2
             if (cut != null)
                 return CheckResult.Fail($"Đã xóa cả phần chữ khác quanh \"{parameters.Text}\" (không còn đoạn \"{SectionBreakAtCheck.Short(cut)}\").",
                     "chỉ xóa từ cần xóa", "mất thêm nội dung");

@@ -20,11 +20,12 @@ public sealed class ShapeInsertedCheck : WordCheck<ShapeInsertedParameters>
 
         if (context.HasStart)
         {
-            // The start file is counted by preset alone, without the kind filter, so any starting
-            // drawing with that preset raises the bar. Example: one starting rectangle means two
-            // rectangles are needed.
+            // The start file is counted the same way, so each starting shape or textbox with that
+            // preset raises the bar. Example: one starting rectangle means two rectangles are
+            // needed.
             var baseline = context.Start.Drawings.Count(d =>
-                string.Equals(d.GraphicData?.Descendants(WordNames.A + "prstGeom").FirstOrDefault()?.Attribute("prst")?.Value, parameters.Preset,
+                d is { Kind: DrawingKind.Shape or DrawingKind.Textbox }
+                && string.Equals(d.GraphicData?.Descendants(WordNames.A + "prstGeom").FirstOrDefault()?.Attribute("prst")?.Value, parameters.Preset,
                     StringComparison.OrdinalIgnoreCase));
             if (newShapes.Count <= baseline)
             {

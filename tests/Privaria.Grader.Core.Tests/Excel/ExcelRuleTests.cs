@@ -173,6 +173,15 @@ public sealed class ExcelRuleTests : IDisposable
     }
 
     [Fact]
+    public void A_formula_saved_with_an_empty_value_is_read_as_not_yet_calculated()
+    {
+        CheckResult result = ExcelCheckTests.Grade(temp, """{"type":"cell_value_equals","sheet":"S","range":"B5","expected":400}""",
+            Of("<sheetData><row r=\"5\"><c r=\"B5\"><f>SUM(B2:B4)</f><v></v></c></row></sheetData>"));
+        Assert.Equal(GradeStatus.Error, result.Status);
+        Assert.Contains("tệp chưa lưu giá trị đã tính", result.Message);
+    }
+
+    [Fact]
     public void Values_sort_numbers_then_text_then_booleans_then_errors_then_blanks()
     {
         CellValue[] sorted = [CellValue.Blank, CellValue.Error("#N/A"), CellValue.Of(true), CellValue.Of("b"), CellValue.Of("A"), CellValue.Of(10), CellValue.Of(-1)];

@@ -30,6 +30,7 @@ public sealed class PowerPointChecksTests(PowerPointDecks decks) : IClassFixture
         { """{"type":"z_order_is","slide":1,"shapes":[{"text":"Hộp A"},{"text":"Nhóm 1"}]}""", GradeStatus.Fail, "Thứ tự lớp của các hình chưa đúng yêu cầu." },
         { """{"type":"shapes_grouped","slide":1,"members":{"textContains":"Nhóm"},"count":2}""", GradeStatus.Pass, "Đã nhóm 2 hình." },
         { """{"type":"shapes_grouped","slide":1,"members":{"textContains":"Hộp"}}""", GradeStatus.Fail, "Các hình chưa được nhóm." },
+        { """{"type":"shapes_grouped","slide":1,"members":{"textContains":"Không có"}}""", GradeStatus.Fail, "Các hình chưa được nhóm." },
         { """{"type":"text_columns_equals","slide":1,"shape":{"text":"Hai cột"},"columns":2}""", GradeStatus.Pass, "Văn bản chia 2 cột." },
         { """{"type":"text_columns_equals","slide":1,"shape":{"text":"Hộp A"},"columns":2}""", GradeStatus.Fail, "Văn bản đang chia 1 cột, cần 2." },
         { """{"type":"picture_alt_text_equals","slide":1,"shape":{"kind":"picture"},"text":"logo công ty","ignoreCase":true}""", GradeStatus.Pass, "Alt text đúng yêu cầu." },

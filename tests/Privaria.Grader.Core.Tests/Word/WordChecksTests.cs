@@ -192,6 +192,8 @@ public sealed class WordChecksTests : IDisposable
     [InlineData("""{"type":"notes_converted","to":"endnote"}""", "plain", "text", Pass, "Đã chuyển mọi footnote thành endnote.")]
     [InlineData("""{"type":"comment_deleted","comment":{"anchorText":"xem lại"}}""", "plain", "text", Fail, "Nội dung của bình luận gắn với \"xem lại\" vẫn còn trong tài liệu.")]
     [InlineData("""{"type":"shape_inserted","preset":"rect"}""", "drawings", "drawings", Fail, "Chưa chèn hình rect mới.")]
+    [InlineData("""{"type":"shape_inserted","preset":"rect","text":"Ghi chú"}""", "note", "themed", Pass, "Đã chèn hình đúng yêu cầu.")]
+    [InlineData("""{"type":"text_absent","text":"Đậm"}""", "plain", "text", Pass, "Đã xóa \"Đậm\" khỏi tài liệu.")]
     [InlineData("""{"type":"table_sorted","keys":[{"column":"Tên"}]}""", "tables", "tables", Pass, "Bảng đã sắp xếp đúng.")]
     public void Word_check_compares_with_the_start_file(string check, string doc, string start, GradeStatus status, string message)
     {

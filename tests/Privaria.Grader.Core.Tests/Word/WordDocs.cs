@@ -128,10 +128,11 @@ internal static class WordDocs
             [Styles(Shaded)]),
         "themed" => (Document(
             "<w:p>" + Drawing("inline", "Logo", "http://schemas.openxmlformats.org/drawingml/2006/picture",
-                "<pic:pic><pic:spPr><a:ln><a:solidFill><a:schemeClr val=\"accent1\"/></a:solidFill></a:ln></pic:spPr></pic:pic>") + "</w:p>"),
+                "<pic:pic><pic:spPr><a:prstGeom prst=\"rect\"/><a:ln><a:solidFill><a:schemeClr val=\"accent1\"/></a:solidFill></a:ln></pic:spPr></pic:pic>") + "</w:p>"),
             [new("word/theme/theme1.xml", "<a:theme xmlns:a=\"http://schemas.openxmlformats.org/drawingml/2006/main\"><a:themeElements><a:clrScheme name=\"T\">" +
                 "<a:dk1><a:sysClr val=\"windowText\" lastClr=\"000000\"/></a:dk1><a:accent1><a:srgbClr val=\"4472C4\"/></a:accent1></a:clrScheme></a:themeElements></a:theme>",
                 Rel + "theme")]),
+        "note" => (Document("<w:p>" + Drawing("anchor", "Hộp 1", WpsUri, Shape("rect", "Ghi chú"), "<wp:wrapNone/>") + "</w:p>"), []),
         "tabbed" => (Document(P("Tên\tĐiểm") + P("An\t1,200") + P("Bình\t7")), []),
         _ => throw new ArgumentOutOfRangeException(nameof(name), name, null),
     };
