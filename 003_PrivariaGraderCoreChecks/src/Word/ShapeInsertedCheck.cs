@@ -12,21 +12,18 @@ public sealed class ShapeInsertedCheck : WordCheck<ShapeInsertedParameters>
     {
         // Candidates are shape or textbox drawings whose preset geometry equals the requested
         // preset, case-insensitively.
-        var newShapes = context.Document.Drawings.Where(d =>
-                d is { Kind: DrawingKind.Shape or DrawingKind.Textbox }
-                && string.Equals(d.GraphicData?.Descendants(WordNames.A + "prstGeom").FirstOrDefault()?.Attribute("prst")?.Value, parameters.Preset,
-                    StringComparison.OrdinalIgnoreCase))
-            .ToList();
+        bool IsCandidate(WordDrawing d) =>
+            d is { Kind: DrawingKind.Shape or DrawingKind.Textbox }
+            && string.Equals(d.GraphicData?.Descendants(WordNames.A + "prstGeom").FirstOrDefault()?.Attribute("prst")?.Value, parameters.Preset,
+                StringComparison.OrdinalIgnoreCase);
+        var newShapes = context.Document.Drawings.Where(IsCandidate).ToList();
 
         if (context.HasStart)
         {
             // The start file is counted the same way, so each starting shape or textbox with that
             // preset raises the bar. Example: one starting rectangle means two rectangles are
             // needed.
-            var baseline = context.Start.Drawings.Count(d =>
-                d is { Kind: DrawingKind.Shape or DrawingKind.Textbox }
-                && string.Equals(d.GraphicData?.Descendants(WordNames.A + "prstGeom").FirstOrDefault()?.Attribute("prst")?.Value, parameters.Preset,
-                    StringComparison.OrdinalIgnoreCase));
+            var baseline = context.Start.Drawings.Count(IsCandidate);
             if (newShapes.Count <= baseline)
             {
                 return CheckResult.Fail($"Chưa chèn hình {parameters.Preset} mới.", parameters.Preset, "không có hình mới");
