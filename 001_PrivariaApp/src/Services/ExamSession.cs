@@ -149,8 +149,10 @@ public sealed class ExamSession : IDisposable
     /// The candidate's manual marks for a task (categories not recorded count as not achieved).
     /// 考生对某个任务的手工评分（未记录的分类视为未达成）。
     /// </summary>
-    public TaskMarks MarksOf(TaskRef task) =>
-        _marks.GetValueOrDefault(task) ?? TaskMarks.None;
+    public TaskMarks MarksOf(TaskRef task)
+    {
+        lock (_marks) return _marks.GetValueOrDefault(task) ?? TaskMarks.None;
+    }
 
     /// <summary>
     /// Records the candidate's manual marks for a task. Rejected once the attempt is finished.
@@ -158,8 +160,13 @@ public sealed class ExamSession : IDisposable
     /// </summary>
     public void SetMarks(TaskRef task, TaskMarks marks)
     {
-        ThrowIfFinished();
-        _marks[task] = marks;
+        // The UI thread sets marks while a time-out finish may be reading them on a background
+        // thread to build the outcome.
+        lock (_marks)
+        {
+            ThrowIfFinished();
+            _marks[task] = marks;
+        }
     }
 
     /// <summary>
@@ -475,7 +482,7 @@ public sealed class ExamSession : IDisposable
             {
                 continue;
             }
-            var output = Path.Combine(Options.SessionDir, "review-output", project.ProjectId);
+            var output = Path.Combine(Options.SessionDir, "review-output", WorkspacePreparer.SafeFolderName(project.ProjectId));
             Directory.CreateDirectory(output);
             _lastInputs[project.ProjectId] = input with
             {
@@ -635,7 +642,7 @@ public sealed class ExamSession : IDisposable
     private GradingInput CopyForGrading(
         PreparedProject prepared, string? savedMainPath, LiveSnapshot? live)
     {
-        var dir = Path.Combine(Options.SessionDir, "graded", prepared.ProjectId);
+        var dir = Path.Combine(Options.SessionDir, "graded", WorkspacePreparer.SafeFolderName(prepared.ProjectId));
         // Emptying the directory first prevents copies from an earlier grading with more files, or
         // different names, from being graded again.
         WorkspacePreparer.TryDeleteDirectory(dir);
@@ -691,6 +698,9 @@ public sealed class ExamSession : IDisposable
         // The score is still allocated for failed tasks, so an error counts as zero out of the
         // task's full share instead of dropping the task from the total.
         ScoreAllocation allocation = ScoreAllocator.Allocate(Package);
+        // A task outside the project is the caller's error, as GradeTaskAsync documents.
+        if (taskId is not null && project.Tasks.All(t => t.TaskId != taskId))
+            throw new ArgumentException($"task '{taskId}' is not in project '{project.ProjectId}'", nameof(taskId));
         return new ProjectResult(
             project.ProjectId,
             project.Tasks

@@ -108,7 +108,7 @@ public sealed class FakeOfficeSession : IOfficeSession
     public void Restart(string startFile, IReadOnlyList<FileCopy>? resources = null)
     {
         // Restart needs a document path from an earlier Open; it does not check IsQuit, so it
-        // works after Quit and reopens the session.
+        // works after Quit and reopens the session (IsQuit is cleared below).
         if (DocumentPath == null)
         {
             throw new InvalidOperationException("no document was opened");
@@ -123,8 +123,9 @@ public sealed class FakeOfficeSession : IOfficeSession
             File.Copy(file.Source, file.Destination, overwrite: true);
         }
 
-        // Restart is the only way out of a fault raised by FailNextSave.
+        // Restart is the only way out of a fault raised by FailNextSave, and of a Quit.
         IsFaulted = false;
+        IsQuit = false;
         _open = true;
         RestartCount++;
     }
@@ -147,7 +148,8 @@ public sealed class FakeOfficeSession : IOfficeSession
     };
 
     /// <summary>
-    /// Disposing is the same as quitting, so any later Open or Save throws ObjectDisposedException.
+    /// Disposing is the same as quitting, so any later Open or Save throws ObjectDisposedException
+    /// until a Restart.
     /// </summary>
     public void Dispose() => Quit();
 

@@ -122,7 +122,8 @@ public sealed class ResultQueue
                     await send(entry.Submission, ct).ConfigureAwait(false);
                     // The file is deleted only after send returns, so a crash between the two
                     // resends the result rather than losing it.
-                    File.Delete(FileFor(entry.Submission.AttemptId));
+                    if (StillHolds(entry))
+                        File.Delete(FileFor(entry.Submission.AttemptId));
                     sent++;
                 }
                 catch (ApiException ex) when (!ex.IsRetryable)
@@ -130,7 +131,8 @@ public sealed class ResultQueue
                     // The server has made its decision. Retrying gets the same answer
                     // every time, so holding the file would just clog the queue.
                     AppLog.Write($"attempt {entry.Submission.AttemptId} rejected by the server: {ex.Code} {ex.Message}");
-                    MoveToRejected(FileFor(entry.Submission.AttemptId));
+                    if (StillHolds(entry))
+                        MoveToRejected(FileFor(entry.Submission.AttemptId));
                     rejected++;
                     lastError = ex;
                 }
@@ -153,6 +155,17 @@ public sealed class ResultQueue
     }
 
     private string FileFor(Guid attemptId) => Path.Combine(Folder, $"{attemptId:N}.json");
+
+    /// <summary>
+    /// Whether the attempt's file is still the entry the flush read: the same attempt enqueued
+    /// again while its older version was being sent is a newer file, left for the next flush.
+    /// </summary>
+    private bool StillHolds(QueuedAttempt entry)
+    {
+        var file = FileFor(entry.Submission.AttemptId);
+        return File.Exists(file) && System.Text.Json.JsonSerializer.Deserialize<QueuedAttempt>(
+            File.ReadAllText(file), Json)?.QueuedAt == entry.QueuedAt;
+    }
 
     /// <summary>
     /// Used for both unreadable and rejected files; an existing file of the same name in the

@@ -63,8 +63,8 @@ public sealed class WorkspacePreparer
         // Created before the project subfolder, so WorkRoot gets its own marker and CleanUp can
         // remove it.
         CreateOwnedDirectory(WorkRoot);
-        // Characters invalid in file names become '_', so a project id can't escape WorkRoot or
-        // fail to create.
+        // Characters invalid in file names become '_', and so do the dots of an id made only of
+        // dots, so a project id can't escape WorkRoot or fail to create.
         string root = Path.Combine(WorkRoot, SafeFolderName(project.ProjectId));
 
         // The whole folder is recreated, so any edits from an earlier run of this project are
@@ -165,10 +165,11 @@ public sealed class WorkspacePreparer
         }
     }
 
-    private static string SafeFolderName(string name)
+    internal static string SafeFolderName(string name)
     {
         char[] invalid = Path.GetInvalidFileNameChars();
-        return new string(name.Select(c => invalid.Contains(c) ? '_' : c).ToArray());
+        // "." and ".." name WorkRoot itself and its parent.
+        return new string(name.Select(c => invalid.Contains(c) || name.All(d => d == '.') ? '_' : c).ToArray());
     }
 
     /// <summary>The current user's own folder for each shared resource folder.</summary>

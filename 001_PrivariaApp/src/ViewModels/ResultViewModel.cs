@@ -12,14 +12,14 @@ namespace Privaria.App.ViewModels;
 /// </summary>
 public sealed partial class ResultViewModel : ViewModelBase
 {
-    private enum SendState { Sending, Sent, Queued, Rejected }
+    private enum SendState { Sending, Sent, Queued, Rejected, NotStored }
 
     private readonly MainWindowViewModel _shell;
     private readonly Services.ExamSession _session;
     private readonly Api.ExamSummary _exam;
 
     [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(Score), nameof(Passed), nameof(Verdict), nameof(Counts),
+    [NotifyPropertyChangedFor(nameof(Score), nameof(ScoreText), nameof(Passed), nameof(Verdict), nameof(Counts),
         nameof(Skills), nameof(HasErrors))]
     public partial Services.ExamOutcome Outcome { get; set; }
     [ObservableProperty, NotifyCanExecuteChangedFor(nameof(BackToListCommand))] public partial bool IsBusy { get; set; }
@@ -80,6 +80,7 @@ public sealed partial class ResultViewModel : ViewModelBase
         SendState.Sent => Services.Loc.T("SendSent"),
         SendState.Queued => Services.Loc.T("SendQueued"),
         SendState.Rejected => Services.Loc.T("SendRejected"),
+        SendState.NotStored => Services.Loc.T("SendNotStored"),
         _ => Services.Loc.T("SendSending"),
     };
 
@@ -90,12 +91,14 @@ public sealed partial class ResultViewModel : ViewModelBase
         var userId = _session.Options.UserId;
         // Built before the try so the catch can log the attempt id.
         var submission = Outcome.ToSubmission(_session.Options.AttemptId, _session.Options.Version);
+        var stored = false;
         try
         {
             if (userId is null)
                 throw new Api.ApiException(System.Net.HttpStatusCode.Unauthorized,
                     "unauthorized", "not signed in");
             _shell.Services.Queue.Enqueue(userId, submission);
+            stored = true;
             // Signed out meanwhile: the result stays queued until this user's next exam-list
             // refresh sends it.
             if (_shell.Services.Api.User?.Id != userId)
@@ -119,7 +122,9 @@ public sealed partial class ResultViewModel : ViewModelBase
                                        or UnauthorizedAccessException)
         {
             Services.AppLog.Write($"attempt {submission.AttemptId} not sent: {ex.Message}");
-            _sendState = SendState.Queued;
+            // Queued only when the enqueue went through: with no user, or a failed write, there is
+            // nothing for a later flush to send.
+            _sendState = stored ? SendState.Queued : SendState.NotStored;
         }
         // SendStatus is computed, so the view only updates when this is raised after either path.
         OnPropertyChanged(nameof(SendStatus));

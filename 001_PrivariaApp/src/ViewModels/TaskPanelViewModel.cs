@@ -502,7 +502,11 @@ public sealed partial class TaskPanelViewModel : ViewModelBase
         // Time is up (FR-8.1.3 resolves the deadline as a transaction, so the student's
         // work was already saved - this only ends the exam and produces the report).
         _finishing = true;
-        BusyText = Loc.T("BusyTimeUp");
+        // A grading or layout action still running keeps its busy state: the tick neither takes
+        // it over nor clears it.
+        var ownsBusy = IsIdle;
+        if (ownsBusy)
+            BusyText = Loc.T("BusyTimeUp");
         try
         {
             if (await Session.CheckTimeAsync() && Session.Outcome is { } outcome)
@@ -520,9 +524,10 @@ public sealed partial class TaskPanelViewModel : ViewModelBase
             ErrorMessage = Loc.F("OfficeFailed", ex.Message);
         }
         // Reaching here means the exam did not end, either because CheckTimeAsync returned false,
-        // no outcome was set, or the save threw. Clearing both flags lets the next tick, one
-        // second later, try again.
-        BusyText = null;
+        // no outcome was set, or the save threw. Clearing the flag, and the busy state the tick
+        // set, lets the next tick, one second later, try again.
+        if (ownsBusy)
+            BusyText = null;
         _finishing = false;
     }
 

@@ -236,6 +236,38 @@ public sealed class ExamFlowViewModelTests : IDisposable
         Assert.Equal(TimeSpan.FromMinutes(30), ((ResultViewModel)_shell.CurrentPage!).Outcome.Duration);
     });
 
+    [Fact]
+    public Task A_regrade_on_the_result_page_updates_the_score() => OnUi(async () =>
+    {
+        using var session = _exam.Session(AttemptMode.Practice);
+        await session.StartAsync();
+        FlowExam.Edit(Path.Combine(_exam.WorkRoot, "p1", "p1.docx"), title: "A");
+        await session.GradeProjectAsync();
+        _exam.Offices[0].FailNextSave = new Privaria.Office.Windows.OfficeException("disk full");
+        var result = new ResultViewModel(_shell, session, _server.Summary, await session.FinishAsync());
+        Assert.Equal(0, result.Score);
+        var changed = new List<string?>();
+        result.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+
+        await result.Tasks[0].RegradeCommand.ExecuteAsync(null);
+
+        Assert.True(result.Score > 0);
+        Assert.Contains(nameof(result.ScoreText), changed);
+    });
+
+    [Fact]
+    public Task An_attempt_that_cannot_be_queued_is_not_reported_as_queued() => OnUi(async () =>
+    {
+        var panel = await StartAsync(practice: false);
+        if (Directory.Exists(_services.Queue.Folder))
+            Directory.Delete(_services.Queue.Folder, recursive: true);
+        File.WriteAllText(_services.Queue.Folder, "");
+        await ConfirmAsync(panel, panel.FinishCommand);
+        var result = Assert.IsType<ResultViewModel>(_shell.CurrentPage);
+        await AppJobsTests.Until(() => result.SendStatus == Loc.T("SendNotStored"));
+        Assert.Empty(_server.Attempts);
+    });
+
     [Theory]
     [InlineData(true, false)]
     [InlineData(false, true)]

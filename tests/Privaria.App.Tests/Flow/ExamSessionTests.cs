@@ -38,6 +38,21 @@ public sealed class ExamSessionTests : IDisposable
     }
 
     [Fact]
+    public async Task A_project_id_of_dots_is_prepared_and_graded_inside_the_work_and_session_folders()
+    {
+        using var exam = new FlowExam(FlowExam.ExamJson.Replace("\"projectId\": \"p1\"", "\"projectId\": \"..\""));
+        using var session = exam.Session(AttemptMode.Practice);
+        await session.StartAsync();
+        Assert.Equal(Path.Combine(exam.WorkRoot, "__", "p1.docx"), exam.Offices.Single().DocumentPath);
+        File.WriteAllText(Path.Combine(Directory.CreateDirectory(exam.SessionDir).FullName, "kept.txt"), "");
+
+        var result = await session.GradeProjectAsync();
+
+        Assert.All(result.Tasks, t => Assert.Equal(GradeStatus.Fail, t.Checks.Single().Status));
+        Assert.True(File.Exists(Path.Combine(exam.SessionDir, "kept.txt")));
+    }
+
+    [Fact]
     public async Task Restart_brings_the_start_file_back_and_reopen_opens_it_again()
     {
         using var session = _exam.Session(AttemptMode.Practice);

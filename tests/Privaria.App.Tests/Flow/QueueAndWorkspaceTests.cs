@@ -46,6 +46,22 @@ public sealed class QueueAndWorkspaceTests : IDisposable
     }
 
     [Fact]
+    public async Task An_attempt_enqueued_again_while_a_flush_sends_its_older_version_stays_queued()
+    {
+        var queue = new ResultQueue(Path.Combine(_exam.Root, "queue"));
+        var attempt = Submission(1);
+        queue.Enqueue("u1", attempt);
+
+        await queue.FlushAsync("u1", async (s, _) =>
+        {
+            await Task.Delay(5);
+            queue.Enqueue("u1", attempt with { Score = 2 });
+        });
+
+        Assert.Equal(2, queue.Pending("u1").Single().Submission.Score);
+    }
+
+    [Fact]
     public void An_unreadable_queue_file_is_moved_aside_instead_of_blocking_the_queue()
     {
         var queue = new ResultQueue(Path.Combine(_exam.Root, "queue"));
