@@ -81,7 +81,15 @@ internal sealed class StaWorker : IDisposable
         // already queued still runs during disposal.
         foreach (var work in _queue.GetConsumingEnumerable())
         {
-            work();
+            try
+            {
+                work();
+            }
+            catch (Exception)
+            {
+                // Posted work has no caller to report to (Invoke catches its own), and an escaping
+                // exception would end the thread and leave every later Invoke to time out.
+            }
         }
     }
 
