@@ -222,8 +222,8 @@ public sealed class ExcelFormula
                 position++;
             }
             // Doubled apostrophes in a quoted sheet name collapse to one before the workbook part
-            // is removed.
-            var sheet = text[(start + 1)..(position - 1)].Replace("''", "'", StringComparison.Ordinal);
+            // is removed. A lone apostrophe at the end of the formula leaves an empty name.
+            var sheet = text[(start + 1)..Math.Max(start + 1, position - 1)].Replace("''", "'", StringComparison.Ordinal);
             if (position < text.Length && text[position] == '!')
             {
                 position++;

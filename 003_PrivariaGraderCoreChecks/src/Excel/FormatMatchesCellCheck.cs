@@ -131,9 +131,10 @@ public sealed class FormatMatchesCellCheck : ExcelCheck<FormatMatchesCellParamet
 
     private static string ResolveColor(ExcelWorkbook workbook, XElement color)
     {
-        // RGB wins over theme when both are present and the RGB value parses.
+        // RGB wins over theme when both are present and the RGB value parses; a tint applies to
+        // it as to a theme colour.
         if (color.Attribute("rgb")?.Value is { } rgb && Rgb.TryParse(rgb, out var parsed))
-            return parsed.ToString();
+            return (Xl.Double(color.Attribute("tint")?.Value) is { } tint ? ColorMatcher.ApplyTint(parsed, tint) : parsed).ToString();
 
         if (color.Attribute("theme")?.Value is { } theme
             && workbook.ThemeColors.FindSpreadsheetIndex(Xl.Int(theme, 0)) is { } colour)

@@ -91,6 +91,7 @@ public sealed class ExcelRuleTests : IDisposable
     [InlineData("'My sheet'!$A$1+Rate", "Reference Operator Name")]
     [InlineData("Sales[Amount] + 1:3", "StructuredReference Whitespace Operator Whitespace Reference")]
     [InlineData("#BAD", "Unknown Name")]
+    [InlineData("A1&'", "Reference Operator Name")]
     [InlineData("_xlfn.XLOOKUP(1;{1,2};C:C)", "Function OpenParen Number Comma Text Comma Reference CloseParen")]
     public void Formulas_tokenise(string formula, string kinds) =>
         Assert.Equal(kinds, string.Join(" ", ExcelFormula.Parse(formula).Tokens.Select(t => t.Kind)));
