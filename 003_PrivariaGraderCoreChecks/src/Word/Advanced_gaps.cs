@@ -123,7 +123,9 @@ internal static class StoryText
         if (masked != null)
         {
             string masking = TextMatcher.Normalize(masked, options with { Trim = true });
-            if (masking.Length > 0)
+            // No mask when the searched text contains the masked one (old "books", new "book"):
+            // masking would hide the very occurrences being counted.
+            if (masking.Length > 0 && !needle.Contains(masking, comparison))
             {
                 // Occurrences of the replacement text are masked with control characters of the
                 // same length, so an old text that sits inside the new one (for example old "an",
@@ -148,11 +150,16 @@ internal static class StoryText
         return count;
     }
 
-    public static string Remove(string paragraph, string text, bool matchCase)
+    public static string Remove(string paragraph, string text, bool matchCase, bool wholeWord)
     {
         var comparison = matchCase ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
         string full = TextMatcher.Normalize(paragraph);
         string needle = TextMatcher.Normalize(text);
+        // With wholeWord only the occurrences Count counts are removed, not the text inside other
+        // words.
+        if (wholeWord)
+            return TextMatcher.Normalize(Regex.Replace(full, $@"(?<![\p{{L}}\p{{Nd}}]){Regex.Escape(needle)}(?![\p{{L}}\p{{Nd}}])", "",
+                matchCase ? RegexOptions.CultureInvariant : RegexOptions.IgnoreCase | RegexOptions.CultureInvariant));
         return TextMatcher.Normalize(full.Replace(needle, "", comparison));
     }
 
@@ -176,9 +183,10 @@ public sealed class TextReplacedAllCheck : WordCheck<TextReplacedAllParameters>
         {
             var before = context.Start.AllStoryParagraphs().ToList();
             // The target is the number of old and new occurrences in the starting file, so new
-            // text that was already there still has to remain after the replacement.
+            // text that was already there still has to remain after the replacement. New text
+            // inside an old occurrence (new "book" in old "books") is counted once, as old.
             expected = StoryText.Count(before, parameters.Old, parameters.MatchCase, parameters.WholeWord, parameters.New)
-                     + StoryText.Count(before, parameters.New, parameters.MatchCase, false);
+                     + StoryText.Count(before, parameters.New, parameters.MatchCase, false, parameters.Old);
         }
         else { expected = parameters.ExpectedCount ?? 1; }
         string want = $"0 \"{parameters.Old}\", ít nhất {expected} \"{parameters.New}\"";
@@ -220,7 +228,7 @@ public sealed class TextAbsentCheck : WordCheck<TextAbsentParameters>
             var remaining = paragraphs.Select(s => TextMatcher.Normalize(s)).ToHashSet(StringComparer.OrdinalIgnoreCase);
             var cut = context.Start.AllStoryParagraphs()
                 .Where(p => StoryText.Count(p, parameters.Text, parameters.MatchCase, parameters.WholeWord) > 0)
-                .Select(p => StoryText.Remove(p, parameters.Text, parameters.MatchCase))
+                .Select(p => StoryText.Remove(p, parameters.Text, parameters.MatchCase, parameters.WholeWord))
                 .FirstOrDefault(p => p.Length > 0 && !remaining.Contains(p) && !remaining.Any(r => Collapse(r) == Collapse(p))); // A2
             if (cut != null)
                 return CheckResult.Fail($"Đã xóa cả phần chữ khác quanh \"{parameters.Text}\" (không còn đoạn \"{SectionBreakAtCheck.Short(cut)}\").",

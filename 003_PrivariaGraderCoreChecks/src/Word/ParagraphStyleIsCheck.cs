@@ -9,12 +9,11 @@ public sealed class ParagraphStyleIsCheck : WordCheck<ParagraphStyleIsParameters
     internal override CheckResult Grade(WordCheckContext context, ParagraphStyleIsParameters parameters)
     {
         WordParagraph paragraph = WordLocate.Paragraph(context.Document, parameters.Paragraph);
-        // A paragraph with no explicit style is reported under the name "Normal", but that name is
-        // used only for the message.
+        // A paragraph whose style does not resolve (no styles part, no default paragraph style)
+        // is in Word's Normal style, so it is reported as "Normal" and passes a required "Normal".
         string currentName = paragraph.Style?.Name ?? "Normal";
 
-        // A paragraph without a style never passes, even when the required style is "Normal".
-        return CheckResult.From(paragraph.Style?.Is(parameters.Style) ?? false,
+        return CheckResult.From(paragraph.Style?.Is(parameters.Style) ?? WordStyles.SameName(currentName, parameters.Style),
             $"Đoạn đã có style {parameters.Style}.",
             $"Đoạn đang có style {currentName}, cần {parameters.Style}.",
             parameters.Style, currentName);

@@ -83,9 +83,10 @@ public sealed class SymbolInsertedCheck : WordCheck<SymbolInsertedParameters>
                        System.Globalization.CultureInfo.InvariantCulture, out var scalar) &&
                    SymbolCodes.Same(scalar, code);
         }
-        // A length of one or two lets a surrogate pair count as a single symbol; longer pieces are
+        // A length of two counts only as a surrogate pair, a single symbol; longer pieces are
         // never a symbol.
-        if (piece.Text.Length is < 1 or > 2 || SymbolCodes.Same(char.ConvertToUtf32(piece.Text, 0), code) is false)
+        if (piece.Text.Length is < 1 or > 2 || (piece.Text.Length == 2 && !char.IsSurrogatePair(piece.Text, 0))
+            || SymbolCodes.Same(char.ConvertToUtf32(piece.Text, 0), code) is false)
             return false;
         // The font is read from the run's effective properties, so a font inherited from a style
         // is matched the same way as a direct one.

@@ -40,7 +40,8 @@ public sealed class TextConvertedToTableCheck : WordCheck<TextConvertedToTablePa
                 expectation, observation);
         if (originalRows is not null)
         {
-            for (var r = 0; r < originalRows.Count; r++)
+            // An explicit Rows below the original line count compares only the rows the table has.
+            for (var r = 0; r < Math.Min(originalRows.Count, rows.Count); r++)
             {
                 for (var c = 0; c < originalRows[r].Count; c++)
                 {

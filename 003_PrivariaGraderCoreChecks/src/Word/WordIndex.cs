@@ -45,14 +45,16 @@ internal sealed class WordParagraph
             // The nearest cell and its own table are used, so a paragraph in a nested table gets
             // its position in the inner table.
             var tc = Element.Ancestors(WordNames.W + "tc").FirstOrDefault();
+            var tr = tc?.Ancestors(WordNames.W + "tr").FirstOrDefault();
             var table = tc?.Ancestors(WordNames.W + "tbl").FirstOrDefault();
             var wt = table == null ? null : view.Tables.FirstOrDefault(t => ReferenceEquals(t.Element, table));
-            // The row index counts preceding rows and the column index counts preceding cells, so
-            // merged or grid-spanning cells shift no column.
-            if (tc != null && wt != null)
+            // The row index counts preceding rows and the column index counts the row's preceding
+            // cells as CellsOf lists them (a cell in a content control included), so merged or
+            // grid-spanning cells shift no column.
+            if (tc != null && tr != null && wt != null)
                 cell = new WordCellPosition(wt,
-                    tc.Parent!.ElementsBeforeSelf(WordNames.W + "tr").Count(),
-                    tc.ElementsBeforeSelf(WordNames.W + "tc").Count());
+                    tr.ElementsBeforeSelf(WordNames.W + "tr").Count(),
+                    WordTable.CellsOf(tr).TakeWhile(c => c != tc).Count());
             return cell;
         }
     }

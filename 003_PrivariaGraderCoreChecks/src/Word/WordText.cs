@@ -102,8 +102,10 @@ internal sealed class WordTextSearch
         var text = new StringBuilder();
         foreach (var paragraph in paragraphs)
         {
+            // Each piece is composed like the needle in Normalize, so a letter typed with a
+            // separate combining accent is found by the precomposed word.
             foreach (var piece in paragraph.TextPieces)
-                foreach (var c in piece.Text) Append(text, c, piece.Run, paragraph);
+                foreach (var c in piece.Text.Normalize(NormalizationForm.FormC)) Append(text, c, piece.Run, paragraph);
             // Each paragraph ends in a line break, which becomes a single space and stops words
             // joining across paragraphs.
             Append(text, '\n', null, paragraph);

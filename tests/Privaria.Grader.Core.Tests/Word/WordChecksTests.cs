@@ -41,6 +41,7 @@ public sealed class WordChecksTests : IDisposable
         // Paragraphs, text and styles
         { """{"type":"paragraph_style_is","paragraph":{"text":"Giới thiệu"},"style":"Heading 1"}""", "text", Pass, "Đoạn đã có style Heading 1." },
         { """{"type":"paragraph_style_is","paragraph":{"text":"Nội dung chính"},"style":"Heading 1"}""", "text", Fail, "Đoạn đang có style Normal, cần Heading 1." },
+        { """{"type":"paragraph_style_is","paragraph":{"text":"Nội dung chính"},"style":"Normal"}""", "plain", Pass, "Đoạn đã có style Normal." },
         { """{"type":"formatting_cleared","paragraph":{"text":"Nội dung chính"}}""", "text", Pass, "Đã xóa hết định dạng của đoạn." },
         { """{"type":"formatting_cleared","paragraph":{"text":"Đậm"}}""", "text", Fail, "Đoạn vẫn còn định dạng: định dạng chữ b." },
         { """{"type":"paragraph_format_matches","source":{"text":"Nguồn"},"target":{"text":"Đích"}}""", "text", Pass, "Đoạn đích đã có định dạng của đoạn nguồn." },
@@ -53,6 +54,7 @@ public sealed class WordChecksTests : IDisposable
         { """{"type":"text_absent","text":"nội dung"}""", "text", Fail, "Vẫn còn 1 chỗ \"nội dung\"." },
         { """{"type":"text_replaced_all","old":"cũ","new":"mới"}""", "text", Pass, "Đã thay hết \"cũ\" bằng \"mới\"." },
         { """{"type":"text_replaced_all","old":"cũ","new":"mới","expectedCount":2}""", "text", Fail, "Chỉ có 1/2 chỗ \"mới\": có thể đã xóa thay vì thay thế." },
+        { """{"type":"text_replaced_all","old":"Nội dung chính","new":"Nội dung"}""", "text", Fail, "Vẫn còn 1 chỗ \"Nội dung chính\" chưa thay." },
         { """{"type":"symbol_inserted","font":"Wingdings","code":"0x4A","paragraph":{"startsWith":"Ký hiệu"},"position":"end"}""", "text", Pass, "Đã chèn ký hiệu Wingdings 0x4A đúng chỗ." },
         { """{"type":"symbol_inserted","font":"Wingdings","code":"0x4A","paragraph":{"startsWith":"Ký hiệu"},"position":"start"}""", "text", Fail, "Chưa có ký hiệu Wingdings 0x4A ở vị trí yêu cầu (đoạn \"Ký hiệu\")." },
         { """{"type":"bookmark_at","name":"Dau","paragraph":{"text":"Nội dung chính"}}""", "text", Pass, "Bookmark \"Dau\" ở đầu đoạn." },
@@ -125,6 +127,7 @@ public sealed class WordChecksTests : IDisposable
         { """{"type":"section_columns","paragraphs":{"startsWith":"Cột"},"count":3}""", "sections", Fail, "Các đoạn đang ở 2 cột, cần 3." },
         { """{"type":"section_break_at","kind":"continuous","afterText":"Cột hai"}""", "sections", Pass, "Đã có ngắt section continuous đúng chỗ." },
         { """{"type":"section_break_at","kind":"nextPage","afterText":"Cột hai"}""", "sections", Fail, "Ngắt section ở đúng chỗ nhưng là loại continuous, cần nextPage." },
+        { """{"type":"section_break_at","kind":"nextPage","afterText":"Cột hai"}""", "accents", Pass, "Đã có ngắt section nextPage đúng chỗ." },
         { """{"type":"headers_footers_removed"}""", "plain", Pass, "Đã xóa hết đầu trang, chân trang và watermark." },
         { """{"type":"headers_footers_removed"}""", "headers", Fail, "Vẫn còn nội dung ở đầu trang header1.xml (\"Tiêu đề\"); chân trang footer1.xml (\"Trang 1\")." },
         { """{"type":"header_footer_builtin","kind":"footer","name":"Austin"}""", "headers", Pass, "Đã dùng footer Austin." },
@@ -189,11 +192,13 @@ public sealed class WordChecksTests : IDisposable
     [Theory]
     [InlineData("""{"type":"text_converted_to_table","firstCell":"Tên","cols":2}""", "tables", "tabbed", Pass, "Đã chuyển văn bản thành bảng.")]
     [InlineData("""{"type":"text_converted_to_table","firstCell":"Tên","cols":2,"rows":2}""", "tables", "tabbed", Fail, "Bảng có 3 hàng, cần 2.")]
+    [InlineData("""{"type":"text_converted_to_table","firstCell":"Tên","cols":2,"rows":3}""", "tables", "tabbed4", Pass, "Đã chuyển văn bản thành bảng.")]
     [InlineData("""{"type":"notes_converted","to":"endnote"}""", "plain", "text", Pass, "Đã chuyển mọi footnote thành endnote.")]
     [InlineData("""{"type":"comment_deleted","comment":{"anchorText":"xem lại"}}""", "plain", "text", Fail, "Nội dung của bình luận gắn với \"xem lại\" vẫn còn trong tài liệu.")]
     [InlineData("""{"type":"shape_inserted","preset":"rect"}""", "drawings", "drawings", Fail, "Chưa chèn hình rect mới.")]
     [InlineData("""{"type":"shape_inserted","preset":"rect","text":"Ghi chú"}""", "note", "themed", Pass, "Đã chèn hình đúng yêu cầu.")]
     [InlineData("""{"type":"text_absent","text":"Đậm"}""", "plain", "text", Pass, "Đã xóa \"Đậm\" khỏi tài liệu.")]
+    [InlineData("""{"type":"text_absent","text":"An","wholeWord":true}""", "accents", "lan", Pass, "Đã xóa \"An\" khỏi tài liệu.")]
     [InlineData("""{"type":"table_sorted","keys":[{"column":"Tên"}]}""", "tables", "tables", Pass, "Bảng đã sắp xếp đúng.")]
     public void Word_check_compares_with_the_start_file(string check, string doc, string start, GradeStatus status, string message)
     {

@@ -134,6 +134,9 @@ internal static class WordDocs
                 Rel + "theme")]),
         "note" => (Document("<w:p>" + Drawing("anchor", "Hộp 1", WpsUri, Shape("rect", "Ghi chú"), "<wp:wrapNone/>") + "</w:p>"), []),
         "tabbed" => (Document(P("Tên\tĐiểm") + P("An\t1,200") + P("Bình\t7")), []),
+        "accents" => (Document(P("Co\u0323\u0302t hai", "<w:sectPr/>") + P("và Lan") + "<w:sectPr/>"), []),
+        "lan" => (Document(P("An và Lan")), []),
+        "tabbed4" => (Document(P("Tên\tĐiểm") + P("An\t1,200") + P("Bình\t7") + P("Chi\t5")), []),
         _ => throw new ArgumentOutOfRangeException(nameof(name), name, null),
     };
 
