@@ -102,9 +102,8 @@ internal sealed class SlidesFromOutlineCheck : PptCheck<SlidesFromOutlineParamet
                 return CheckResult.Fail($"Các slide mới sau {anchor} thiếu \"{text}\" (hoặc sai thứ tự) so với dàn bài.",
                     expected, actual);
             }
-            // The offset moves by the raw text length, not the normalized one, so the two lengths
-            // can differ.
-            offset = found + text.Length;
+            // The offset moves by the normalized text's length, the length of the match in body.
+            offset = found + TextMatcher.Normalize(text, SlideSelector.Loose).Length;
         }
 
         return CheckResult.Pass($"Đã tạo {inserted.Count} slide từ dàn bài sau {anchor}.", expected, actual);

@@ -67,6 +67,7 @@ public sealed class PowerPointChecksTests(PowerPointDecks decks) : IClassFixture
         { """{"type":"slide_inserted_from_file","slide":1,"textContains":"Tổng","source":"nguon.pptx"}""", GradeStatus.Fail, "Slide 1 không chứa hình ảnh của nguon.pptx." },
         { """{"type":"slides_from_outline","after":1,"titles":["Dữ liệu","Đa phương tiện"],"bodies":[[],["Quan trọng"]],"followedBy":{"title":"Giới thiệu"}}""", GradeStatus.Pass, "Đã tạo các slide từ dàn bài sau slide 1." },
         { """{"type":"slides_from_outline","after":1,"texts":["Quan trọng","Dữ liệu"],"followedBy":{"title":"Giới thiệu"}}""", GradeStatus.Fail, "Các slide mới sau slide 1 thiếu \"Dữ liệu\" (hoặc sai thứ tự) so với dàn bài." },
+        { """{"type":"slides_from_outline","after":1,"texts":["Đa          phương","tiện"],"followedBy":{"title":"Giới thiệu"}}""", GradeStatus.Pass, "Đã tạo 2 slide từ dàn bài sau slide 1." },
         { """{"type":"slideshow_advance_mode","manual":true}""", GradeStatus.Pass, "Cách chuyển slide khi trình chiếu đúng yêu cầu." },
         { """{"type":"slideshow_advance_mode","manual":false}""", GradeStatus.Fail, "Trình chiếu đang đặt chuyển slide thủ công." },
         { """{"type":"notes_orientation_is","orientation":"portrait"}""", GradeStatus.Pass, "Hướng trang ghi chú đúng yêu cầu." },
