@@ -168,8 +168,9 @@ public sealed class WorkspacePreparer
     internal static string SafeFolderName(string name)
     {
         char[] invalid = Path.GetInvalidFileNameChars();
-        // "." and ".." name WorkRoot itself and its parent.
-        return new string(name.Select(c => invalid.Contains(c) || name.All(d => d == '.') ? '_' : c).ToArray());
+        // "." and ".." name WorkRoot itself and its parent, so an id of dots alone is replaced too.
+        bool dots = name.All(c => c == '.');
+        return new string(name.Select(c => dots || invalid.Contains(c) ? '_' : c).ToArray());
     }
 
     /// <summary>The current user's own folder for each shared resource folder.</summary>
