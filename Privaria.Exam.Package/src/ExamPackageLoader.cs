@@ -35,7 +35,7 @@ public static class ExamPackageLoader
 
     public static ExamLoadResult Load(string packageDir)
     {
-        var file = Path.Combine(packageDir, "exam.json");
+        var file = Path.Combine(packageDir, PackageLayout.ExamFile);
         if (!File.Exists(file)) return Fail(packageDir, "$", "exam.json not found in " + packageDir);
 
         JsonDocument document;
