@@ -50,6 +50,6 @@ public sealed record CfPreset
         if (expected is null) return actual is null;
         // An empty expected list never matches. Each candidate is compared to the actual colour
         // with a tolerance of 3.
-        return actual is { } rgb && expected.Any(e => ColorMatcher.Matches(Rgb.Parse(e), rgb, 3));
+        return actual is { } rgb && expected.Any(e => ColorMatcher.Matches(Rgb.Parse(e), rgb, ColorMatcher.DefaultTolerance));
     }
 }

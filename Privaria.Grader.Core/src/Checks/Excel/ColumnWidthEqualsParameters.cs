@@ -33,7 +33,7 @@ public sealed record ColumnWidthEqualsParameters : IValidatableParameters
     {
         // Only a whole-column reference passes: the parsed range must run from row 1 to 1048576,
         // the last worksheet row, so a bounded range such as B2:G10 is rejected.
-        if (!RangeRef.TryParse(Columns, out var columns, true) || columns.Start.Row != 1 || columns.End.Row != 1048576)
+        if (!RangeRef.TryParse(Columns, out var columns, true) || columns.Start.Row != 1 || columns.End.Row != CellRef.MaxRows)
         {
             yield return $"columns '{Columns}' must be a column or column range such as H or B:G";
         }

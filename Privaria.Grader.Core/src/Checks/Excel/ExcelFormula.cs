@@ -339,7 +339,7 @@ public sealed class ExcelFormula
             }
             // Four letters are rejected outright and more than 16384 is rejected, so XFD (16384)
             // is the last column accepted; for example XFE gives 24*676+6*26+5 = 16385 and fails.
-            if (letters == 4 || column > 16384) { end = start; return false; }
+            if (letters == 4 || column > CellRef.MaxColumns) { end = start; return false; }
             var absoluteRow = p < text.Length && text[p] == '$';
             var rowStart = absoluteRow ? p + 1 : p;
             var q = rowStart;

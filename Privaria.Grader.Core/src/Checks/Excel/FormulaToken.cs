@@ -33,8 +33,8 @@ public sealed record FormulaToken(FormulaTokenKind Kind, string Text)
             var first = new CellRef(First.Row == 0 ? 1 : First.Row, First.Column == 0 ? 1 : First.Column);
             // For a whole-column "C:C", both parts have row zero, so the range spans rows 1 to
             // 1048576 of column 3.
-            var last = new CellRef(b.Row == 0 ? 1048576 : b.Row,
-                                   b.Column == 0 ? 16384 : b.Column);
+            var last = new CellRef(b.Row == 0 ? CellRef.MaxRows : b.Row,
+                                   b.Column == 0 ? CellRef.MaxColumns : b.Column);
             // Min and Max order the corners, so B5:A1 yields A1:B5.
             return new RangeRef(new CellRef(Math.Min(first.Row, last.Row), Math.Min(first.Column, last.Column)),
                                 new CellRef(Math.Max(first.Row, last.Row), Math.Max(first.Column, last.Column)));

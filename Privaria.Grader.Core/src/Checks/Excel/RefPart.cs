@@ -18,7 +18,7 @@ public readonly record struct RefPart(int Row, bool RowAbsolute, int Column, boo
     }
 
     // A whole-column or whole-row range carries only one coordinate; zero means no limit.
-    public bool IsValid => Row is >= 0 and <= 1048576 && Column is >= 0 and <= 16384
+    public bool IsValid => Row is >= 0 and <= CellRef.MaxRows && Column is >= 0 and <= CellRef.MaxColumns
         && (Row > 0 || Column > 0);
 
     public override string ToString()
