@@ -87,5 +87,5 @@ public readonly record struct CellRef(int Row, int Column) : IComparable<CellRef
     }
 
     /// <inheritdoc />
-    public override string ToString() => ColumnName(Column) + (Row).ToString(CultureInfo.InvariantCulture);
+    public override string ToString() => ColumnName(Column) + Row.ToString(CultureInfo.InvariantCulture);
 }

@@ -18,7 +18,7 @@ public sealed class ColumnWidthEqualsCheck : ExcelCheck<ColumnWidthEqualsParamet
     {
         var sheet = ExcelLocate.Worksheet(workbook, parameters.Sheet);
         var range = RangeRef.Parse(parameters.Columns);
-        var wide = new System.Collections.Generic.List<(string Column, string Actual)>();
+        var wide = new List<(string Column, string Actual)>();
         for (int column = range.Start.Column; column <= range.End.Column; column++)
         {
             var info = sheet.Column(column);

@@ -15,7 +15,7 @@ public sealed record FreezePanesParameters : IValidatableParameters
     public int XSplit { get; init; }
 
     /// <summary>Report invalid split values.</summary>
-    public System.Collections.Generic.IEnumerable<string> Validate()
+    public IEnumerable<string> Validate()
     {
         // Negative counts are rejected, and so is zero for both, since nothing would be frozen;
         // ySplit 1 with xSplit 0 passes, freezing just the top row.

@@ -6,5 +6,5 @@ namespace Privaria.Grader.Core.Checks.Excel;
 public sealed record NoHiddenRowsColsParameters
 {
     /// <summary>Sheets to check.</summary>
-    public System.Collections.Generic.IReadOnlyList<string>? Sheets { get; init; }
+    public IReadOnlyList<string>? Sheets { get; init; }
 }

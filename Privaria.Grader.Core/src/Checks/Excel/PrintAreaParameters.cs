@@ -15,7 +15,7 @@ public sealed record PrintAreaParameters : IValidatableParameters
     public required string Range { get; init; }
 
     /// <summary>Report range's validity on task's load.</summary>
-    public System.Collections.Generic.IEnumerable<string> Validate()
+    public IEnumerable<string> Validate()
     {
         // Each comma-separated piece is parsed on its own, untrimmed, and one failing piece fails
         // the list; A1:B47,C48,D:D is checked as three ranges.
