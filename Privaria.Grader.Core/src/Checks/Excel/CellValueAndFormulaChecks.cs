@@ -53,10 +53,10 @@ public sealed class CellValueEqualsCheck : ExcelCheck<CellValueEqualsParameters>
         if (wrong.Count == 0)
             return CheckResult.Pass($"Giá trị các ô {parameters.Range} đúng.");
 
-        (CellRef At, var want, CellValue got) = wrong[0];
+        (CellRef at, var want, CellValue got) = wrong[0];
         return CheckResult.Fail(
             $"Giá trị chưa đúng ở {ExcelLocate.Cells(wrong.Select(w => w.At).ToList(), 5)}: " +
-            $"ô {At} là \"{got.Display}\", cần \"{want.Display}\".",
+            $"ô {at} là \"{got.Display}\", cần \"{want.Display}\".",
             want.Display, got.Display);
     }
 

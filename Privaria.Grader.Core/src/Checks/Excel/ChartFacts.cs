@@ -47,8 +47,8 @@ internal static class ChartFacts
         // false.
         bool Setting(string name)
         {
-            var own2 = own?.Element(Xl.C + name);
-            return own2 != null ? Flag(own2) : Flag(shared?.Element(Xl.C + name));
+            var ownFlag = own?.Element(Xl.C + name);
+            return ownFlag != null ? Flag(ownFlag) : Flag(shared?.Element(Xl.C + name));
         }
         // A deleted label set on the series hides every label, whatever the group-level dLbls asks
         // for.

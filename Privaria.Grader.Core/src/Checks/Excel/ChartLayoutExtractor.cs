@@ -18,12 +18,12 @@ public sealed class ChartLayoutExtractor : ICalibrationExtractor
     /// </summary>
     public IReadOnlyList<CalibrationEntry> Extract(DirectoryInfo samples) =>
         [.. ChartCalibrationSamples.Read(samples, "layouts").Select(s => new CalibrationEntry(
-            $"{s.Kind}/{s.Element}", JsonSerializerToNode(ChartLayoutFingerprint.Of(s.Chart))))];
+            $"{s.Kind}/{s.Element}", ToJsonObject(ChartLayoutFingerprint.Of(s.Chart))))];
 
     /// <summary>
     /// Every feature value is stored as a JSON string, whatever it looks like, keyed by the feature
     /// name.
     /// </summary>
-    private static JsonObject JsonSerializerToNode(Dictionary<string, string> features) =>
+    private static JsonObject ToJsonObject(Dictionary<string, string> features) =>
         new(features.Select(f => KeyValuePair.Create(f.Key, (JsonNode?)JsonValue.Create(f.Value))));
 }
