@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace Privaria.Grader.Core.Checks.Excel;
 
 /// <summary>
-/// Parameters for <see cref="CfCellIsPresetCheck"/> — CF003.PRESET.
+/// Parameters for <see cref="CfCellIsPresetCheck"/>.
 /// A cellIs rule whose operator and formula match (Operator, Values) AND whose
 /// dxf resolves to Preset's full formatting bag. Preset is the normalised canonical
 /// key, e.g. "red-bold"; registry in the excel/cf-presets calibration table.

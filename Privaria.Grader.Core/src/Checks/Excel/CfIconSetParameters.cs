@@ -1,7 +1,7 @@
 namespace Privaria.Grader.Core.Checks.Excel;
 
 /// <summary>
-/// Parameters for <see cref="CfIconSetCheck"/> — CF003.ICON.
+/// Parameters for <see cref="CfIconSetCheck"/>.
 /// Any rule of the iconSet type on Sheet/Range with an <c>&lt;cfIcon&gt;</c>
 /// whose <c>iconSet</c> attribute equals IconSet exactly.
 /// </summary>

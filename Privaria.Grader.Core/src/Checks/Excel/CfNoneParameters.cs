@@ -1,7 +1,7 @@
 namespace Privaria.Grader.Core.Checks.Excel;
 
 /// <summary>
-/// Parameters for <see cref="CfNoneCheck"/> — CF003.NONE.
+/// Parameters for <see cref="CfNoneCheck"/>.
 /// Sheet only: whole-sheet "no conditional formatting rules at all" check.
 /// </summary>
 public sealed record CfNoneParameters

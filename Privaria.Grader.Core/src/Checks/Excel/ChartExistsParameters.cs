@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace Privaria.Grader.Core.Checks.Excel;
 
 /// <summary>
-/// Parameters for the <c>units.document.chart-exists</c> check.
+/// Parameters for the <c>chart_exists</c> check.
 /// </summary>
 public sealed record ChartExistsParameters : IValidatableParameters
 {

@@ -4,7 +4,7 @@ using System.Linq;
 namespace Privaria.Grader.Core.Checks.Excel;
 
 /// <summary>
-/// Parameters for the <c>units.document.chart-series-orientation</c> check.
+/// Parameters for the <c>chart_series_orientation</c> check.
 /// </summary>
 public sealed record ChartSeriesOrientationParameters : ChartParameters
 {

@@ -4,7 +4,7 @@ using Privaria.Grader.Core.Matching;
 namespace Privaria.Grader.Core.Checks.Excel;
 
 /// <summary>
-/// Parameters for the <c>units.document.column-width-equals</c> check.
+/// Parameters for the <c>column_width_equals</c> check.
 /// </summary>
 public sealed record ColumnWidthEqualsParameters : IValidatableParameters
 {

@@ -2,7 +2,7 @@ using System.Text.Json.Serialization;
 
 namespace Privaria.Grader.Core.Checks.Excel;
 
-/// <summary>Alignment facet categories (inventory §14.4).</summary>
+/// <summary>Alignment facet categories.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter<FormatAspect>))]
 public enum FormatAspect
 {
@@ -18,7 +18,7 @@ public enum FormatAspect
 	[JsonStringEnumMemberName("merge")] Merge,
 }
 
-/// <summary>Conditional formatting operators (inventory §14.4).</summary>
+/// <summary>Conditional formatting operators.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter<CfOperator>))]
 public enum CfOperator
 {
@@ -36,7 +36,7 @@ public enum CfOperator
 	[JsonStringEnumMemberName("notBetween")] NotBetween,
 }
 
-/// <summary>Chart placement options (inventory §17.6).</summary>
+/// <summary>Chart placement options.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter<ChartPlacement>))]
 public enum ChartPlacement
 {
@@ -44,7 +44,7 @@ public enum ChartPlacement
 	[JsonStringEnumMemberName("below")] Below,
 }
 
-/// <summary>Chart axis orientation (inventory §17.6).</summary>
+/// <summary>Chart axis orientation.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter<ChartAxis>))]
 public enum ChartAxis
 {
@@ -52,7 +52,7 @@ public enum ChartAxis
 	[JsonStringEnumMemberName("category")] Category,
 }
 
-/// <summary>Sparkline flavours (inventory §17.6).</summary>
+/// <summary>Sparkline flavours.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter<SparklineType>))]
 public enum SparklineType
 {
@@ -61,7 +61,7 @@ public enum SparklineType
 	[JsonStringEnumMemberName("winLoss")] WinLoss,
 }
 
-/// <summary>Table style toggle options (inventory §17.6).</summary>
+/// <summary>Table style toggle options.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter<TableStyleOption>))]
 public enum TableStyleOption
 {
@@ -77,7 +77,7 @@ public enum TableStyleOption
 	[JsonStringEnumMemberName("filterButton")] FilterButton,
 }
 
-/// <summary>Sort direction (inventory §14.6).</summary>
+/// <summary>Sort direction.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter<SortOrder>))]
 public enum SortOrder
 {

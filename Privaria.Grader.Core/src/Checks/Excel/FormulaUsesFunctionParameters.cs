@@ -1,6 +1,6 @@
 namespace Privaria.Grader.Core.Checks.Excel;
 
-/// <summary>Parameters for <c>excel.cell.formula-uses-function</c>.</summary>
+/// <summary>Parameters for <c>formula_uses_function</c>.</summary>
 public sealed record FormulaUsesFunctionParameters : SheetRangeParameters
 {
     /// <summary>Function names, such as <c>VLOOKUP</c>.</summary>

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace Privaria.Grader.Core.Checks.Excel;
 
-/// <summary>Checker "table.totalrow": the total row is enabled and named columns carry a totals function.</summary>
+/// <summary>Checker "table_total_row": the total row is enabled and named columns carry a totals function.</summary>
 public sealed record TableTotalRowParameters : TableParameters, IValidatableParameters
 {
     /// <summary>Columns whose totals function is checked.</summary>
