@@ -23,9 +23,9 @@ namespace Privaria.Office.Windows;
 ///     normal save dialog" check the service uses to avoid clicking the
 ///     wrong button on a look-alike modal.</description></item>
 ///   <item><description><see cref="Action"/> + <see cref="CommandId"/>:
-///     what to do when matches. <see cref="DialogAction.ClickButtonCmd"/>
+///     what to do when matches. <see cref="DialogAction.Command"/>
 ///     drives a <c>&lt;Command&gt;/&lt;cmd&gt;</c> button via
-///     WM_COMMAND. <see cref="DialogAction.PostWmClose"/> mirrors
+///     WM_COMMAND. <see cref="DialogAction.Close"/> mirrors
 ///     WM_SYSCOMMAND+SC_CLOSE semantics for last-resort cleanup.</description></item>
 /// </list>
 /// </summary>
@@ -81,8 +81,8 @@ public sealed record DialogRule
 
     /// <summary>
     /// The WM_COMMAND ID to synthesize when Action is
-    /// <see cref="DialogAction.ClickButtonCmd"/>. Ignored for
-    /// <see cref="DialogAction.PostWmClose"/>.
+    /// <see cref="DialogAction.Command"/>. Ignored for
+    /// <see cref="DialogAction.Close"/>.
     /// </summary>
     public int? CommandId { get; init; }
 }

@@ -126,8 +126,8 @@ public abstract partial class OfficeSession : IOfficeSession, IDisposable
         {
             Invoke("start", _options.StartTimeout, () =>
             {
-                Type progId = Type.GetTypeFromProgID(OfficeInstallProbe.ProgIdFor(App), throwOnError: true)!;
-                Application = Activator.CreateInstance(progId)
+                Type applicationType = Type.GetTypeFromProgID(OfficeInstallProbe.ProgIdFor(App), throwOnError: true)!;
+                Application = Activator.CreateInstance(applicationType)
                     ?? throw new OfficeException($"Could not start {App}");
 
                 // A dialog the application raised while starting belongs to the
@@ -395,8 +395,7 @@ public abstract partial class OfficeSession : IOfficeSession, IDisposable
     public nint GetMainWindowHandle()
     {
         // GetMainWindowHandle goes through Invoke, so it throws on a faulted session.
-        long handle = Invoke("find window", WindowTimeout, () => Call(MainWindowHandle));
-        return (nint)handle;
+        return (nint)Invoke("find window", WindowTimeout, () => Call(MainWindowHandle));
     }
 
     public LayoutResult ApplyLayout(LayoutOptions options, bool activate = true)
@@ -712,10 +711,7 @@ public abstract partial class OfficeSession : IOfficeSession, IDisposable
         if (ProcessId == 0)
             return [.. RunningProcessIds().Except(_preexisting)];
 
-        var owned = new List<int>(1);
-        CollectionsMarshal.SetCount(owned, 1);
-        CollectionsMarshal.AsSpan(owned)[0] = ProcessId;
-        return owned;
+        return [ProcessId];
     }
 
     private int SingleNewProcess()

@@ -6,7 +6,7 @@ using Privaria.Grader.Core.Live;
 
 namespace Privaria.Office.Windows;
 
-/// <summary>GCF-011 — обёртка над Word.
+/// <summary>Обёртка над Word.
 /// Не требует interop-сборок: Word.Application — обычный COM, операции выполняются
 /// через dynamic-привязку.</summary>
 [SupportedOSPlatform("windows")]
@@ -76,5 +76,5 @@ public sealed class WordSession : OfficeSession
     /// Hwnd arrives as a COM variant, hence the conversion.
     /// </summary>
     protected override long MainWindowHandle() =>
-        System.Convert.ToInt64(Document == null ? Application.ActiveWindow.Hwnd : ((dynamic)Document).ActiveWindow.Hwnd);
+        Convert.ToInt64(Document == null ? Application.ActiveWindow.Hwnd : ((dynamic)Document).ActiveWindow.Hwnd);
 }
