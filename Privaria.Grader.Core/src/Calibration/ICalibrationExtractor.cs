@@ -4,7 +4,7 @@ using Privaria.Exam.Package;
 namespace Privaria.Grader.Core.Calibration;
 
 /// <summary>
-/// Turns a pool of reference-solution packages into calibration facts (inventory §19).
+/// Turns a pool of reference-solution packages into calibration facts.
 /// Extractors are located by the [CalibrationExtractor] attribute.
 /// </summary>
 public interface ICalibrationExtractor

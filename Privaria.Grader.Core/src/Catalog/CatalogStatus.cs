@@ -3,7 +3,7 @@ using System.Text.Json.Serialization;
 
 namespace Privaria.Grader.Core.Catalog;
 
-/// <summary>Implementation state of a catalogue check (inventory §0 markers).</summary>
+/// <summary>Implementation state of a catalogue check.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter<CatalogStatus>))]
 public enum CatalogStatus
 {

@@ -31,8 +31,8 @@ public sealed record CheckCatalog
     {
         // The resource name is the enum name in lower case, so renaming an ExamApp member also
         // renames the file it needs.
-        var app1 = app.ToString().ToLowerInvariant();
-        var name = $"Catalog/check-catalog.{app1}.json";
+        var appName = app.ToString().ToLowerInvariant();
+        var name = $"Catalog/check-catalog.{appName}.json";
         using var stream = typeof(CheckCatalog).Assembly.GetManifestResourceStream(name)
                            ?? throw new FileNotFoundException(name + " is not embedded");
         var catalog = JsonSerializer.Deserialize<CheckCatalog>(stream, JsonOptions)

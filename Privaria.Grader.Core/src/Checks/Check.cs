@@ -53,7 +53,7 @@ public static class CheckParameterBinder
             // yields null and is caught below.
             bound = parameters.Deserialize<T>(Options)!;
         }
-        catch (System.Text.Json.JsonException exception)
+        catch (JsonException exception)
         {
             // Every binding failure surfaces as one exception type, so callers never see raw
             // JsonException from a bad rubric.
@@ -93,7 +93,7 @@ public sealed class CheckDescriptor
     /// Shared by every descriptor created from the same class, so one check instance serves all its
     /// declared names.
     /// </summary>
-    private readonly Func<CheckContext, JsonObject, Engine.CheckResult> run;
+    private readonly Func<CheckContext, JsonObject, CheckResult> run;
 
     internal CheckDescriptor(
         ExamApp app,
@@ -101,7 +101,7 @@ public sealed class CheckDescriptor
         bool requiresLive,
         Type implementation,
         Type parametersType,
-        Func<CheckContext, JsonObject, Engine.CheckResult> run)
+        Func<CheckContext, JsonObject, CheckResult> run)
     {
         App = app;
         Type = type;
@@ -132,7 +132,7 @@ public sealed class CheckDescriptor
         || (typeof(ILiveDependentParameters).IsAssignableFrom(ParametersType)
             && ((ILiveDependentParameters)BindParameters(parameters)).RequiresLive);
 
-    public Engine.CheckResult Run(CheckContext context, JsonObject parameters) => run(context, parameters);
+    public CheckResult Run(CheckContext context, JsonObject parameters) => run(context, parameters);
 
     public override string ToString() => $"{App.ToString().ToLowerInvariant()}:{Type}";
 
@@ -211,7 +211,7 @@ public sealed class CheckRegistry
 
     public IEnumerable<CheckDescriptor> For(ExamApp app) => checks.Values.Where(c => c.App == app);
 
-    private static (Type Parameters, Func<CheckContext, JsonObject, Engine.CheckResult> Run) CreateRunner(Type implementation)
+    private static (Type Parameters, Func<CheckContext, JsonObject, CheckResult> Run) CreateRunner(Type implementation)
     {
         // SingleOrDefault throws if the class implements ICheck for two parameter types, rather
         // than returning null.
@@ -239,13 +239,13 @@ public sealed class CheckRegistry
             .MakeGenericMethod(parameters);
         // Invoke returns the closed lambda; binding happens on each call, so each run gets fresh
         // parameters.
-        var run = (Func<CheckContext, JsonObject, Engine.CheckResult>)runner.Invoke(null, [instance])!;
+        var run = (Func<CheckContext, JsonObject, CheckResult>)runner.Invoke(null, [instance])!;
         return (parameters, run);
     }
 
     // Closes ICheck<TParameters> without naming TParameters, since the parameters type is
     // discovered from the implementation rather than fixed at compile time.
-    private static Func<CheckContext, JsonObject, Engine.CheckResult> Runner<TParameters>(ICheck<TParameters> check)
+    private static Func<CheckContext, JsonObject, CheckResult> Runner<TParameters>(ICheck<TParameters> check)
         where TParameters : class =>
         (context, json) => check.Evaluate(context, CheckParameterBinder.Bind<TParameters>(json));
 }

@@ -38,7 +38,7 @@ public sealed class CheckContext
 
     /// <summary>Document properties for the candidate's document, cached per document.</summary>
     public DocumentProperties Properties =>
-        Documents.GetOrAdd(DocumentPath, _ => Opc.DocumentProperties.Read(Package));
+        Documents.GetOrAdd(DocumentPath, _ => DocumentProperties.Read(Package));
 
     /// <summary>The original start document; an error when none was supplied.</summary>
     public OpcPackageReader StartPackage =>

@@ -20,12 +20,11 @@ public sealed class DocPropertyEqualsCheck : ICheck<DocPropertyEqualsParameters>
         // The matching options come from the parameters themselves, so the case and trimming rules
         // are decided by the exam definition.
         bool ok = TextMatcher.Matches(parameters.Value, actual, parameters);
-        var expected = parameters.Value;
         return CheckResult.From(ok,
             $"Thuộc tính '{parameters.Prop}' đúng giá trị yêu cầu.",
             actual is null
                 ? $"Tài liệu chưa có thuộc tính '{parameters.Prop}'."
                 : $"Thuộc tính '{parameters.Prop}' là \"{actual}\", chưa đúng giá trị yêu cầu.",
-            expected, actual);
+            parameters.Value, actual);
     }
 }

@@ -4,7 +4,7 @@ using Privaria.Grader.Core.Opc;
 
 namespace Privaria.Grader.Core.Checks.Common;
 
-/// <summary>Checker "common.docproperty": a document property equals a value under the matching options.</summary>
+/// <summary>Checker "doc_property_equals": a document property equals a value under the matching options.</summary>
 public sealed record DocPropertyEqualsParameters : TextMatchOptions, IValidatableParameters
 {
     /// <summary>Property name, or custom:&lt;name&gt; for a custom property.</summary>

@@ -4,7 +4,7 @@ using Privaria.Grader.Core.Opc;
 
 namespace Privaria.Grader.Core.Checks.Common;
 
-/// <summary>Checker "common.personal.info.removed": a document carries no personal information it should not.</summary>
+/// <summary>Checker "personal_info_removed" ("doc_inspected_personal_info" in Excel): a document carries no personal information it should not.</summary>
 public sealed record PersonalInfoRemovedParameters : IValidatableParameters
 {
     /// <summary>Document properties that must not hold any value.</summary>
