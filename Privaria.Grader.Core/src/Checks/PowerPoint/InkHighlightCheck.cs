@@ -44,8 +44,8 @@ internal sealed class InkHighlightCheck : PptCheck<InkHighlightParameters>
             // A stroke whose ink part or XML cannot be resolved yields no brushes and is silently
             // passed over.
             var inkPart = presentation.Target(stroke.OwnerPart, stroke.Element.Attribute(PptNs.R + "id")?.Value);
-            var preset = inkPart == null ? null : presentation.TryXml(inkPart)?.Root;
-            foreach (var brush in preset?.Descendants(PptNs.InkMl + "brush") ?? []) {
+            var ink = inkPart == null ? null : presentation.TryXml(inkPart)?.Root;
+            foreach (var brush in ink?.Descendants(PptNs.InkMl + "brush") ?? []) {
                 string? Get(string name) =>
                     brush.Elements(PptNs.InkMl + "brushProperty")
                          .FirstOrDefault(p => p.Attribute("name")?.Value == name)?
@@ -54,8 +54,8 @@ internal sealed class InkHighlightCheck : PptCheck<InkHighlightParameters>
                 var strokeColor = Rgb.TryParse(Get("color"), out var parsedColor) ? parsedColor : (Rgb?)null;
                 // The brush width is read as centimetres and converted to EMU so it compares with
                 // the expected width and tolerance.
-                var width = NumberMatcher.TryParse(Get("width"), out var mm)
-                    ? Units.CentimetersToEmu(mm)
+                var width = NumberMatcher.TryParse(Get("width"), out var centimeters)
+                    ? Units.CentimetersToEmu(centimeters)
                     : (double?)null;
                 // Any one of a rectangle tip, maskPen raster op or positive transparency marks a
                 // highlighter; a plain pen has none of these and is skipped.

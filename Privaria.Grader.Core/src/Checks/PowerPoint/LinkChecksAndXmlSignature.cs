@@ -40,7 +40,7 @@ internal sealed class HyperlinkOnTextCheck : PptCheck<HyperlinkOnTextParameters>
             }),
         ];
 
-        var allText = string.Join(", ", textLinks
+        var shownLinks = string.Join(", ", textLinks
             .Select(t => t ?? "không có liên kết").Distinct());
 
         // Every run carrying the text must link to the URL; one run with no link, an internal link
@@ -50,7 +50,7 @@ internal sealed class HyperlinkOnTextCheck : PptCheck<HyperlinkOnTextParameters>
         {
             return CheckResult.Fail(
                 $"Chữ \"{parameters.Text}\" chưa liên kết tới {parameters.Url}.",
-                expected: parameters.Url, actual: allText);
+                expected: parameters.Url, actual: shownLinks);
         }
 
         // The absent-text test runs only after the link passes, so a wrong link is always reported
@@ -60,12 +60,12 @@ internal sealed class HyperlinkOnTextCheck : PptCheck<HyperlinkOnTextParameters>
         {
             return CheckResult.Fail(
                 $"Trên {slide} vẫn còn chữ \"{absent}\".",
-                expected: parameters.Url, actual: allText);
+                expected: parameters.Url, actual: shownLinks);
         }
 
         return CheckResult.Pass(
             $"Chữ \"{parameters.Text}\" liên kết đúng tới {parameters.Url}.",
-            expected: parameters.Url, actual: allText);
+            expected: parameters.Url, actual: shownLinks);
     }
 }
 

@@ -15,17 +15,17 @@ internal sealed class PictureStyleCheck : PptCheck<PictureStyleParameters>
         var slide = context.Slide(parameters.Slide);
         // Only shapes with at least one difference from the preset signature are kept. The count
         // is therefore the number of failing pictures, not the number of differences.
-        var tagGroups = context.Shapes(slide, parameters.Shapes)
+        var failing = context.Shapes(slide, parameters.Shapes)
             .Select(s => (Shape: s, Diffs: XmlSignature.Differences(s.ShapeProperties, signature)))
             .Where(x => x.Diffs.Count > 0)
             .ToList();
-        bool ok = tagGroups.Count == 0;
+        bool ok = failing.Count == 0;
         string because = $"Các ảnh đã áp kiểu {parameters.Style}.";
         // The reason lists at most 3 differences and the actual value at most 5, taken across all
         // failing shapes in order.
-        string reason = $"{tagGroups.Count} ảnh chưa áp kiểu {parameters.Style}"
-            + $" ({string.Join("; ", tagGroups.SelectMany(x => x.Diffs).Take(3))}).";
+        string reason = $"{failing.Count} ảnh chưa áp kiểu {parameters.Style}"
+            + $" ({string.Join("; ", failing.SelectMany(x => x.Diffs).Take(3))}).";
         return CheckResult.From(ok, because, reason, parameters.Style,
-            tagGroups.Count == 0 ? parameters.Style : string.Join("; ", tagGroups.SelectMany(x => x.Diffs).Take(5)));
+            failing.Count == 0 ? parameters.Style : string.Join("; ", failing.SelectMany(x => x.Diffs).Take(5)));
     }
 }

@@ -50,9 +50,9 @@ internal sealed class SectionsEqualCheck : PptCheck<SectionsEqualParameters>
     protected override CheckResult Grade(PptContext context, SectionsEqualParameters parameters)
     {
         var presentation = context.Presentation;
-        var expected = string.Join(", ", parameters.Sections.Select(s => ans(s.Name,
+        var expected = string.Join(", ", parameters.Sections.Select(s => Format(s.Name,
             s.Slides.Select(context.Slide).Select(x => x.Index))));
-        var actual = string.Join(", ", presentation.Sections.Select(s => ans(s.Name,
+        var actual = string.Join(", ", presentation.Sections.Select(s => Format(s.Name,
             s.SlideIds.Select(id => presentation.Slides.FirstOrDefault(x => x.Id == id)?.Index ?? 0))));
         // Both the section order and the slide order inside each section must match, because Zip
         // pairs sections by position and SequenceEqual compares ids in order. Only the names are
@@ -66,7 +66,7 @@ internal sealed class SectionsEqualCheck : PptCheck<SectionsEqualParameters>
             $"Các section là {actual}, cần {expected}.", expected, actual);
     }
 
-    internal static string ans(string name, IEnumerable<int> slides) => $"{name}[{PptText.Slides(slides)}]";
+    internal static string Format(string name, IEnumerable<int> slides) => $"{name}[{PptText.Slides(slides)}]";
 }
 
 [Check(ExamApp.PowerPoint, "slide_hidden")]

@@ -20,19 +20,19 @@ internal static class ShapePosition
     {
         // A centre exactly on the vertical midline counts as right, and one exactly on the
         // horizontal midline counts as bottom.
-        bool inner = shape.CenterX < slide.CenterX;
+        bool left = shape.CenterX < slide.CenterX;
         bool top = shape.CenterY < slide.CenterY;
 
         return region switch
         {
-            SlideRegion.Left => inner,
-            SlideRegion.Right => !inner,
+            SlideRegion.Left => left,
+            SlideRegion.Right => !left,
             SlideRegion.Top => top,
             SlideRegion.Bottom => !top,
-            SlideRegion.TopLeft => inner && top,
-            SlideRegion.TopRight => !inner && top,
-            SlideRegion.BottomLeft => inner && !top,
-            SlideRegion.BottomRight => !inner && !top,
+            SlideRegion.TopLeft => left && top,
+            SlideRegion.TopRight => !left && top,
+            SlideRegion.BottomLeft => left && !top,
+            SlideRegion.BottomRight => !left && !top,
             _ => false,
         };
     }

@@ -22,13 +22,13 @@ sealed class SlideBackgroundPictureCheck : PptCheck<SlideBackgroundPictureParame
         // The relationship id resolves against the part that holds the blip, so each slide, layout
         // or master passes its own part name; an unresolvable id yields null and never equals a
         // hash.
-        string blipHash(XElement b, string owner) {
+        string BlipHash(XElement b, string owner) {
             string target = presentation.Target(owner, b.Attribute(PptNs.R + "embed")?.Value);
             return target == null ? null : presentation.Hash(target);
         }
         // Without a picture parameter only the presence of a picture background is checked, and
         // the only-this-slide test below is skipped.
-        if (expectedHash != null && blipHash(blip, slide.PartName) != expectedHash)
+        if (expectedHash != null && BlipHash(blip, slide.PartName) != expectedHash)
             return CheckResult.Fail($"Nền {slide} không phải ảnh {parameters.Image}.", parameters.Image, null);
 
         // `transparency: 30` means the picture is 30% transparent, i.e. an alpha modulation of 70% (asserted via NumberMatcher); the default 100000 means opaque.
@@ -47,12 +47,12 @@ sealed class SlideBackgroundPictureCheck : PptCheck<SlideBackgroundPictureParame
             // Slides are compared by reference, so the graded slide object itself is excluded even
             // if another slide has identical content.
             List<PptSlide> others = presentation.Slides.Where(s => !ReferenceEquals(s, slide) &&
-                BackgroundBlip(s.Root) is { } b && blipHash(b, s.PartName) == expectedHash).ToList();
+                BackgroundBlip(s.Root) is { } b && BlipHash(b, s.PartName) == expectedHash).ToList();
             // Layouts and their masters are also scanned; masters are deduplicated because many
             // layouts share one, and parts that fail to load are ignored.
             List<(string owner, XElement root)> carriers = presentation.Layouts.Select(l => (owner: l.PartName, root: presentation.TryXml(l.PartName)?.Root)).Concat(
                 presentation.Layouts.Select(l => l.MasterPart).Distinct().Select(m => (owner: m, root: presentation.TryXml(m)?.Root)))
-                .Where(x => x.root is { } r && BackgroundBlip(r) is { } b && blipHash(b, x.owner) == expectedHash).ToList();
+                .Where(x => x.root is { } r && BackgroundBlip(r) is { } b && BlipHash(b, x.owner) == expectedHash).ToList();
             if (others.Count > 0 || carriers.Count > 0)
                 return CheckResult.Fail($"Ảnh nền {parameters.Image} được áp cho cả {(others.Count > 0 ? string.Join(", ", others) : "slide master/bố cục")}, chỉ được áp cho {slide}.");
         }
