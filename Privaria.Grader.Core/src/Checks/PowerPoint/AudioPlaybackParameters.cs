@@ -1,10 +1,10 @@
 namespace Privaria.Grader.Core.Checks.PowerPoint;
 
-/// <summary>Parameters for pptx-audio-playback: an audio shape is configured as required (play, fade, loop).</summary>
+/// <summary>Parameters for <c>audio_playback_settings</c>: an audio shape is configured as required (play, fade, loop).</summary>
 /// <param name="Slide">Selector for the slides that should contain the audio.</param>
 /// <param name="Shape">Selector for the audio shape. When absent, the single audio shape across the selected slides.</param>
 /// <param name="FadeInMs">Required audio fade-in in milliseconds. When absent, no fade is required.</param>
-/// <param name="FadeToleranceMs">Allowed deviation from FadeInMs. Default 100ms (±100ms per the brief).</param>
+/// <param name="FadeToleranceMs">Allowed deviation from FadeInMs. Default 100ms.</param>
 /// <param name="Start">Required trigger. When absent, any start is accepted.</param>
 /// <param name="AcrossSlides">Required narration scope. When absent, any scope is accepted.</param>
 /// <param name="Loop">Required loop setting. When absent, any loop setting is accepted.</param>

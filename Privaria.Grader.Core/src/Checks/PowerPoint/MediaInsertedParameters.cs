@@ -1,6 +1,6 @@
 namespace Privaria.Grader.Core.Checks.PowerPoint;
 
-/// <summary>Parameters for pptx-media-inserted: an embedded audio or video asset exists on the slides.</summary>
+/// <summary>Parameters for <c>media_inserted</c>: an embedded audio or video asset exists on the slides.</summary>
 /// <param name="Slide">Selector for the slides that must contain the media.</param>
 /// <param name="Kind">Audio or Video presentation asset.</param>
 /// <param name="Source">Optional source reference; when present the matching media relationship must target it.</param>

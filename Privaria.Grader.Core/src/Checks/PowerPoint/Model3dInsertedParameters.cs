@@ -1,6 +1,6 @@
 namespace Privaria.Grader.Core.Checks.PowerPoint;
 
-/// <summary>Parameters for pptx-model-3d-inserted: a 3D model shape exists on the selected slides.</summary>
+/// <summary>Parameters for <c>model3d_inserted</c>: a 3D model shape exists on the selected slides.</summary>
 /// <param name="Slide">Selector for the slides that must contain a 3D model.</param>
 /// <param name="Source">Optional relationship. When omitted, matches any 3D model shape; otherwise the model's Source attribute.</param>
 public sealed record Model3dInsertedParameters

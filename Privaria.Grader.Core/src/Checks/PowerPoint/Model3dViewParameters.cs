@@ -1,6 +1,6 @@
 namespace Privaria.Grader.Core.Checks.PowerPoint;
 
-/// <summary>Parameters for pptx-model-3d-view: a 3D model matches a stored camera and rotation.</summary>
+/// <summary>Parameters for <c>model3d_view_is</c>: a 3D model matches a stored camera and rotation.</summary>
 /// <param name="Slide">Selector for the slides that should contain the 3D model.</param>
 /// <param name="Shape">Selector for the 3D model shape. When absent, the single 3D model across the selected slides.</param>
 /// <param name="View">Fixture name under fixtures/views/.</param>

@@ -2,7 +2,7 @@ using System.Text.Json.Serialization;
 
 namespace Privaria.Grader.Core.Checks.PowerPoint;
 
-/// <summary>Shape classification buckets (inventory §16.2).</summary>
+/// <summary>Shape classification buckets.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter<ShapeKind>))]
 public enum ShapeKind
 {
@@ -29,7 +29,7 @@ public enum ShapeKind
 	[JsonStringEnumMemberName("other")] Other,
 }
 
-/// <summary>Picture effect kinds (inventory §16.4).</summary>
+/// <summary>Picture effect kinds.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter<ShadowKind>))]
 public enum ShadowKind
 {
@@ -40,7 +40,7 @@ public enum ShadowKind
 	[JsonStringEnumMemberName("outer")] Outer,
 }
 
-/// <summary>Media comparison mode (inventory §16.3).</summary>
+/// <summary>Media comparison mode.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter<MediaKind>))]
 public enum MediaKind
 {
@@ -66,7 +66,7 @@ public enum MediaStart
 	[JsonStringEnumMemberName("automatically")] Automatically,
 }
 
-/// <summary>Page orientations (inventory §16.1).</summary>
+/// <summary>Page orientations.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter<PageOrientation>))]
 public enum PageOrientation
 {
@@ -74,7 +74,7 @@ public enum PageOrientation
 	[JsonStringEnumMemberName("landscape")] Landscape,
 }
 
-/// <summary>Alignment axes (inventory §16.6).</summary>
+/// <summary>Alignment axes.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter<Edge>))]
 public enum Edge
 {
@@ -87,7 +87,7 @@ public enum Edge
 	[JsonStringEnumMemberName("bottom")] Bottom,
 }
 
-/// <summary>Positioning rule kinds (inventory §16.7).</summary>
+/// <summary>Positioning rule kinds.</summary>
 [JsonConverter(typeof(JsonStringEnumConverter<PositionMode>))]
 public enum PositionMode
 {

@@ -6,7 +6,7 @@ namespace Privaria.Grader.Core.Checks.PowerPoint;
 
 
 
-/// <summary>A slide layout part — named like any titled part (§4).</summary>
+/// <summary>A slide layout part — named like any titled part.</summary>
 
 internal sealed class PptLayout
 

@@ -98,7 +98,7 @@ internal sealed class PptSlide
 
 
 
-    /// <summary>All shape text, paragraphs separated by newlines (presentation policy, §4.7).</summary>
+    /// <summary>All shape text, paragraphs separated by newlines.</summary>
 
     public string Text => string.Join("\n", this.Shapes.Select(s => s.Text).Where(t => t.Length > 0));
 
@@ -110,7 +110,7 @@ internal sealed class PptSlide
 
 
 
-    /// <summary>The transition, wherever mc:AlternateContent hides it (§7).</summary>
+    /// <summary>The transition, wherever mc:AlternateContent hides it.</summary>
 
     public XElement? Transition => Markup.Resolve(Root.Elements())
 

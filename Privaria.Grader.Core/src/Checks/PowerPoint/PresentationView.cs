@@ -126,7 +126,7 @@ internal sealed class PresentationView
 
 
 
-    /// <summary>Slide coordinate space: origin top/left, x-right, y-down, EMU (§3.2).</summary>
+    /// <summary>Slide coordinate space: origin top/left, x-right, y-down, EMU.</summary>
 
     public Rect SlideBounds => new(0, 0, this.SlideWidth, this.SlideHeight);
 
@@ -261,7 +261,7 @@ internal sealed class PresentationView
 
 
 
-        // A slide has no theme rel of its own; walk to the layout and then the master (§3.5).
+        // A slide has no theme rel of its own; walk to the layout and then the master.
 
         string current = partName;
 
@@ -307,7 +307,7 @@ internal sealed class PresentationView
 
 
 
-    /// <summary>Bounds inherited for a placeholder from its layout (then the master), §4.4.</summary>
+    /// <summary>Bounds inherited for a placeholder from its layout (then the master).</summary>
 
     public Rect? InheritedBounds(string ownerPart, string? type, uint? idx)
 
@@ -386,7 +386,7 @@ internal sealed class PresentationView
 
 
 
-    /// <summary>SlideLayouts/Slide placeholder type naming convention (§4.4).</summary>
+    /// <summary>SlideLayouts/Slide placeholder type naming convention.</summary>
 
     public static string CanonicalPlaceholder(string? type) => type switch
 
