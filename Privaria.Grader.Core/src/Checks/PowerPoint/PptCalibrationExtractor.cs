@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Text.Json.Nodes;
 using Privaria.Grader.Core.Calibration;
@@ -46,5 +47,5 @@ internal abstract class PptCalibrationExtractor : ICalibrationExtractor
     /// Up to three decimals with the invariant culture, e.g. 12.5 becomes "12.5" and 30.0 becomes
     /// "30", whatever the machine locale.
     /// </summary>
-    protected static string Invariant(double value) => value.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture);
+    protected static string Invariant(double value) => value.ToString("0.###", CultureInfo.InvariantCulture);
 }

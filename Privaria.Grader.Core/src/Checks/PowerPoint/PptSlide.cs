@@ -100,7 +100,7 @@ internal sealed class PptSlide
 
     /// <summary>All shape text, paragraphs separated by newlines.</summary>
 
-    public string Text => string.Join("\n", this.Shapes.Select(s => s.Text).Where(t => t.Length > 0));
+    public string Text => string.Join("\n", Shapes.Select(s => s.Text).Where(t => t.Length > 0));
 
 
 

@@ -128,7 +128,7 @@ internal sealed class PresentationView
 
     /// <summary>Slide coordinate space: origin top/left, x-right, y-down, EMU.</summary>
 
-    public Rect SlideBounds => new(0, 0, this.SlideWidth, this.SlideHeight);
+    public Rect SlideBounds => new(0, 0, SlideWidth, SlideHeight);
 
 
 
@@ -164,7 +164,7 @@ internal sealed class PresentationView
 
         // A part that cannot be read is cached as null too, so later lookups do not read the
         // package again.
-        if (!this.parts.TryGetValue(partName, out XDocument? document))
+        if (!parts.TryGetValue(partName, out XDocument? document))
 
         {
 

@@ -1,4 +1,5 @@
 using System.Linq;
+using Privaria.Exam.Package;
 using Privaria.Grader.Core.Engine;
 using Privaria.Grader.Core.Matching;
 
@@ -8,7 +9,7 @@ namespace Privaria.Grader.Core.Checks.PowerPoint;
 /// Hình có kích thước khớp giá trị yêu cầu. Chiều không cho sẽ bỏ qua, trừ khi có hình
 /// mẫu để lấy kích thước theo.
 /// </summary>
-[Check(Exam.Package.ExamApp.PowerPoint, "shape_size_equals")]
+[Check(ExamApp.PowerPoint, "shape_size_equals")]
 internal sealed class ShapeSizeCheck : PptCheck<ShapeSizeParameters>
 {
     protected override CheckResult Grade(PptContext context, ShapeSizeParameters parameters)
@@ -49,7 +50,7 @@ internal sealed class ShapeSizeCheck : PptCheck<ShapeSizeParameters>
 /// <summary>
 /// Hình nằm đúng một vùng của slide, hoặc ở một phía so với hình khác (trong dung sai).
 /// </summary>
-[Check(Exam.Package.ExamApp.PowerPoint, "shape_position")]
+[Check(ExamApp.PowerPoint, "shape_position")]
 internal sealed class ShapePositionCheck : PptCheck<ShapePositionParameters>
 {
     protected override CheckResult Grade(PptContext context, ShapePositionParameters parameters)
@@ -98,7 +99,7 @@ internal sealed class ShapePositionCheck : PptCheck<ShapePositionParameters>
 /// Các hình căn thẳng một cạnh, trong dung sai. Có thể yêu cầu thêm rằng vị trí ở trục
 /// kia không đổi so với tệp gốc.
 /// </summary>
-[Check(Exam.Package.ExamApp.PowerPoint, "shapes_aligned")]
+[Check(ExamApp.PowerPoint, "shapes_aligned")]
 internal sealed class ShapesAlignedCheck : PptCheck<ShapesAlignedParameters>
 {
     protected override CheckResult Grade(PptContext context, ShapesAlignedParameters parameters)

@@ -42,7 +42,6 @@ internal sealed record SmartArt(PptShape Shape, string LayoutId, IReadOnlyList<s
     /// </summary>
     internal static IReadOnlyList<string> TopLevelNodes(XElement dataModel)
     {
-        const string space = " ";
         var points = dataModel.Element(PptNs.Dgm + "ptLst")?.Elements(PptNs.Dgm + "pt").ToList() ?? [];
         // With no doc point, document is null, so only connections that lack a srcId count as top
         // level.
@@ -59,7 +58,7 @@ internal sealed record SmartArt(PptShape Shape, string LayoutId, IReadOnlyList<s
             .OrderBy(c => int.TryParse(c.Attribute("srcOrd")?.Value, out var order) ? order : 0)
             .Select(c => byId.GetValueOrDefault(c.Attribute("destId")?.Value ?? ""))
             .OfType<XElement>()
-            .Select(node => string.Join(space, node.Element(PptNs.Dgm + "t")?.Elements(PptNs.A + "p")
+            .Select(node => string.Join(" ", node.Element(PptNs.Dgm + "t")?.Elements(PptNs.A + "p")
                 .Select(PptShape.ParagraphText) ?? []).Trim())
             .ToList() ?? [];
     }

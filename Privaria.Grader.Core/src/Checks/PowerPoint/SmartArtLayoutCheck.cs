@@ -10,7 +10,7 @@ sealed class SmartArtLayoutCheck : PptCheck<SmartArtLayoutParameters> {
     protected override CheckResult Grade(PptContext context, SmartArtLayoutParameters parameters) {
         // A value starting with "urn:" is taken as a layout id; any other value is looked up as a
         // display name in the smartart-layouts table.
-        string layoutId = parameters.Layout.StartsWith("urn:", System.StringComparison.Ordinal)
+        string layoutId = parameters.Layout.StartsWith("urn:", StringComparison.Ordinal)
             ? parameters.Layout
             : (Presets.Signature("smartart-layouts", parameters.Layout)["uniqueId"]?.GetValue<string>()
                  ?? throw new CheckErrorException($"Bảng hiệu chuẩn smartart-layouts thiếu uniqueId của '{parameters.Layout}'."));

@@ -1,4 +1,5 @@
 using System.Xml.Linq;
+using Privaria.Grader.Core.Matching;
 
 namespace Privaria.Grader.Core.Checks.PowerPoint;
 
@@ -7,7 +8,7 @@ internal static class TextRuns
 {
     public static IReadOnlyList<XElement>? Find(PptSlide slide, string text)
     {
-        var normalized = Matching.TextMatcher.Normalize(text, SlideSelector.Loose);
+        var normalized = TextMatcher.Normalize(text, SlideSelector.Loose);
         foreach (var paragraph in slide.Shapes.SelectMany(s => s.Element.Descendants(PptNs.A + "p")))
         {
             var runs = paragraph.Elements(PptNs.A + "r").ToList();
@@ -19,7 +20,7 @@ internal static class TextRuns
             {
                 // If only the loose match succeeds, the exact position is unknown, so every
                 // non-blank run of the paragraph is returned.
-                if (Matching.TextMatcher.Contains(joined, normalized, SlideSelector.Loose))
+                if (TextMatcher.Contains(joined, normalized, SlideSelector.Loose))
                     return runs.Where(r => (r.Element(PptNs.A + "t")?.Value ?? "").Trim().Length > 0).ToList();
                 continue;
             }

@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Xml.Linq;
 using Privaria.Exam.Package;
 using Privaria.Grader.Core.Engine;
 using Privaria.Grader.Core.Matching;
@@ -23,7 +25,7 @@ internal sealed class TransitionDurationCheck : PptCheck<TransitionDurationParam
             $"Thời lượng chuyển tiếp là {NumberMatcher.Format(parameters.Ms)} ms.",
             $"Slide {PptText.Slides(wrong.Select(s => s.Index))} có thời lượng chuyển tiếp khác {NumberMatcher.Format(parameters.Ms)} ms.",
             expected: NumberMatcher.Format(parameters.Ms) + " ms",
-            actual: string.Join(", ", wrong.Take(5).Select(s => $"{s}: {Transitions.DurationMs(s.Transition)?.ToString(System.Globalization.CultureInfo.InvariantCulture) ?? "không có"}")));
+            actual: string.Join(", ", wrong.Take(5).Select(s => $"{s}: {Transitions.DurationMs(s.Transition)?.ToString(CultureInfo.InvariantCulture) ?? "không có"}")));
     }
 }
 
@@ -38,7 +40,7 @@ internal static class Transitions
             : context.Presentation.Slides;
 
     /// <summary>p14:dur, or the duration implied by the <c>spd</c> speed.</summary>
-    public static double? DurationMs(System.Xml.Linq.XElement? transition)
+    public static double? DurationMs(XElement? transition)
     {
         if (transition is null) return null;
         // An explicit p14:dur wins over spd; only when it is absent or unreadable is the speed

@@ -20,10 +20,10 @@ public sealed record ZoomLinkParameters
     /// <summary>
     /// Required target slides.
     /// </summary>
-    public IReadOnlyList<SlideSelector> Targets { get; init; } = System.Array.Empty<SlideSelector>();
+    public IReadOnlyList<SlideSelector> Targets { get; init; } = Array.Empty<SlideSelector>();
 
     /// <summary>
     /// Required section names.
     /// </summary>
-    public IReadOnlyList<string> Sections { get; init; } = System.Array.Empty<string>();
+    public IReadOnlyList<string> Sections { get; init; } = Array.Empty<string>();
 }
