@@ -16,13 +16,12 @@ namespace Privaria.App.ViewModels;
 
 /// <summary>The docked task panel.
 /// It fronts a single exam session: switching between projects changes only what the panel
-/// shows, never the session nor the timer (FR-8.1.2 "jump between projects specified in
-/// the exam").
+/// shows, never the session nor the timer.
 ///
 /// The panel is deliberately non-modal at its edges - it floats over the working area of
 /// the Office application, so every overlay it raises (settings, help, confirmations) is
 /// a layer *inside* the panel rather than a child window, and never steals focus from the
-/// job in hand (rule "The panel is a companion, not the work").</summary>
+/// job in hand.</summary>
 public sealed partial class TaskPanelViewModel : ViewModelBase
 {
     private readonly MainWindowViewModel _shell;
@@ -34,7 +33,7 @@ public sealed partial class TaskPanelViewModel : ViewModelBase
     /// <summary>Overview content shared by the top, bottom and closed-project panels.</summary>
     public ObservableCollection<SummaryItemViewModel> SummaryItems { get; } = [];
 
-    /// <summary>The five interface languages the user can switch to at run time (FR-7.1).
+    /// <summary>The interface languages the user can switch to at run time.
     /// Exposed as <see cref="LanguageOption"/> rows instead of raw codes so the settings
     /// dialog can show each language in its own name.</summary>
     public IReadOnlyList<LanguageOption> UiLanguages { get; } =
@@ -65,7 +64,7 @@ public sealed partial class TaskPanelViewModel : ViewModelBase
     public ExamSession Session { get; }
 
     /// <summary>Raised when the panel may have moved (Top ↔ Bottom, or the work area
-    /// changed), so the window can repeat the fence adjustment in FR-2.1.4 without the
+    /// changed), so the window can repeat the fence adjustment without the
     /// view model reaching into the window.</summary>
     public event EventHandler<LayoutResult>? PlacementChanged;
 
@@ -94,8 +93,8 @@ public sealed partial class TaskPanelViewModel : ViewModelBase
     public string TaskLabel => Loc.F("TaskXofY", TaskIndex + 1, Project.Tasks.Count);
     public string TaskPrompt => Text(CurrentTask.Prompt) ?? "";
 
-    // A hint belongs to an answer that is known and definite, so it only exists in practice
-    // (FR-8.2.5). In exam mode the property is null and the question panel has no hint
+    // A hint belongs to an answer that is known and definite, so it only exists in practice.
+    // In exam mode the property is null and the question panel has no hint
     // affordance - "Na závěrečné zkoušce systém nenabízí" is honoured by construction.
     public string? TaskHint => IsPractice && CurrentTask.Hint is { } hint ? Text(hint) : null;
     public bool HasHint => TaskHint is not null;
@@ -198,7 +197,7 @@ public sealed partial class TaskPanelViewModel : ViewModelBase
     [ObservableProperty]
     private bool isSummaryVisible;
 
-    /// <summary>The language of the panel itself (FR-7.2.3) - changes the whole interface,
+    /// <summary>The language of the panel itself - changes the whole interface,
     /// never the task text, so a student can re-read a prompt in Czech while working in
     /// English, which is the point of exposing both.</summary>
     public LanguageOption UiLanguage
@@ -499,7 +498,7 @@ public sealed partial class TaskPanelViewModel : ViewModelBase
         if (_finishing || !Session.Timer.IsExpired)
             return;
 
-        // Time is up (FR-8.1.3 resolves the deadline as a transaction, so the student's
+        // Time is up (the deadline resolves as a transaction, so the student's
         // work was already saved - this only ends the exam and produces the report).
         _finishing = true;
         // A grading or layout action still running keeps its busy state: the tick neither takes
@@ -545,7 +544,7 @@ public sealed partial class TaskPanelViewModel : ViewModelBase
     private void OnLayoutApplied(object? sender, LayoutResult layout) =>
         Avalonia.Threading.Dispatcher.UIThread.Post(() => PlacementChanged?.Invoke(this, layout));
 
-    // ---------------- Navigation & marks 2 ----------------
+    // ---------------- Navigation & marks ----------------
 
     private void GoToTask(int index)
     {
@@ -568,7 +567,7 @@ public sealed partial class TaskPanelViewModel : ViewModelBase
     private void UpdateMarks(Func<TaskMarks, TaskMarks> change)
     {
         if (Session.State == ExamState.Finished)
-            return; // Review (FR-10.2.3) is read-only
+            return; // Review is read-only
 
         Session.SetMarks(CurrentRef, change(Session.MarksOf(CurrentRef)));
         OnPropertyChanged(nameof(IsMarkedComplete));

@@ -9,7 +9,7 @@ public partial class SummaryView : UserControl
 {
     public SummaryView()
     {
-        // Loads the AXAML markup; its bindings expect a SummaryViewModel DataContext.
+        // Loads the AXAML markup; its bindings expect a TaskPanelViewModel DataContext.
         InitializeComponent();
     }
 }

@@ -11,7 +11,7 @@ namespace Privaria.App.Views;
 public partial class TaskPanelView : UserControl
 {
     /// <summary>
-    /// Compiled bindings expect an ExamViewModel as DataContext; none is set here.
+    /// Compiled bindings expect a TaskPanelViewModel as DataContext; none is set here.
     /// </summary>
     public TaskPanelView()
     {
