@@ -37,7 +37,7 @@ public static class AppLog
                 // again.
                 Directory.CreateDirectory(Path.GetDirectoryName(file)!);
                 System.IO.File.AppendAllText(file,
-                    $"{DateTimeOffset.Now:yyyy-MM-dd HH:mm:ss.fff} {message}{System.Environment.NewLine}");
+                    $"{DateTimeOffset.Now:yyyy-MM-dd HH:mm:ss.fff} {message}{Environment.NewLine}");
             }
         }
         catch (Exception e) when (e is IOException or UnauthorizedAccessException)

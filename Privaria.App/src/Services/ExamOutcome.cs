@@ -21,7 +21,7 @@ public sealed record ExamOutcome(
 	public int Score => Tasks.Sum(t => t.Result.Points);
 
 	/// <summary>Points the exam can give at most.</summary>
-	public int MaxScore => 1000;
+	public int MaxScore => ExamPackage.MaxScore;
 
 	/// <summary>The threshold from the package.</summary>
 	public int PassScore => Package.PassScore;
@@ -87,7 +87,7 @@ public sealed record ExamOutcome(
 		var trimmed = note?.Trim();
 		// A 1200-character note keeps its first 1000 characters; a note of only whitespace becomes
 		// null.
-		return string.IsNullOrEmpty(trimmed) ? null : trimmed.Length > 1000 ? trimmed[..1000] : trimmed;
+		return string.IsNullOrEmpty(trimmed) ? null : trimmed.Length > AttemptTaskSubmission.MaxFeedbackNoteLength ? trimmed[..AttemptTaskSubmission.MaxFeedbackNoteLength] : trimmed;
 	}
 }
 

@@ -66,7 +66,7 @@ public sealed partial class ResultViewModel : ViewModelBase
     /// Rebuilt on each read, so raising Skills after a language change re-localizes the rows. An
     /// empty skill name is shown under the localized "other" label.
     /// </summary>
-    public System.Collections.Generic.IReadOnlyList<SkillRow> Skills => Outcome.Skills
+    public IReadOnlyList<SkillRow> Skills => Outcome.Skills
         .Select(s => new SkillRow(
             s.Skill.Length == 0 ? Services.Loc.T("SkillOther") : s.Skill,
             $"{s.Points} / {s.MaxPoints}",
@@ -118,7 +118,7 @@ public sealed partial class ResultViewModel : ViewModelBase
             Services.AppLog.Write(
                 $"attempt {submission.AttemptId}: {_sendState} (score {submission.Score})");
         }
-        catch (Exception ex) when (ex is Api.ApiException or System.IO.IOException
+        catch (Exception ex) when (ex is Api.ApiException or IOException
                                        or UnauthorizedAccessException)
         {
             Services.AppLog.Write($"attempt {submission.AttemptId} not sent: {ex.Message}");
@@ -155,7 +155,7 @@ public sealed partial class ResultViewModel : ViewModelBase
                     row.Update(outcome.Tasks.Single(t => t.Ref == row.Outcome.Ref));
             }
         }
-        catch (Exception ex) when (ex is InvalidOperationException or System.IO.IOException
+        catch (Exception ex) when (ex is InvalidOperationException or IOException
                                        or UnauthorizedAccessException)
         {
             ErrorMessage = Services.Loc.F("ErrorUnexpected", ex.Message);

@@ -542,7 +542,7 @@ public sealed partial class TaskPanelViewModel : ViewModelBase
     /// LayoutApplied on.
     /// </summary>
     private void OnLayoutApplied(object? sender, LayoutResult layout) =>
-        Avalonia.Threading.Dispatcher.UIThread.Post(() => PlacementChanged?.Invoke(this, layout));
+        Dispatcher.UIThread.Post(() => PlacementChanged?.Invoke(this, layout));
 
     // ---------------- Navigation & marks ----------------
 
