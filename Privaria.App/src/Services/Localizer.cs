@@ -9,7 +9,7 @@ namespace Privaria.App.Services;
 /// English can still run the app in Vietnamese. Values are looked up per use rather than frozen into the
 /// widget tree, and a change raises PropertyChanged for every key, which is what lets open screens retranslate
 /// in place on the next binding evaluation instead of having to be rebuilt.
-/// Keys follow feature.part.specific, for example attempt.action.submit. A missing key renders as [key] so an
+/// Keys name the text they stand for, for example SignIn. A missing key renders as [key] so an
 /// untranslated string is visible in the UI rather than silently blank.
 /// </summary>
 public sealed class Localizer : INotifyPropertyChanged
