@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace Privaria.Grader.Core.Checks.Word;
 
 /// <summary>
-/// Parameters of the BookmarkAt subblock: a bookmark with a given name must be inside the paragraph.
+/// Parameters of the BookmarkAt check: a bookmark with a given name must be inside the paragraph.
 /// </summary>
 public sealed record BookmarkAtParameters : IValidatableParameters
 {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Privaria.Grader.Core.Checks.Word;
 
 /// <summary>
-/// Parameters of the HyperlinkInserted subblock: a hyperlink with a given address must be in the paragraph.
+/// Parameters of the HyperlinkInserted check: a hyperlink with a given address must be in the paragraph.
 /// </summary>
 public sealed record HyperlinkInsertedParameters : IValidatableParameters
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace Privaria.Grader.Core.Checks.Word;
 
 /// <summary>
-/// Parameters of the SymbolInserted subblock: a character (by code) with a set font
+/// Parameters of the SymbolInserted check: a character (by code) with a set font
 /// must figure in the paragraph.
 /// </summary>
 public sealed record SymbolInsertedParameters : IValidatableParameters

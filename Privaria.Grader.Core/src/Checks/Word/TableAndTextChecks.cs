@@ -9,8 +9,6 @@ using Privaria.Grader.Core.Matching;
 
 namespace Privaria.Grader.Core.Checks.Word;
 
-// --- E3 sorted_list ---
-
 [Check(ExamApp.Word, "table_sorted")]
 public sealed class TableSortedCheck : WordCheck<TableSortedParameters>
 {
@@ -66,7 +64,7 @@ public sealed class TableSortedCheck : WordCheck<TableSortedParameters>
         for (int i = 0; i < columns.Count; i++)
         {
             int c = columns[i];
-            // W1-B: so so khi CA cot la so thuc.
+            // so so khi CA cot la so thuc.
             bool numeric = rows.All(r => NumberMatcher.TryParse(
                 r.ElementAtOrDefault(c)?.Replace(",", ""), out _));
             // A missing cell compares as an empty string, so in text mode a short row sorts before
@@ -87,8 +85,6 @@ public sealed class TableSortedCheck : WordCheck<TableSortedParameters>
     }
 }
 
-// --- E4 repeat_header ---
-
 [Check(ExamApp.Word, "table_header_row")]
 public sealed class TableHeaderRowCheck : WordCheck<TableHeaderRowParameters>
 {
@@ -105,8 +101,6 @@ public sealed class TableHeaderRowCheck : WordCheck<TableHeaderRowParameters>
             "có", marked ? "có" : "không");
     }
 }
-
-// --- A1-A3 text core ---
 
 internal static class StoryText
 {
@@ -163,7 +157,7 @@ internal static class StoryText
         return TextMatcher.Normalize(full.Replace(needle, "", comparison));
     }
 
-    // A3-A4: ranh gioi = ky tu khong phai chu hoac so.
+    // ranh gioi = ky tu khong phai chu hoac so.
     private static bool IsBoundary(string text, int index)
         => index < 0 || index >= text.Length || !char.IsLetterOrDigit(text[index]);
 }
@@ -194,15 +188,13 @@ public sealed class TextReplacedAllCheck : WordCheck<TextReplacedAllParameters>
         // Any remaining old occurrence fails regardless of how many new ones there are.
         if (oldLeft > 0)
             return CheckResult.Fail($"Vẫn còn {oldLeft} chỗ \"{parameters.Old}\" chưa thay.", want, have);
-        // D2 phia itDoc: «cả tài liệu» — atLeast, khong toEqual.
+        // «cả tài liệu» — atLeast, khong toEqual.
         return CheckResult.From(newLeft >= expected,
             $"Đã thay hết \"{parameters.Old}\" bằng \"{parameters.New}\".",
             $"Chỉ có {newLeft}/{expected} chỗ \"{parameters.New}\": có thể đã xóa thay vì thay thế.",
             want, have);
     }
 }
-
-// --- C1 text_absent ---
 
 [Check(ExamApp.Word, "text_absent")]
 public sealed class TextAbsentCheck : WordCheck<TextAbsentParameters>
@@ -229,7 +221,7 @@ public sealed class TextAbsentCheck : WordCheck<TextAbsentParameters>
             var cut = context.Start.AllStoryParagraphs()
                 .Where(p => StoryText.Count(p, parameters.Text, parameters.MatchCase, parameters.WholeWord) > 0)
                 .Select(p => StoryText.Remove(p, parameters.Text, parameters.MatchCase, parameters.WholeWord))
-                .FirstOrDefault(p => p.Length > 0 && !remaining.Contains(p) && !remaining.Any(r => Collapse(r) == Collapse(p))); // A2
+                .FirstOrDefault(p => p.Length > 0 && !remaining.Contains(p) && !remaining.Any(r => Collapse(r) == Collapse(p)));
             if (cut != null)
                 return CheckResult.Fail($"Đã xóa cả phần chữ khác quanh \"{parameters.Text}\" (không còn đoạn \"{SectionBreakAtCheck.Short(cut)}\").",
                     "chỉ xóa từ cần xóa", "mất thêm nội dung");
