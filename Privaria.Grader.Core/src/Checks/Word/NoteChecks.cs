@@ -16,8 +16,8 @@ internal static class WordNotes
         var bodies = new Dictionary<(NoteKind, string), string>();
         // Phải lấy nội dung theo relationship của document; ghi chú có thể đến từ template.
         foreach ((var kind, string type, string element) in new[] {
-            (NoteKind.Footnote, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/footnotes", "footnote"),
-            (NoteKind.Endnote, "http://schemas.openxmlformats.org/officeDocument/2006/relationships/endnotes", "endnote")})
+            (NoteKind.Footnote, WordNames.FootnotesRelationship, "footnote"),
+            (NoteKind.Endnote, WordNames.EndnotesRelationship, "endnote")})
         foreach (var note in view.ReadRelated(type)?.Root?.Elements(WordNames.W + element) ?? [])
             if (WordNames.WAttr(note, "id") is { } id)
                 bodies[(kind, id)] = TextMatcher.Normalize(WordText.Of(note));

@@ -109,10 +109,10 @@ public sealed class OutputFileSavedCheck : WordCheck<OutputFileSavedParameters>
         var required =
             parameters.Format switch
             {
-                OutputFormat.Dotx => "application/vnd.openxmlformats-officedocument.wordprocessingml.template.main+xml",
-                OutputFormat.Docm => "application/vnd.ms-word.document.macroEnabled.main+xml",
-                OutputFormat.Dotm => "application/vnd.ms-word.template.macroEnabledTemplate.main+xml",
-                _ => "application/vnd.openxmlformats-officedocument.wordprocessingml.document.main+xml",
+                OutputFormat.Dotx => WordNames.TemplateContentType,
+                OutputFormat.Docm => WordNames.MacroDocumentContentType,
+                OutputFormat.Dotm => WordNames.MacroTemplateContentType,
+                _ => WordNames.DocumentContentType,
             };
         try
         {

@@ -65,7 +65,7 @@ internal static class WordLengths
         }
 
         // One twip is 635 EMU, so 1in (914400 EMU) gives 1440 twips and 14pt gives 280.
-        twips = emus / 635;
+        twips = emus / Units.EmuPerTwip;
         return true;
     }
 

@@ -12,10 +12,10 @@ internal static class WordComments
 {
     public static IReadOnlyList<WordComment> All(WordDocumentView view)
     {
-        var commentsPart = view.ReadRelated("http://schemas.openxmlformats.org/officeDocument/2006/relationships/comments");
+        var commentsPart = view.ReadRelated(WordNames.CommentsRelationship);
         var comments = commentsPart?.Root?.Elements(WordNames.W + "comment").ToList() ?? [];
         // commentsExtended (Word 2012+) lưu trạng thái resolved theo paraId đoạn cuối bình luận.
-        var extendedPart = view.ReadRelated("http://schemas.microsoft.com/office/2011/relationships/commentsExtended");
+        var extendedPart = view.ReadRelated(WordNames.CommentsExtendedRelationship);
         // A comment counts as resolved only when its last paragraph's w14 paraId has a commentEx
         // with done "1" or "true"; a comment without paraId is open.
         var done = extendedPart?.Root?.Elements(WordNames.W15 + "commentEx")

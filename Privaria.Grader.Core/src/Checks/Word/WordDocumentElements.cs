@@ -206,13 +206,13 @@ internal sealed class WordDrawing
         // holds a txbx.
         Kind = GraphicData?.Attribute("uri")?.Value switch
         {
-            "http://schemas.openxmlformats.org/drawingml/2006/picture" => DrawingKind.Picture,
-            "http://schemas.microsoft.com/office/word/2010/wordprocessingShape"
+            WordNames.GraphicDataPicture => DrawingKind.Picture,
+            WordNames.GraphicDataShape
                 => GraphicData!.Descendants(WordNames.Wps + "txbx").Any() ? DrawingKind.Textbox : DrawingKind.Shape,
-            "http://schemas.microsoft.com/office/word/2010/wordprocessingGroup" => DrawingKind.Group,
-            "http://schemas.openxmlformats.org/drawingml/2006/diagram" => DrawingKind.SmartArt,
-            "http://schemas.openxmlformats.org/drawingml/2006/chart" => DrawingKind.Chart,
-            "http://schemas.microsoft.com/office/drawing/2017/model3d" => DrawingKind.Model3D,
+            WordNames.GraphicDataGroup => DrawingKind.Group,
+            WordNames.GraphicDataDiagram => DrawingKind.SmartArt,
+            WordNames.GraphicDataChart => DrawingKind.Chart,
+            WordNames.GraphicDataModel3D => DrawingKind.Model3D,
             _ => DrawingKind.Other,
         };
     }

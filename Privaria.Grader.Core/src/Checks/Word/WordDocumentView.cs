@@ -24,9 +24,9 @@ internal sealed class WordDocumentView
             throw new DocumentReadException(package.FilePath, "the main document has no w:body");
         Body = body;
 
-        Styles = WordStyles.Parse(ReadRelated("http://schemas.openxmlformats.org/officeDocument/2006/relationships/styles"));
-        Numbering = WordNumbering.Parse(ReadRelated("http://schemas.openxmlformats.org/officeDocument/2006/relationships/numbering"));
-        Settings = ReadRelated("http://schemas.openxmlformats.org/officeDocument/2006/relationships/settings");
+        Styles = WordStyles.Parse(ReadRelated(WordNames.StylesRelationship));
+        Numbering = WordNumbering.Parse(ReadRelated(WordNames.NumberingRelationship));
+        Settings = ReadRelated(WordNames.SettingsRelationship);
 
         var paragraphs = new List<WordParagraph>();
         var tables = new List<WordTable>();
@@ -55,7 +55,7 @@ internal sealed class WordDocumentView
     public IReadOnlyList<WordDrawing> Drawings { get; }
     public IReadOnlyList<WordSection> Sections { get; }
     /// <summary>Bang mau chu de cua tai lieu; rong khi tep khong co phan chu de.</summary>
-    public ThemeColors Theme => theme ??= (ReadRelated("http://schemas.openxmlformats.org/officeDocument/2006/relationships/theme") is { } themeDocument
+    public ThemeColors Theme => theme ??= (ReadRelated(WordNames.ThemeRelationship) is { } themeDocument
         ? ThemeColors.Parse(themeDocument) : ThemeColors.Empty);
 
     public static WordDocumentView Open(OpcPackageReader package) => new(package);
@@ -115,9 +115,9 @@ internal sealed class WordDocumentView
         foreach (var part in HeaderFooterParts().Select(h => h.Part).Distinct()
             .Concat(new[]
                 {
-                    "http://schemas.openxmlformats.org/officeDocument/2006/relationships/footnotes",
-                    "http://schemas.openxmlformats.org/officeDocument/2006/relationships/endnotes",
-                    "http://schemas.openxmlformats.org/officeDocument/2006/relationships/comments"
+                    WordNames.FootnotesRelationship,
+                    WordNames.EndnotesRelationship,
+                    WordNames.CommentsRelationship
                 }
                 .SelectMany(RelatedParts)))
         {
