@@ -25,7 +25,7 @@ public sealed class BulletSymbolIsCheck : WordCheck<BulletSymbolIsParameters>
             // A length of 2 allows one symbol stored as a surrogate pair; either the ascii or the
             // hAnsi font may match, ignoring case.
             var matches = level is { IsBullet: true } && text.Length is 1 or 2 && SymbolCodes.Same(char.ConvertToUtf32(text, 0), code)
-                          && new[] { "ascii", "hAnsi" }.Any(attribute => string.Equals(WordNames.WAttr(fonts, attribute), parameters.Font, System.StringComparison.OrdinalIgnoreCase));
+                          && new[] { "ascii", "hAnsi" }.Any(attribute => string.Equals(WordNames.WAttr(fonts, attribute), parameters.Font, StringComparison.OrdinalIgnoreCase));
             if (!matches) return CheckResult.Fail($"Bullet của đoạn \"{SectionBreakAtCheck.Short(paragraph.Text)}\" chưa là ký hiệu {expected}.", expected, actual);
         }
         return CheckResult.Pass("Bullet đã đổi thành " + expected + ".", expected, expected);

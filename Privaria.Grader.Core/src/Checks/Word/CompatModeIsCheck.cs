@@ -10,11 +10,11 @@ namespace Privaria.Grader.Core.Checks.Word;
 [Check(ExamApp.Word, "compat_mode_is")]
 public sealed class CompatModeIsCheck : WordCheck<CompatModeIsParameters>
 {
-    internal override Engine.CheckResult Grade(WordCheckContext context, CompatModeIsParameters parameters)
+    internal override CheckResult Grade(WordCheckContext context, CompatModeIsParameters parameters)
     {
         // The comparison is at least, not equal, so any newer mode than expected also passes.
         var mode = context.Document.CompatibilityMode;
-        return Engine.CheckResult.From(
+        return CheckResult.From(
             mode >= parameters.Mode,
             passMessage: "Tài liệu đã thoát chế độ tương thích.",
             failMessage: $"Tài liệu vẫn ở chế độ tương thích (compatibility mode {mode}).",

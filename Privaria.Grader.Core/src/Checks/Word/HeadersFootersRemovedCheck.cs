@@ -35,7 +35,7 @@ public sealed class HeadersFootersRemovedCheck : WordCheck<NoParameters>
                 // Long text is cut to its first 40 characters plus an ellipsis to keep the
                 // feedback short.
                 string sample = text.Length > 0 ? $" (\"{(text.Length > 40 ? text[..40] + "…" : text)}\")" : " (hình/watermark)";
-                problems.Add($"{kind} {System.IO.Path.GetFileName(part.path)}{sample}");
+                problems.Add($"{kind} {Path.GetFileName(part.path)}{sample}");
             }
         }
 

@@ -33,14 +33,14 @@ public sealed class OutputFileSavedCheck : WordCheck<OutputFileSavedParameters>
                 : "";
             // The fail result lists what is present so the grader shows which names the candidate
             // did use; an empty folder shows as "(trống)".
-            return Engine.CheckResult.Fail(
+            return CheckResult.Fail(
                 $"Không thấy tệp \"{expected}\" trong thư mục Documents.",
                 expected,
                 present.Length == 0 ? "(trống)" : present);
         }
 
         var format = FormatProblem(found, parameters);
-        return Engine.CheckResult.From(
+        return CheckResult.From(
             format is null,
             $"Đã lưu \"{expected}\" đúng định dạng.",
             $"Tệp \"{expected}\" chưa đúng: {format}.",

@@ -87,7 +87,7 @@ internal static class WordLengths
     }
 
     // A measured width, read back in the inch units the page setup uses, since Word stores twips
-    public static string Inches(double twips) => NumberMatcher.Format(System.Math.Round(Units.TwipsToInches(twips), 3)) + "\"";
+    public static string Inches(double twips) => NumberMatcher.Format(Math.Round(Units.TwipsToInches(twips), 3)) + "\"";
 
     /// <summary>
     /// A missing or unparseable attribute reads as 0.
