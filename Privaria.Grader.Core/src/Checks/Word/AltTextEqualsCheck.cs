@@ -9,8 +9,6 @@ namespace Privaria.Grader.Core.Checks.Word;
 [Check(ExamApp.Word, "alt_text_equals")]
 public sealed class AltTextEqualsCheck : WordCheck<AltTextEqualsParameters>
 {
-    public AltTextEqualsCheck() { }
-
     internal override CheckResult Grade(WordCheckContext context, AltTextEqualsParameters parameters)
     {
         // A missing description is treated as "", so it is reported as no alt text rather than

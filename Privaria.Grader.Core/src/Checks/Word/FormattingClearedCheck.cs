@@ -9,8 +9,6 @@ namespace Privaria.Grader.Core.Checks.Word;
 [Check(ExamApp.Word, "formatting_cleared")]
 public sealed class FormattingClearedCheck : WordCheck<FormattingClearedParameters>
 {
-    public FormattingClearedCheck() { }
-
     // Markup that is not formatting.
     private static readonly HashSet<string> NotFormatting =
         ["lang", "noProof", "webHidden", "sectPr", "rPr", "pStyle"];

@@ -10,8 +10,6 @@ namespace Privaria.Grader.Core.Checks.Word;
 [Check(ExamApp.Word, "line_spacing_is")]
 public sealed class LineSpacingIsCheck : WordCheck<LineSpacingIsParameters>
 {
-    public LineSpacingIsCheck() { }
-
     internal override CheckResult Grade(WordCheckContext context, LineSpacingIsParameters parameters)
     {
         // By default TOC entries are excluded; `include_table_of_contents` brings them back in.
@@ -19,7 +17,7 @@ public sealed class LineSpacingIsCheck : WordCheck<LineSpacingIsParameters>
         // Explicit paragraphs win over Last, and Last over the whole document; Last skips table
         // cells and empty paragraphs.
         var targets = parameters.Paragraphs is not null
-            ? (IReadOnlyList<WordParagraph>)WordLocate.Paragraphs(view, parameters.Paragraphs)
+            ? WordLocate.Paragraphs(view, parameters.Paragraphs)
             : parameters.Last is { } last
             ? view.Paragraphs.Where(p => p.Cell is null && !p.IsEmpty).TakeLast(last).ToList()
             : [.. view.Paragraphs.Where(p => !p.IsEmpty)

@@ -69,7 +69,7 @@ public sealed record PageMarginsParameters : IValidatableParameters
 /// Checks for the page orientation: the first section — or the given `page` — must have the
 /// required orientation.
 /// </summary>
-public sealed partial record PageOrientationParameters : ILiveDependentParameters
+public sealed record PageOrientationParameters : ILiveDependentParameters
 {
     /// <summary>
     /// The required orientation: landscape or portrait.

@@ -25,7 +25,7 @@ public sealed class TableCellSpacingExtractor : ICalibrationExtractor
 
             XElement? spacing = view.Tables[0].Properties?.Element(WordNames.W + "tblCellSpacing");
             double stored = WordLengths.Attribute(spacing, "w");
-            return (double?)(stored / typed);
+            return stored / typed;
         }).OfType<double>().ToList();
         // Samples must agree within 0.01 of the first ratio; with no spacing samples at all,
         // extraction fails instead of recording a ratio.

@@ -100,7 +100,7 @@ internal sealed class WordSmartArt
 
         // The node's own spPr comes first, then those of its presentations; OfType drops any that
         // are missing.
-        return Nodes().Select(node => ((SmartArtNode)node, (IReadOnlyList<XElement>)new[] { node.Point.Element(WordNames.Dgm + "spPr") }
+        return Nodes().Select(node => (node, (IReadOnlyList<XElement>)new[] { node.Point.Element(WordNames.Dgm + "spPr") }
             .Concat(presentations.Where(p => p.Element(WordNames.Dgm + "prSet")?.Attribute("presAssocID")?.Value == node.ModelId)
                 .Select(p => p.Element(WordNames.Dgm + "spPr")))
             .OfType<XElement>()

@@ -26,12 +26,12 @@ internal sealed record WordStyle(
     /// <summary>
     /// Accepts either the display name or the style id.
     /// </summary>
-    public bool Is(String name)
+    public bool Is(string name)
         => WordStyles.SameName(this.Name, name) || WordStyles.SameName(this.Id, name);
 }
 
 internal readonly record struct TextPiece(
-    String Text,
+    string Text,
     XElement Run);
 
 internal sealed record TextMatch(
