@@ -26,11 +26,11 @@ public sealed class CitationPlaceholderCheck : WordCheck<CitationPlaceholderPara
             .ToList();
         // The found value lists every citation argument in the document, not only those in this
         // paragraph, so the report shows where the tag went.
-        string found_value = citations.Count == 0 ? "không có trích dẫn" : string.Join(", ", citations.Select(c => c.Argument));
+        string actual = citations.Count == 0 ? "không có trích dẫn" : string.Join(", ", citations.Select(c => c.Argument));
         if (found.Count == 0)
             return CheckResult.Fail(
                 $"Chưa có trích dẫn \"{parameters.Tag}\" trong đoạn \"{SectionBreakAtCheck.Short(paragraph.Text)}\".",
-                parameters.Tag, found_value);
+                parameters.Tag, actual);
         // "Cuối đoạn": không còn văn bản nào sau trường trích dẫn, hoặc sau điều khiển
         // nội dung (SDT) bao quanh trường đó.
         bool atEnd = found.Any(c => c.TextAfter.Length == 0 || TextAfterControl(c, paragraph).Length == 0);

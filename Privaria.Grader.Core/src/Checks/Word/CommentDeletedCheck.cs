@@ -16,7 +16,7 @@ public sealed class CommentDeletedCheck : WordCheck<CommentDeletedParameters>
             return CheckResult.Fail($"Vẫn còn {parameters.Comment}.", "đã xóa", $"còn {found.Count}");
         // Without a start file only the locator test applies.
         if (!context.HasStart) return CheckResult.Pass($"Đã xóa {parameters.Comment}.", "đã xóa", "đã xóa");
-        var startCommentParts = WordComments.All(context.Start);
+        var startComments = WordComments.All(context.Start);
         // Tìm bình luận mục tiêu trong tệp đề gốc, rồi so khớp bằng nội dung của nó.
         var target = WordComments.Find(context.Start, parameters.Comment);
         // A locator that matches nothing in the start file is a task-definition error, not a
@@ -29,7 +29,7 @@ public sealed class CommentDeletedCheck : WordCheck<CommentDeletedParameters>
         if (targetStillPresent)
             return CheckResult.Fail($"Nội dung của {parameters.Comment} vẫn còn trong tài liệu.", "đã xóa", "còn");
         // E.g. 5 comments at start, 1 target: at least 4 must remain when others are kept.
-        var expectedOthers = startCommentParts.Count - target.Count;
+        var expectedOthers = startComments.Count - target.Count;
         if (parameters.KeepOthers && remaining.Count < expectedOthers)
             return CheckResult.Fail($"Đã xóa cả bình luận khác: còn {remaining.Count}/{expectedOthers}.", $"giữ {expectedOthers} bình luận khác", $"còn {remaining.Count}");
         return CheckResult.Pass($"Đã xóa {parameters.Comment}.", "đã xóa", "đã xóa");

@@ -22,8 +22,8 @@ public sealed class PageBorderCheck : WordCheck<PageBorderParameters>
                      (parameters.Scope == BorderScope.FirstPage ? ", chỉ trang đầu" : "");
         // FirstPage scope checks only the first section; otherwise every section must carry a
         // matching border, and the first failing one decides the result.
-        var cac = parameters.Scope == BorderScope.FirstPage ? document.Sections.Take(1) : document.Sections;
-        foreach (var section in cac)
+        var sections = parameters.Scope == BorderScope.FirstPage ? document.Sections.Take(1) : document.Sections;
+        foreach (var section in sections)
         {
             var borders = section.Properties.Element(WordNames.W + "pgBorders");
             // A pgBorders element without a display attribute is read as applying to all pages.

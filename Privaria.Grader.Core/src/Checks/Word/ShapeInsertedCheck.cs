@@ -16,7 +16,7 @@ public sealed class ShapeInsertedCheck : WordCheck<ShapeInsertedParameters>
             d is { Kind: DrawingKind.Shape or DrawingKind.Textbox }
             && string.Equals(d.GraphicData?.Descendants(WordNames.A + "prstGeom").FirstOrDefault()?.Attribute("prst")?.Value, parameters.Preset,
                 StringComparison.OrdinalIgnoreCase);
-        var newShapes = context.Document.Drawings.Where(IsCandidate).ToList();
+        var candidates = context.Document.Drawings.Where(IsCandidate).ToList();
 
         if (context.HasStart)
         {
@@ -24,7 +24,7 @@ public sealed class ShapeInsertedCheck : WordCheck<ShapeInsertedParameters>
             // preset raises the bar. Example: one starting rectangle means two rectangles are
             // needed.
             var baseline = context.Start.Drawings.Count(IsCandidate);
-            if (newShapes.Count <= baseline)
+            if (candidates.Count <= baseline)
             {
                 return CheckResult.Fail($"Chưa chèn hình {parameters.Preset} mới.", parameters.Preset, "không có hình mới");
             }
@@ -41,8 +41,8 @@ public sealed class ShapeInsertedCheck : WordCheck<ShapeInsertedParameters>
 
         // With no candidates the first failure reason is that no shape exists; otherwise it is
         // replaced by each shape checked.
-        var lastFailure = newShapes.Count == 0 ? $"chưa có hình {parameters.Preset}" : null;
-        foreach (var shape in newShapes)
+        var lastFailure = candidates.Count == 0 ? $"chưa có hình {parameters.Preset}" : null;
+        foreach (var shape in candidates)
         {
             var alignH = shape.Element.Element(WordNames.Wp + "positionH")?.Element(WordNames.Wp + "align")?.Value;
             var alignV = shape.Element.Element(WordNames.Wp + "positionV")?.Element(WordNames.Wp + "align")?.Value;

@@ -37,7 +37,7 @@ public sealed class SmartArtEffectExtractor : ICalibrationExtractor
             // A key such as "preset-3" becomes the name "Preset 3"; other keys are used as the
             // name unchanged.
             string name = key.StartsWith("preset-", StringComparison.Ordinal) ? $"Preset {key["preset-".Length..]}" : key;
-            return new CalibrationEntry(key, StyleSetExtractor.JsonSerializerNode(new SmartArtEffectFingerprint(name, reset)));
+            return new CalibrationEntry(key, StyleSetExtractor.ToJsonNode(new SmartArtEffectFingerprint(name, reset)));
         }));
         return [.. entries];
     }
@@ -66,7 +66,7 @@ public sealed class SmartArtColorsExtractor : ICalibrationExtractor
             string uri = choice!["Id"]!.GetValue<string>();
             string suffix = uri.Split('/').Last();
             string name = English(suffix) ?? suffix;
-            entries.Add(new CalibrationEntry(suffix, StyleSetExtractor.JsonSerializerNode(new SmartArtColorsFingerprint(
+            entries.Add(new CalibrationEntry(suffix, StyleSetExtractor.ToJsonNode(new SmartArtColorsFingerprint(
                 name, uri, choice["Name"]?.GetValue<string>()))));
         }
 

@@ -13,9 +13,9 @@ namespace Privaria.Grader.Core.Checks.Word;
 public sealed class StyleSetExtractor : ICalibrationExtractor
 {
     public IReadOnlyList<CalibrationEntry> Extract(DirectoryInfo samples)
-        => [.. WordSamples.Each(samples, (key, view) => new CalibrationEntry(key, JsonSerializerNode(
+        => [.. WordSamples.Each(samples, (key, view) => new CalibrationEntry(key, ToJsonNode(
             new StyleSetFingerprint(WordSamples.Note(samples, key) ?? key, StyleSetProperties.Read(view.Styles), key + ".docx"))))];
 
     /// <summary>A fingerprint in the form the calibration tables store and read back.</summary>
-    internal static JsonNode? JsonSerializerNode<T>(T value) => JsonSerializer.SerializeToNode(value, CalibrationTable.JsonOptions);
+    internal static JsonNode? ToJsonNode<T>(T value) => JsonSerializer.SerializeToNode(value, CalibrationTable.JsonOptions);
 }

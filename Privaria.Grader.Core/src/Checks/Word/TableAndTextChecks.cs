@@ -208,9 +208,9 @@ public sealed class TextAbsentCheck : WordCheck<TextAbsentParameters>
     internal override CheckResult Grade(WordCheckContext context, TextAbsentParameters parameters)
     {
         var paragraphs = context.Document.AllStoryParagraphs().ToList();
-        int calls = StoryText.Count(paragraphs, parameters.Text, parameters.MatchCase, parameters.WholeWord);
-        if (calls > 0)
-            return CheckResult.Fail($"Vẫn còn {calls} chỗ \"{parameters.Text}\".", "0", calls.ToString(CultureInfo.InvariantCulture));
+        int occurrences = StoryText.Count(paragraphs, parameters.Text, parameters.MatchCase, parameters.WholeWord);
+        if (occurrences > 0)
+            return CheckResult.Fail($"Vẫn còn {occurrences} chỗ \"{parameters.Text}\".", "0", occurrences.ToString(CultureInfo.InvariantCulture));
         if (parameters.CheckSurroundingText && context.HasStart)
         {
             // Each starting paragraph that held the text, with the text removed, must still appear

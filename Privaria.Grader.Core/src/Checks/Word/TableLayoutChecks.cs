@@ -24,12 +24,12 @@ public sealed class TableCellSpacingCheck : WordCheck<TableCellSpacingParameters
                 .FirstOrDefault(s => s is not null);
         // A missing type counts as dxa; any other type contributes 0. The result is divided by the
         // calibration factor before it is compared.
-        double hundredths = (WordNames.WAttr(spacing, "type") is null or "dxa" ? WordLengths.Attribute(spacing, "w") : 0) / storedPerTyped;
+        double spacingTwips = (WordNames.WAttr(spacing, "type") is null or "dxa" ? WordLengths.Attribute(spacing, "w") : 0) / storedPerTyped;
         // "không có" is reported only when no spacing element exists at all. An element with a
         // non-dxa type still shows a width.
-        string actual = spacing is null ? "không có" : WordLengths.Inches(hundredths);
+        string actual = spacing is null ? "không có" : WordLengths.Inches(spacingTwips);
         return CheckResult.From(
-            NumberMatcher.Matches(WordLengths.Twips(parameters.Spacing), hundredths, 2),
+            NumberMatcher.Matches(WordLengths.Twips(parameters.Spacing), spacingTwips, 2),
             $"Khoảng cách ô của bảng là {parameters.Spacing}.",
             spacing is null ? "Bảng chưa đặt khoảng cách giữa các ô." : $"Khoảng cách ô của bảng là {actual}, cần {parameters.Spacing}.",
             parameters.Spacing,
@@ -85,8 +85,8 @@ public sealed class TableCellsMergedCheck : WordCheck<TableCellsMergedParameters
         int columns = WordTables.ColumnCount(table);
         // The spans of all physical cells must add up to the column count. This way a single
         // visible cell that does not cover the whole row still fails.
-        int spanOnePhysical = cells.Count == 1 ? WordTable.CellsOf(row).Sum(WordTables.Span) : 0;
-        bool passed = cells.Count == 1 && spanOnePhysical == columns;
+        int physicalSpan = cells.Count == 1 ? WordTable.CellsOf(row).Sum(WordTables.Span) : 0;
+        bool passed = cells.Count == 1 && physicalSpan == columns;
         return CheckResult.From(passed, $"Hàng {parameters.Row} đã gộp thành một ô.",
             $"Hàng {parameters.Row} còn {cells.Count} ô.", "1 ô", $"{cells.Count} ô");
     }
