@@ -9,7 +9,7 @@ namespace Privaria.Grader.Core.Checks.Word;
 /// Calibrates the Design → Document Formatting style sets: one sample per set, keyed by its file
 /// name; the set's display name comes from the samples' names.json when it has one.
 /// </summary>
-[CalibrationExtractor(ExamApp.Word, "style-sets")]
+[CalibrationExtractor(ExamApp.Word, StyleSetAppliedCheck.Table)]
 public sealed class StyleSetExtractor : ICalibrationExtractor
 {
     public IReadOnlyList<CalibrationEntry> Extract(DirectoryInfo samples)
